@@ -1,0 +1,7 @@
+namespace SelreLin.Reporting
+{
+    internal enum HorizontalAlignment
+    {
+        Left, Center, Right
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelreLin.MVVM
+{
+    public enum ListSelectionMode
+    {
+        None,
+        Single,
+        Multiple
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace SelreLin.MVVM.Services
+{
+    public interface IDialogResultVmHelper
+    {
+        event EventHandler<RequestCloseDialogEventArgs> RequestCloseDialog;
+    }
+}

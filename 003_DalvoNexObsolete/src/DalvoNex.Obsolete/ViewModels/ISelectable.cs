@@ -1,0 +1,7 @@
+namespace SelreLin.MVVM
+{
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

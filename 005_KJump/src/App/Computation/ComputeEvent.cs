@@ -1,0 +1,10 @@
+namespace SelreLin.App.Computation
+{
+	public enum ComputeMode
+	{
+		All,
+		Jumping,
+		CrossCountry,
+		Laps,
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace SelreLin.App.ImportExport.FIS.Live;
+
+/// <summary>
+///     Ski Jumping Events DTD
+/// </summary>
+[Serializable]
+public class Empty;

@@ -1,0 +1,10 @@
+using SelreLin.App.View.Dialogs;
+using SelreLin.MVVM.Services;
+using SelreLin.MVVM.Services.Interfaces;
+
+namespace SelreLin.App.Services
+{
+    public class ClassBibsDialogService : DialogService<ClassBibsDialogView>
+    {
+    }
+}

@@ -1,0 +1,33 @@
+using SelreLin.App.Properties;
+using SelreLin.App.Services;
+using SelreLin.App.ViewModel.Pages;
+using SelreLin.Core.Net;
+using SelreLin.Core.ViewModel;
+
+namespace SelreLin.App.ViewModel.Dialogs
+{
+    public class WelcomeDialogVm : WelcomeDialogBase
+    {
+        protected override void Start()
+        {
+            if (!LicenseManager.HasFeature(LicenseFeature.IntegratedFis))
+            {
+                Settings.Default.EnableFis = false;
+            }
+
+            if (!LicenseManager.HasFeature(LicenseFeature.StartLight))
+            {
+                Settings.Default.EnableStartLights = false;
+            }
+
+            if (!LicenseManager.HasFeature(LicenseFeature.Ewoxx))
+            {
+                Settings.Default.EnableEwoxx = false;
+            }
+
+            Settings.Default.Save();
+            var dialog = new MainViewDialogService();
+            _ = dialog.Show(string.Empty, new MainViewModel());
+        }
+    }
+}

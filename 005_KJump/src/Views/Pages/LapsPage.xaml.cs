@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace SelreLin.App.View.Pages
+{
+    public partial class LapsPage : UserControl
+    {
+        public LapsPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

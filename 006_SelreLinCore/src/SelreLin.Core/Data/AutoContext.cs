@@ -1,0 +1,26 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace SelreLin.Core.Data;
+
+public class AutoContext : IDisposable
+{
+    private readonly EntityLayerBase _entityLayer;
+    private readonly EntityLayerBase.CollectionLock _collectionLock;
+    private readonly bool _autoSave;
+    public AutoContext(EntityLayerBase entityLayer, bool autoSave = true)
+    {
+        _autoSave = autoSave;
+        _collectionLock = entityLayer.LockCollections();
+        _entityLayer = entityLayer;
+        _entityLayer.DisableAutoSave();
+    }
+    public void Dispose()
+    {
+        _entityLayer.EnableAutoSave();
+        if (_autoSave)
+        {
+            _entityLayer.SaveChanges();
+        }
+        _collectionLock.Dispose();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelreLin.Core.ViewModel
+{
+    public interface IViewModelEntity
+    {
+        void InitializeRepo(object model, ViewModelRepositoryBase repo);
+    }
+}

@@ -1,0 +1,6 @@
+namespace SelreLin.Core.Data;
+
+public interface IOrderable
+{
+    int OrderIndex { get; set; }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Linq;
+
+namespace SelreLin.Servers;
+
+public abstract class MultiHillServer : ReceiverServer
+{
+    private int?[] _hillMap = Array.Empty<int?>();
+
+    protected MultiHillServer()
+    {
+    }
+
+    public void SetHills(int?[] hillMap)
+    {
+        _hillMap = hillMap;
+    }
+
+    protected int? GetHillId(int? index)
+    {
+        if (!index.HasValue) return null;
+        return _hillMap.ElementAtOrDefault(index.Value);
+    }
+}

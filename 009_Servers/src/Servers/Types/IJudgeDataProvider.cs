@@ -1,0 +1,7 @@
+namespace SelreLin.Servers.Types;
+
+public interface IJudgeDataProvider
+{
+    JudgeStatus GetStatus(long? timestamp);
+    JudgeCompetition GetCompetition();
+}

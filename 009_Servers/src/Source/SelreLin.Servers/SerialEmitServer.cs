@@ -1,0 +1,96 @@
+using System;
+using System.IO.Ports;
+using System.Threading;
+using System.Threading.Tasks;
+using Serilog;
+
+namespace SelreLin.Servers;
+
+public class SerialEmitServer : EmitServer
+{
+    private const int PollInterval = 200;
+
+    public SerialPort? Port { get; private set; }
+
+    public void Start(string port, int?[] hillMap)
+    {
+        if (Running) return;
+        SetHills(hillMap);
+        Port = new SerialPort(port, 4800, Parity.Even, 7, StopBits.Two)
+               {
+                   ReadTimeout = 1000,
+                   WriteTimeout = 1000,
+                   NewLine = "\r"
+               };
+        Port.Open();
+        Port.DiscardInBuffer();
+        Port.DiscardOutBuffer();
+        Task.Factory.StartNew(Run, TaskCreationOptions.LongRunning);
+        OnStarted();
+    }
+
+    public void Stop()
+    {
+        if (!Running) return;
+        Port?.Close();
+        Port = null;
+        OnStopped();
+    }
+
+    private void Run()
+    {
+        try
+        {
+            Running = true;
+            Clear();
+            while (Running)
+                try
+                {
+                    Poll();
+                }
+                catch
+                {
+                    Thread.Sleep(1000);
+                }
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "Serial emit server");
+        }
+    }
+
+    private void Clear()
+    {
+        for (var i = 1; i <= 8; i++) Send("S" + i);
+    }
+
+    private void Poll()
+    {
+        for (var i = 1; i <= 8; i++)
+        {
+            Send("?" + i);
+            while (Port.BytesToRead > 0)
+            {
+                var segments = Port.ReadLine();
+                if (segments.Length > 2 && segments[0] == 'K')
+                    try
+                    {
+                        var hill = segments[1];
+                        var readLine = segments.Substring(1, segments.Length - 2);
+                        HandleMessage(readLine);
+                        Send("S" + hill);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error(e, "Handle serial emit message");
+                    }
+            }
+        }
+    }
+
+    private void Send(string data)
+    {
+        Port.WriteLine(data);
+        Thread.Sleep(PollInterval);
+    }
+}

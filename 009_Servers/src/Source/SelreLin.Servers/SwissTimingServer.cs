@@ -1,0 +1,70 @@
+using System;
+using System.Globalization;
+using System.IO.Ports;
+using SelreLin.Net.Communication;
+using SelreLin.Servers.Types;
+using Serilog;
+
+namespace SelreLin.Servers;
+
+public class SwissTimingServer : ReceiverServer
+{
+    public IClient? Client { get; private set; }
+    public ControlMessageHandler? MessageHandler { get; private set; }
+
+    public void StartTcpClient(string hostname, int port)
+    {
+        Start(new TcpClientWrapper(hostname, port, true));
+    }
+
+    public void StartSerial(string port, int baudRate)
+    {
+        var serial = new SerialClient(new(port, baudRate, Parity.None, 8, StopBits.One)
+                                      {
+                                          ReadTimeout = 1000,
+                                          WriteTimeout = 1000
+                                      });
+        
+        IClient client = Client = serial;
+        Start(client);
+    }
+
+    private void Start(IClient client)
+    {
+        Client = client;
+        MessageHandler = new(Client);
+        MessageHandler.Received += MessageHandler_Received;
+        Client.Start();
+        OnStarted();
+    }
+
+    public void Stop()
+    {
+        if (!Running) return;
+        Client?.Stop();
+        Client = null;
+        OnStopped();
+    }
+
+    private void MessageHandler_Received(object? sender, DataReceivedEventArgs e)
+    {
+        try
+        {
+            ParseData(e.Data);
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex, "Handle swiss timing data");
+        }
+    }
+
+    private void ParseData(string data)
+    {
+        if (!data.StartsWith("I")) return;
+
+        data = data.Substring(1).Trim();
+        if (string.IsNullOrWhiteSpace(data)) return;
+        if (decimal.TryParse(data, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var speed))
+            OnReceived(new SpeedDataEventArgs(speed / 10));
+    }
+}

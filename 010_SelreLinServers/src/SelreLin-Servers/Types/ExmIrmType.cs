@@ -1,0 +1,9 @@
+namespace SelreLin.Servers.Types;
+
+public enum ExmIrmType
+{
+    NO = 0,
+    DNS,
+    DSQ,
+    NPS
+}

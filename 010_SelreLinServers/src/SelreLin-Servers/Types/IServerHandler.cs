@@ -1,0 +1,6 @@
+namespace SelreLin.Servers.Types;
+
+public interface IServerHandler
+{
+    void HandleJudgeEvent(JudgeDataEventArgs e);
+}

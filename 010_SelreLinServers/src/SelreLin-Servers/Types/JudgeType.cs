@@ -1,0 +1,32 @@
+namespace SelreLin.Servers.Types;
+
+public enum JudgeType
+{
+    Distance,
+
+    StyleA,
+
+    StyleB,
+
+    StyleC,
+
+    StyleD,
+
+    StyleE,
+
+    Speed,
+
+    Landing,
+
+    Wind,
+
+    EquipmentControl,
+
+    Measurements,
+
+    TimestampSpeed,
+
+    PhotoFinish,
+
+    Unknown = 255
+}

@@ -1,0 +1,7 @@
+namespace SelreLin.Servers.Types;
+
+public enum WindHillMode
+{
+    Kpoint,
+    HillSize
+}

@@ -1,0 +1,18 @@
+namespace SelreLin.Servers.Types
+{
+    public abstract class JudgeDataEventArgs : EventArgs
+    {
+        public JudgeType Type { get; }
+
+        public string? Round { get; }
+
+        public string? Bib { get; }
+
+        public JudgeDataEventArgs(JudgeType type, string? round, string? bib)
+        {
+            Type = type;
+            Round = round;
+            Bib = bib;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace SelreLin.Servers.Types
+{
+    public class EquipmentControlDataEventArgs : JudgeDataEventArgs
+    {
+        public EquipmentFlag Flag { get; set; }
+        public string Reason { get; set; }
+
+        public EquipmentControlDataEventArgs(
+            EquipmentFlag flag,
+            string reason,
+            string? round = null,
+            string? bib = null) : base(JudgeType.EquipmentControl, round, bib)
+        {
+            Flag = flag;
+            Reason = reason;
+        }
+    }
+}

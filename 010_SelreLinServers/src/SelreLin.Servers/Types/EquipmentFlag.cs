@@ -1,0 +1,10 @@
+namespace SelreLin.Servers.Types
+{
+    public enum EquipmentFlag
+    {
+        OK,
+        DSQ,
+        Warning,
+        Advice
+    }
+}

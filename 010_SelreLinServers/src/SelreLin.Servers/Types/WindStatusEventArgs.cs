@@ -1,0 +1,7 @@
+namespace SelreLin.Servers.Types
+{
+    public class WindStatusEventArgs(WindStatus status) : EventArgs
+    {
+        public WindStatus Status { get; set; } = status;
+    }
+}
