@@ -7,9 +7,9 @@ public class AutoContext : IDisposable
     private readonly EntityLayerBase _entityLayer;
     private readonly EntityLayerBase.CollectionLock _collectionLock;
     private readonly bool _autoSave;
-    public AutoContext(EntityLayerBase entityLayer, bool autoSave = true)
+    public AutoContext(EntityLayerBase entityLayer, bool autoSave = true, bool bulk = false)
     {
-        _autoSave = autoSave;
+        _autoSave = autoSave || bulk;
         _collectionLock = entityLayer.LockCollections();
         _entityLayer = entityLayer;
         _entityLayer.DisableAutoSave();

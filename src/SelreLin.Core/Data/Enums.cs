@@ -1,0 +1,106 @@
+namespace SelreLin.Core.Data;
+
+// Numbers fixed by the SQL in UpgradeHelper: Gender=Female+1, Status 1..7.
+public enum Gender
+{
+    None = 0,
+    Male = 1,
+    Female = 2,
+}
+
+public enum StatusFlag
+{
+    None = 0,
+    DNS = 1,
+    DNF = 2,
+    DSQ = 3,
+    Advice = 4,
+    OK = 5,
+    Warning = 6,
+    NPS = 7,
+}
+
+public enum CupGroup
+{
+    None,
+    WC,
+    COC,
+    FIS,
+    Elite,
+    A,
+    B,
+    C,
+    D,
+}
+
+public enum CupDevelopmentLevel
+{
+    None,
+    Elite,
+    A,
+    B,
+    C,
+    D,
+}
+
+public enum KombiMode
+{
+    Mode25_10,
+    Mode20_10,
+    Mode20_8,
+    Mode16_8,
+}
+
+public enum CombinedFormat
+{
+    Individual,
+    Gundersen,
+    Compact,
+    MassStart,
+    Team,
+    TeamSprint,
+    SprintRelays,
+    SuperSprint,
+    KombiSprint,
+    WcTeam,
+    WcLaps,
+    OWcLaps,
+    CcLaps,
+    Unranked,
+    SingleJumpPrependScores,
+    Boenisch,
+    C19,
+    C21,
+    Inverted,
+    ReducedCC,
+    SeparateDay,
+    CompactMassStart,
+    ClassicSprintFIS,
+}
+
+public enum CompetitionType
+{
+    Individual,
+    Team,
+    Combined,
+    CrossCountry,
+    SingleQualification,
+    HillTesting,
+}
+
+public enum TimingMode
+{
+    StartFinish,
+    TimeOnly,
+    Jumper,
+    Custom,
+    Ranking,
+    StartFinishTimes,
+    CustomRunTimes,
+    Fs,
+}
+
+public enum CcTagMode
+{
+    Individual,
+}

@@ -1,0 +1,8 @@
+namespace SelreLin.Core.ImportExport;
+
+public enum ValueDelimiter
+{
+    Tab,
+    Comma,
+    Semicolon,
+}
