@@ -22,4 +22,7 @@ public sealed class Settings : ApplicationSettingsBase
 
     [UserScopedSetting, DefaultSettingValue("")]
     public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
+
+    [UserScopedSetting, DefaultSettingValue("https://www.fis-ski.com/DB/general/athlete-biography.html?sectorcode=JP&fiscode={0}")]
+    public string FisCompetitorUrl { get => (string)this[nameof(FisCompetitorUrl)]; set => this[nameof(FisCompetitorUrl)] = value; }
 }

@@ -13,7 +13,7 @@ namespace SelreLin.Core.ViewModel;
 
 public class WelcomeDialogBase
 {
-    protected WelcomeDialogBase(IDialogService service, object dataContext)
+    protected WelcomeDialogBase()
     {
         if (Util.IsInDesignMode())
         {
@@ -22,7 +22,10 @@ public class WelcomeDialogBase
 
         Initialize();
         Task.Run(ValidateLicenseExit);
-        service.Show(string.Empty, dataContext);
+    }
+
+    protected virtual void Start()
+    {
     }
 
     private void Initialize()
@@ -36,10 +39,12 @@ public class WelcomeDialogBase
         try
         {
             await Application.Current.Dispatcher.SwitchTo();
-            if (!await ValidateLicense())
+            if (!await ValidateLicense() || !CoreApp.Instance.OpenDatabase())
             {
                 Application.Current.Shutdown();
+                return;
             }
+            Start();
         }
         catch (Exception ex)
         {
@@ -47,7 +52,7 @@ public class WelcomeDialogBase
         }
     }
 
-    private async Task<bool> ValidateLicense()
+    internal async Task<bool> ValidateLicense()
     {
         await TryGetLicense();
         if (LicenseManager.IsLicenseActive)
@@ -96,7 +101,7 @@ public class WelcomeDialogBase
         return ShowUserDialog();
     }
 
-    private static async Task<bool> ShowLicenseDialog()
+    protected virtual async Task<bool> ShowLicenseDialog()
     {
         var service = new LicenseDialogService();
         var vm = await LicenseDialogVm.CreateAsync();
@@ -104,7 +109,7 @@ public class WelcomeDialogBase
             && LicenseManager.IsLicenseActive;
     }
 
-    private static bool ShowUserDialog()
+    protected virtual bool ShowUserDialog()
     {
         var success = false;
         var service = new UserDialogService();
