@@ -1,0 +1,13 @@
+// Get() and [LocalizedDescription] for SelreLin.Core's own key enum R (006), read through Core's RManager.
+namespace SelreLin.Core.Properties
+{
+    public static class EnumResourceExtensions
+    {
+        public static string Get<TKey>(this TKey key) where TKey : struct, Enum => SelreLin.Localization.CustomResourceManager.Get(key);
+    }
+}
+
+namespace SelreLin.Core.Localization
+{
+    public class LocalizedDescriptionAttribute(object key) : SelreLin.Localization.LocalizedDescriptionAttribute((Enum)key);
+}
