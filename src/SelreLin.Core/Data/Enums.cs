@@ -1,11 +1,14 @@
+using SelreLin.Core.Localization;
+using SelreLin.Core.Properties;
+
 namespace SelreLin.Core.Data;
 
 // Numbers fixed by the SQL in UpgradeHelper: Gender=Female+1, Status 1..7.
 public enum Gender
 {
-    None = 0,
-    Male = 1,
-    Female = 2,
+    [LocalizedDescription(R.None)] None = 0,
+    [LocalizedDescription(R.Male)] Male = 1,
+    [LocalizedDescription(R.Female)] Female = 2,
 }
 
 public enum StatusFlag

@@ -1,8 +1,11 @@
+using SelreLin.Core.Localization;
+using SelreLin.Core.Properties;
+
 namespace SelreLin.Core.ImportExport;
 
 public enum ValueDelimiter
 {
-    Tab,
-    Comma,
-    Semicolon,
+    [LocalizedDescription(R.Tab)] Tab,
+    [LocalizedDescription(R.Comma)] Comma,
+    [LocalizedDescription(R.Semicolon)] Semicolon,
 }
