@@ -1,0 +1,9 @@
+namespace SelreLin.Core.View.Dialogs;
+
+public partial class LocalizationDialogView
+{
+    public LocalizationDialogView()
+    {
+        InitializeComponent();
+    }
+}
