@@ -13,7 +13,7 @@ public class FakeClient : IClient
     public bool Started { get; private set; }
     public void Start() => Started = true;
     public void Stop() => Started = false;
-    public void Send(string data) => Sent.Add(data);
+    public void Send(string data) { lock (Sent) Sent.Add(data); }
     public void Feed(string data) => DataReceived?.Invoke(this, new DataReceivedEventArgs(data));
 }
 

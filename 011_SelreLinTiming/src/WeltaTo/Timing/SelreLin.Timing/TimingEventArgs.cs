@@ -2,10 +2,14 @@ namespace SelreLin.Timing
 {
     public enum TimingType
     {
+        None = -1,
         Finish,
         Split,
         FinishOffset,
-        SplitOrFinish
+        SplitOrFinish,
+        RunTime,
+        SplitRunTime,
+        Lap
     }
 
     public class TimingEventArgs : EventArgs
