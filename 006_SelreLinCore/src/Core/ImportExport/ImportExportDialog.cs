@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows;
 using CsvHelper;
 using SelreLin.Core.Data;
-using SelreLin.Core.Data.Json;
 using SelreLin.Core.Properties;
 using SelreLin.Core.Services;
 using SelreLin.Core.ViewModel;
