@@ -222,7 +222,7 @@ public class TableBuilder : IComponent
                     }
                     else
                     {
-                        cellContainer.Text(null);
+                        cellContainer.Text((string)null);
                     }
                 }
             }
