@@ -51,11 +51,13 @@ namespace SelreLin.Reporting
         public const int ClassNameWidth = (int)(2.5f * PageMargin);
         public const int TeamRowHeight = 18;
 
-        public static TableBuilder CreateTableBuilder(string headerBackground = HeaderColor, bool landscape = false)
+        public static TableBuilder CreateTableBuilder(string headerBackground = HeaderColor, bool landscape = false, string rowEvenColor = null, bool drawRows = true)
         {
             return new TableBuilder(landscape ? PageLandscapeContentWidth : PageContentWidth)
             {
-                HeaderBackground = headerBackground
+                HeaderBackground = headerBackground,
+                RowEvenColor = rowEvenColor,
+                DrawRows = drawRows
             };
         }
 

@@ -35,6 +35,8 @@ public class TableBuilder : IComponent
     public bool ShowEntireContent { get; set; }
     public int MaxShowEntireContentCount { get; set; }
     public string HeaderBackground { get; set; }
+    public string RowEvenColor { get; set; }
+    public bool DrawRows { get; set; } = true;
 
     public void Columns(Action<ColumnsBuilder> handler)
     {
@@ -142,6 +144,7 @@ public class TableBuilder : IComponent
         {
             var entry = _content[i];
             var element = column.Item().ShowEntire();
+            if (RowEvenColor != null && i % 2 == 1) element = element.Background(RowEvenColor);
             if (i == _content.Count - 1 && _footer != null)
             {
                 element.Column(lastColumn =>
@@ -166,7 +169,7 @@ public class TableBuilder : IComponent
         // compose table
         if (entryBuilder.EnableBorders)
         {
-            container = container.Border(BorderSize);
+            container = DrawRows ? container.Border(BorderSize) : container.BorderLeft(BorderSize).BorderRight(BorderSize);
         }
         
         container.DefaultTextStyle(DefaultStyle).Table(table =>
@@ -203,7 +206,7 @@ public class TableBuilder : IComponent
                 if (reducedSpen != 0)
                 {
                     var cellContainer = table.Cell().ColumnSpan((uint) reducedSpen);
-                    if (entryBuilder.EnableBorders)
+                    if (entryBuilder.EnableBorders && DrawRows)
                     {
                         if (isFirstRow)
                         {
