@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
@@ -67,6 +68,9 @@ public class TableBuilderPdfTests
                 e.Cell(n);
                 e.Cell($"Athlete {n:D3}");
                 e.Cell($"Club {n:D3}").AlignRight();
+                e.Skip();
+                e.Cell($"Coach {n:D3}");
+                e.Skip();
             });
         }
         return table;
@@ -93,9 +97,13 @@ public class TableBuilderPdfTests
     }
 
     [Fact]
-    public void LongTable_ContinuesOnNextPageWithHeaderRepeated()
+    public void LongTable_ContinuesOnNextPageWithHeaderRepeatedAndEntriesKeptWhole()
     {
-        var pages = Render(column => column.Item().Component(Table(80)));
+        var pages = Render(column =>
+        {
+            column.Item().PaddingTop(7).Text("Jury");
+            column.Item().Component(Table(80));
+        });
 
         Assert.True(pages.Length >= 2);
         var rows = new List<int>();
@@ -104,7 +112,9 @@ public class TableBuilderPdfTests
             Assert.Contains("Men HS 140", pages[p]);
             Assert.Matches(@"Rank\s+Name\s+Club", pages[p]);
             Assert.Contains($"Page {p + 1}", pages[p]);
-            rows.AddRange(System.Text.RegularExpressions.Regex.Matches(pages[p], @"Athlete (\d{3})").Select(m => int.Parse(m.Groups[1].Value)));
+            var onPage = Regex.Matches(pages[p], @"Athlete (\d{3})").Select(m => m.Groups[1].Value).ToList();
+            Assert.Equal(onPage, Regex.Matches(pages[p], @"Coach (\d{3})").Select(m => m.Groups[1].Value));
+            rows.AddRange(onPage.Select(int.Parse));
         }
         Assert.Equal(Enumerable.Range(1, 80), rows);
         Assert.Contains("Athlete 080", pages[^1]);
