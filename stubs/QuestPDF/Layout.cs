@@ -82,7 +82,7 @@ internal sealed class Align : Slot
         if (p.K == 0 || !draw) return p;
         float dx = Horizontal == 1 ? (w - p.W) / 2 : Horizontal == 2 ? w - p.W : 0;
         float dy = Vertical == 1 ? (h - p.H) / 2 : Vertical == 2 ? h - p.H : 0;
-        return base.Do(c, x + dx, y + dy, p.W, p.H, true);
+        return base.Do(c, x + dx, y + dy, Horizontal < 0 ? w : p.W, Vertical < 0 ? h : p.H, true);
     }
 }
 
