@@ -76,7 +76,7 @@ public static class TimeExtensions
         return TimeSpan.FromMilliseconds((int)difference.TotalMilliseconds / factor * factor);
     }
 
-    public static TimeSpan? SecondsToTimeSpan(int? seconds)
+    public static TimeSpan? SecondsToTimeSpan(this int? seconds)
     {
         return seconds == null ? null : TimeSpan.FromSeconds(seconds.Value);
     }

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Diagnostics.CodeAnalysis;
-using SelreLin.App.Extensions;
 using SelreLin.Core.Data;
 using SelreLin.Lib.Extensions;
 

@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
-using SelreLin.App.Lib.ClassRanking;
 using SelreLin.Core.Data;
 using SelreLin.Lib.Extensions;
 

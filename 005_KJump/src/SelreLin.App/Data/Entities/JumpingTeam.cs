@@ -48,7 +48,7 @@ public class JumpingTeam : EntityBase
             if (string.Equals(_name, value, StringComparison.Ordinal)) return;
 
             _name = value;
-            OnPropertyChanged(R.Name);
+            OnPropertyChanged(nameof(Name));
         }
     }
     public string Nation
@@ -59,7 +59,7 @@ public class JumpingTeam : EntityBase
             if (string.Equals(_nation, value, StringComparison.Ordinal)) return;
 
             _nation = value;
-            OnPropertyChanged(R.Nation);
+            OnPropertyChanged(nameof(Nation));
         }
     }
     public int? FISCode
@@ -70,7 +70,7 @@ public class JumpingTeam : EntityBase
             if (Nullable.Equals(_fisCode, value)) return;
 
             _fisCode = value;
-            OnPropertyChanged(R.FISCode);
+            OnPropertyChanged(nameof(FISCode));
         }
     }
     public int? Bib
@@ -81,7 +81,7 @@ public class JumpingTeam : EntityBase
             if (Nullable.Equals(_bib, value)) return;
 
             _bib = value;
-            OnPropertyChanged(R.Bib);
+            OnPropertyChanged(nameof(Bib));
         }
     }
     public int? CombinedBib
@@ -92,7 +92,7 @@ public class JumpingTeam : EntityBase
             if (Nullable.Equals(_combBib, value)) return;
 
             _combBib = value;
-            OnPropertyChanged(R.CombinedBib);
+            OnPropertyChanged(nameof(CombinedBib));
         }
     }
     public bool Unofficial
@@ -103,7 +103,7 @@ public class JumpingTeam : EntityBase
             if (_unofficial == value) return;
 
             _unofficial = value;
-            OnPropertyChanged(R.Unofficial);
+            OnPropertyChanged(nameof(Unofficial));
         }
     }
     [ForeignKey(nameof(Competition))]
@@ -115,7 +115,7 @@ public class JumpingTeam : EntityBase
             if (_competitionId == value) return;
 
             _competitionId = value;
-            OnPropertyChanged(R.CompetitionId);
+            OnPropertyChanged(nameof(CompetitionId));
         }
     }
     [XmlIgnore]
@@ -127,7 +127,7 @@ public class JumpingTeam : EntityBase
             if (Equals(_competition, value)) return;
 
             _competition = value;
-            OnPropertyChanged(R.Competition);
+            OnPropertyChanged(nameof(Competition));
         }
     }
     [ForeignKey(nameof(TeamClass))]
@@ -139,7 +139,7 @@ public class JumpingTeam : EntityBase
             if (Nullable.Equals(_teamClassId, value)) return;
 
             _teamClassId = value;
-            OnPropertyChanged(R.TeamClassId);
+            OnPropertyChanged(nameof(TeamClassId));
         }
     }
     [XmlIgnore]
@@ -151,7 +151,7 @@ public class JumpingTeam : EntityBase
             if (Equals(_teamClass, value)) return;
 
             _teamClass = value;
-            OnPropertyChanged(R.TeamClass);
+            OnPropertyChanged(nameof(TeamClass));
         }
     }
     [XmlIgnore]
@@ -163,7 +163,7 @@ public class JumpingTeam : EntityBase
             if (Equals(_competitors, value)) return;
 
             _competitors = value;
-            OnPropertyChanged(R.Competitors);
+            OnPropertyChanged(nameof(Competitors));
         }
     }
     public bool Equivalent(string name, bool unofficial, TeamClass teamClass) => Name == name && Unofficial == unofficial && TeamClass == teamClass;

@@ -35,7 +35,7 @@ public class Lap : EntityBase, IOrderable
             if (_orderIndex == value) return;
 
             _orderIndex = value;
-            OnPropertyChanged(R.OrderIndex);
+            OnPropertyChanged(nameof(OrderIndex));
         }
     }
     public int? Gate
@@ -46,7 +46,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_gate, value)) return;
 
             _gate = value;
-            OnPropertyChanged(R.Gate);
+            OnPropertyChanged(nameof(Gate));
         }
     }
     public int? CustomRank
@@ -57,7 +57,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_rank, value)) return;
 
             _rank = value;
-            OnPropertyChanged(R.CustomRank);
+            OnPropertyChanged(nameof(CustomRank));
         }
     }
     public int? HeatGroup
@@ -68,7 +68,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_heatGroup, value)) return;
 
             _heatGroup = value;
-            OnPropertyChanged(R.HeatGroup);
+            OnPropertyChanged(nameof(HeatGroup));
         }
     }
     public TimeOnly? SplitTime
@@ -79,7 +79,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_splitTime, value)) return;
 
             _splitTime = value;
-            OnPropertyChanged(R.SplitTime);
+            OnPropertyChanged(nameof(SplitTime));
         }
     }
     public TimeOnly? StartTime
@@ -90,7 +90,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_startTime, value)) return;
 
             _startTime = value;
-            OnPropertyChanged(R.StartTime);
+            OnPropertyChanged(nameof(StartTime));
         }
     }
     public TimeOnly? FinishTime
@@ -101,7 +101,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_finishTime, value)) return;
 
             _finishTime = value;
-            OnPropertyChanged(R.FinishTime);
+            OnPropertyChanged(nameof(FinishTime));
         }
     }
     public int? CustomRunTime
@@ -112,8 +112,8 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(_customRunTime, value)) return;
 
             _customRunTime = value;
-            OnPropertyChanged(R.ConvertedCustomRunTime);
-            OnPropertyChanged(R.CustomRunTime);
+            OnPropertyChanged(nameof(ConvertedCustomRunTime));
+            OnPropertyChanged(nameof(CustomRunTime));
         }
     }
     [NotMapped]
@@ -125,7 +125,7 @@ public class Lap : EntityBase, IOrderable
             if (Nullable.Equals(Bib, value)) return;
 
             Competitor.LapsBib = value;
-            OnPropertyChanged(R.Bib);
+            OnPropertyChanged(nameof(Bib));
         }
     }
     [NotMapped]
@@ -145,7 +145,7 @@ public class Lap : EntityBase, IOrderable
                   null => null,
             };
             CustomRunTime = ms;
-            OnPropertyChanged(R.ConvertedCustomRunTime);
+            OnPropertyChanged(nameof(ConvertedCustomRunTime));
         }
     }
     [ForeignKey(nameof(Competitor))]
@@ -157,7 +157,7 @@ public class Lap : EntityBase, IOrderable
             if (_competitorId == value) return;
 
             _competitorId = value;
-            OnPropertyChanged(R.CompetitorId);
+            OnPropertyChanged(nameof(CompetitorId));
         }
     }
     [XmlIgnore]
@@ -169,8 +169,8 @@ public class Lap : EntityBase, IOrderable
             if (Equals(_comp, value)) return;
 
             _comp = value;
-            OnPropertyChanged(R.Bib);
-            OnPropertyChanged(R.Competitor);
+            OnPropertyChanged(nameof(Bib));
+            OnPropertyChanged(nameof(Competitor));
         }
     }
     public LapInfo GetLapInfo() => Competitor.CcClass?.GetLapInfo(OrderIndex);

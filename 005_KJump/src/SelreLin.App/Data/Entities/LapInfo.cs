@@ -38,9 +38,9 @@ public class LapInfo : EntityBase, IOrderable
             if (_orderIndex == value) return;
 
             _orderIndex = value;
-            OnPropertyChanged(R.DefaultName);
-            OnPropertyChanged(R.ActualName);
-            OnPropertyChanged(R.OrderIndex);
+            OnPropertyChanged(nameof(DefaultName));
+            OnPropertyChanged(nameof(ActualName));
+            OnPropertyChanged(nameof(OrderIndex));
         }
     }
     public decimal? Distance
@@ -51,7 +51,7 @@ public class LapInfo : EntityBase, IOrderable
             if (Nullable.Equals(_distance, value)) return;
 
             _distance = value;
-            OnPropertyChanged(R.Distance);
+            OnPropertyChanged(nameof(Distance));
         }
     }
     public TimeOnly? StartTime
@@ -62,7 +62,7 @@ public class LapInfo : EntityBase, IOrderable
             if (Nullable.Equals(_startTime, value)) return;
 
             _startTime = value;
-            OnPropertyChanged(R.StartTime);
+            OnPropertyChanged(nameof(StartTime));
         }
     }
     public string CustomName
@@ -73,8 +73,8 @@ public class LapInfo : EntityBase, IOrderable
             if (string.Equals(_customName, value, StringComparison.Ordinal)) return;
 
             _customName = value;
-            OnPropertyChanged(R.ActualName);
-            OnPropertyChanged(R.CustomName);
+            OnPropertyChanged(nameof(ActualName));
+            OnPropertyChanged(nameof(CustomName));
         }
     }
     public int? StartInterval
@@ -85,7 +85,7 @@ public class LapInfo : EntityBase, IOrderable
             if (Nullable.Equals(_startInterval, value)) return;
 
             _startInterval = value % 3600;
-            OnPropertyChanged(R.StartInterval);
+            OnPropertyChanged(nameof(StartInterval));
         }
     }
     [ForeignKey(nameof(Class))]
@@ -97,7 +97,7 @@ public class LapInfo : EntityBase, IOrderable
             if (_classId == value) return;
 
             _classId = value;
-            OnPropertyChanged(R.ClassId);
+            OnPropertyChanged(nameof(ClassId));
         }
     }
     [NotMapped]
@@ -113,9 +113,9 @@ public class LapInfo : EntityBase, IOrderable
             if (Equals(_cls, value)) return;
 
             _cls = value;
-            OnPropertyChanged(R.DefaultName);
-            OnPropertyChanged(R.ActualName);
-            OnPropertyChanged(R.Class);
+            OnPropertyChanged(nameof(DefaultName));
+            OnPropertyChanged(nameof(ActualName));
+            OnPropertyChanged(nameof(Class));
         }
     }
     public bool Equivalent(Class cls, int orderIndex)

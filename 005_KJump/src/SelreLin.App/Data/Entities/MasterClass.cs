@@ -50,7 +50,7 @@ public class MasterClass : EntityBase
             if (string.Equals(_name, value, StringComparison.Ordinal)) return;
 
             _name = value;
-            OnPropertyChanged(R.Name);
+            OnPropertyChanged(nameof(Name));
         }
     }
     public decimal? Distance
@@ -61,8 +61,8 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_distance, value)) return;
 
             _distance = value;
-            OnPropertyChanged(R.ActualDistance);
-            OnPropertyChanged(R.Distance);
+            OnPropertyChanged(nameof(ActualDistance));
+            OnPropertyChanged(nameof(Distance));
         }
     }
     public int? Laps
@@ -73,9 +73,9 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_laps, value)) return;
 
             _laps = value;
-            OnPropertyChanged(R.ComputedDistance);
-            OnPropertyChanged(R.ActualDistance);
-            OnPropertyChanged(R.Laps);
+            OnPropertyChanged(nameof(ComputedDistance));
+            OnPropertyChanged(nameof(ActualDistance));
+            OnPropertyChanged(nameof(Laps));
         }
     }
     public decimal? PointFactor
@@ -86,7 +86,7 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_pointFactor, value)) return;
 
             _pointFactor = value;
-            OnPropertyChanged(R.PointFactor);
+            OnPropertyChanged(nameof(PointFactor));
         }
     }
     public TimeOnly? StartTime
@@ -97,7 +97,7 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_startTime, value)) return;
 
             _startTime = value;
-            OnPropertyChanged(R.StartTime);
+            OnPropertyChanged(nameof(StartTime));
         }
     }
     public int? Wave1
@@ -108,7 +108,7 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_wave1, value)) return;
 
             _wave1 = value % 3600;
-            OnPropertyChanged(R.Wave1);
+            OnPropertyChanged(nameof(Wave1));
         }
     }
     public int? Wave2
@@ -119,7 +119,7 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_wave2, value)) return;
 
             _wave2 = value % 3600;
-            OnPropertyChanged(R.Wave2);
+            OnPropertyChanged(nameof(Wave2));
         }
     }
     [ForeignKey(nameof(Competition))]
@@ -131,7 +131,7 @@ public class MasterClass : EntityBase
             if (_competitionId == value) return;
 
             _competitionId = value;
-            OnPropertyChanged(R.CompetitionId);
+            OnPropertyChanged(nameof(CompetitionId));
         }
     }
     [XmlIgnore]
@@ -143,7 +143,7 @@ public class MasterClass : EntityBase
             if (Equals(_competition, value)) return;
 
             _competition = value;
-            OnPropertyChanged(R.Competition);
+            OnPropertyChanged(nameof(Competition));
         }
     }
     [ForeignKey(nameof(Course))]
@@ -155,7 +155,7 @@ public class MasterClass : EntityBase
             if (Nullable.Equals(_courseId, value)) return;
 
             _courseId = value;
-            OnPropertyChanged(R.CourseId);
+            OnPropertyChanged(nameof(CourseId));
         }
     }
     [XmlIgnore]
@@ -167,9 +167,9 @@ public class MasterClass : EntityBase
             if (Equals(_course, value)) return;
 
             _course = value;
-            OnPropertyChanged(R.ComputedDistance);
-            OnPropertyChanged(R.ActualDistance);
-            OnPropertyChanged(R.Course);
+            OnPropertyChanged(nameof(ComputedDistance));
+            OnPropertyChanged(nameof(ActualDistance));
+            OnPropertyChanged(nameof(Course));
         }
     }
     [XmlIgnore]
@@ -181,7 +181,7 @@ public class MasterClass : EntityBase
             if (Equals(_classes, value)) return;
 
             _classes = value;
-            OnPropertyChanged(R.Classes);
+            OnPropertyChanged(nameof(Classes));
         }
     }
     [NotMapped]

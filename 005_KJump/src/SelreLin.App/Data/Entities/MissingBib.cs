@@ -31,7 +31,7 @@ public class MissingBib : EntityBase
             if (_number == value) return;
 
             _number = value;
-            OnPropertyChanged(R.Number);
+            OnPropertyChanged(nameof(Number));
         }
     }
     public bool Combined
@@ -42,7 +42,7 @@ public class MissingBib : EntityBase
             if (_combined == value) return;
 
             _combined = value;
-            OnPropertyChanged(R.Combined);
+            OnPropertyChanged(nameof(Combined));
         }
     }
     [ForeignKey(nameof(Competition))]
@@ -54,7 +54,7 @@ public class MissingBib : EntityBase
             if (Nullable.Equals(_competitionId, value)) return;
 
             _competitionId = value;
-            OnPropertyChanged(R.CompetitionId);
+            OnPropertyChanged(nameof(CompetitionId));
         }
     }
     [XmlIgnore]
@@ -66,7 +66,7 @@ public class MissingBib : EntityBase
             if (Equals(_competition, value)) return;
 
             _competition = value;
-            OnPropertyChanged(R.Competition);
+            OnPropertyChanged(nameof(Competition));
         }
     }
 }

@@ -103,7 +103,7 @@ namespace SelreLin.App.Data.Entities
         public bool AllowRankedStartingOrder { get { return Class.ActualRanked && Round is { Trial: false, OrderIndex: > 0 }; } }
 
         [NotMapped]
-        public bool EnableJumpingQualification { get { return QualifiedNumber != null && Class.ActualRanked && Competition.Type == CompetitionType.JUMPING; } }
+        public bool EnableJumpingQualification { get { return QualifiedNumber != null && Class.ActualRanked && Competition.Type == CompetitionType.Individual; } }
 
         [ForeignKey(nameof(Class))]
         public int ClassId

@@ -646,7 +646,7 @@ public class Competition : EntityBase
 	}
 
 	[NotMapped]
-	public bool EnableTeams => Type == CompetitionType.JumpingTeams || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.WcTeam;
+	public bool EnableTeams => Type == CompetitionType.Team || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.WcTeam;
 
 	[NotMapped]
 	public bool EnableLaps => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.CcLaps or CombinedFormat.WcLaps;
@@ -682,7 +682,7 @@ public class Competition : EntityBase
 	public bool EnableCombinedTrialRounds => Type == CompetitionType.Combined && !EnableCombinedTeams;
 
 	[NotMapped]
-	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat == CombinedFormat.Mass || EnableLaps);
+	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat == CombinedFormat.MassStart || EnableLaps);
 
 	[NotMapped]
 	public bool CrossCountryFinish => Type == CompetitionType.Combined && !CrossCountryStart;
