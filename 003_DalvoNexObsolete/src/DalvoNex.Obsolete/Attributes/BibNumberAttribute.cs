@@ -5,10 +5,12 @@ namespace SelreLin.MVVM.Attributes
     public class BibNumberAttribute : ValidationAttribute
     {
         private readonly bool _allowNull;
+        private readonly bool _allowZero;
 
-        public BibNumberAttribute(bool allowNull)
+        public BibNumberAttribute(bool allowNull = true, bool allowZero = false)
         {
             _allowNull = allowNull;
+            _allowZero = allowZero;
         }
 
         public override bool IsValid(object? value)
@@ -19,7 +21,7 @@ namespace SelreLin.MVVM.Attributes
             if (!int.TryParse(value.ToString(), out var val))
                 return false;
 
-            return val > 0;
+            return val > 0 || (_allowZero && val == 0);
         }
 
         protected override ValidationResult? IsValid(object? value, ValidationContext validationContext)

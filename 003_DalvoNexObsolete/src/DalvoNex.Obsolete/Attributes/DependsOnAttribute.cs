@@ -6,7 +6,13 @@ namespace SelreLin.MVVM.Attributes
     {
         Class,
         Model,
-        Computed
+        Computed,
+        Default,
+        InternalProperty,
+        Local,
+        ViewBinding,
+        ViewDisplayString,
+        ViewModel
     }
 
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]

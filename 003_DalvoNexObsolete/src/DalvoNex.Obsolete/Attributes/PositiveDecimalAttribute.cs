@@ -6,7 +6,7 @@ namespace SelreLin.MVVM.Attributes
     {
         private readonly bool _allowNull;
 
-        public PositiveDecimalAttribute(bool allowNull)
+        public PositiveDecimalAttribute(bool allowNull = true)
         {
             _allowNull = allowNull;
         }

@@ -6,7 +6,7 @@ namespace SelreLin.MVVM.Attributes
     {
         private readonly bool _allowNull;
 
-        public PositiveIntAttribute(bool allowNull)
+        public PositiveIntAttribute(bool allowNull = true)
         {
             _allowNull = allowNull;
         }

@@ -4,6 +4,8 @@ namespace SelreLin.MVVM
     {
         None,
         Single,
-        Multiple
+        Multiple,
+        Multi = Multiple,
+        Extended
     }
 }
