@@ -36,7 +36,7 @@ public class PasswordDialogInput(string propertyPath, string? label, string? pas
     {
         // A password box cannot be bound: write its value to the property directly.
         var box = new PasswordBox { Password = password ?? "" };
-        box.PasswordChanged += (_, _) => binding.Source.GetType().GetProperty(propertyPath)?.SetValue(binding.Source, box.Password);
+        box.PasswordChanged += (_, _) => binding.Source.GetType().GetProperty(PropertyPath!)?.SetValue(binding.Source, box.Password);
         return box;
     }
 }
