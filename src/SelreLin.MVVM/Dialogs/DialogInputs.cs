@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using FontAwesome5;
+using SelreLin.Localization;
 using SelreLin.UI.Controls;
 
 namespace SelreLin.MVVM.Dialogs;
@@ -214,7 +215,7 @@ public class ItemDialogInput : DialogInput
         public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
         {
             var property = labelProp == null ? null : value?.GetType().GetProperty(labelProp);
-            return property != null ? property.GetValue(value)?.ToString() : value?.ToString();
+            return property != null ? property.GetValue(value)?.ToString() : value is Enum e ? e.GetDescription() : value?.ToString();
         }
 
         public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => Binding.DoNothing;

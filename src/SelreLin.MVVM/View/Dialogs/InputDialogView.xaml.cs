@@ -1,3 +1,4 @@
+using SelreLin.Localization.Properties;
 using System.ComponentModel;
 using System.Windows;
 using SelreLin.MVVM.Dialogs;
@@ -12,6 +13,8 @@ public partial class InputDialogView
     public InputDialogView()
     {
         InitializeComponent();
+        OkButton.Content = R.OK.Get();
+        CancelButton.Content = R.Cancel.Get();
         DataContextChanged += (_, e) =>
         {
             if (e.OldValue is InputDialogVm old)

@@ -1,3 +1,4 @@
+using SelreLin.Localization.Properties;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SelreLin.MVVM.Dialogs;
@@ -12,6 +13,8 @@ public partial class ListDialogView
     public ListDialogView()
     {
         InitializeComponent();
+        OkButton.Content = R.OK.Get();
+        CancelButton.Content = R.Cancel.Get();
         DataContextChanged += (_, _) =>
         {
             if (DataContext?.GetType().GetProperty(nameof(ListDialogVm<object>.SelectionMode))?.GetValue(DataContext) is ListSelectionMode mode)
