@@ -92,8 +92,16 @@ public class PropertyListenerManager
             for (var type = source.GetType(); type != null; type = type.BaseType)
             {
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-                if (property != null && property.GetIndexParameters().Length == 0)
+                if (property == null || property.GetIndexParameters().Length > 0)
+                    continue;
+                try
+                {
                     return property.GetValue(source);
+                }
+                catch (TargetInvocationException)
+                {
+                    return null; // a getter that cannot give a value yet (e.g. no computation context): nothing to follow
+                }
             }
             return null;
         }
