@@ -16,7 +16,7 @@ public class DaldemexTimyServer : ReceiverServer
     private bool _stopped;
     private string _error = "";
 
-    public void Start()
+    public DaldemexTimyServer(IServerHandler handler) : base(handler)
     {
         if (Running)
             return;
@@ -56,7 +56,7 @@ public class DaldemexTimyServer : ReceiverServer
         if (!_stopped) Stop();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;

@@ -7,6 +7,10 @@ namespace SelreLin.Servers;
 
 public abstract class EmitServer : MultiHillServer
 {
+    protected EmitServer(IServerHandler handler) : base(handler)
+    {
+    }
+
     protected virtual void HandleMessage(string? message)
     {
         if (message.IsNullOrEmpty()) return;
@@ -25,7 +29,7 @@ public abstract class EmitServer : MultiHillServer
                 '3' => new StyleDataEventArgs(JudgeType.StyleC, subNumber, null, null, null),
                 '4' => new StyleDataEventArgs(JudgeType.StyleD, subNumber, null, null, null),
                 '5' => new StyleDataEventArgs(JudgeType.StyleE, subNumber, null, null, null),
-                '6' => new DistanceDataEventArgs(fullNumber, null, null, null),
+                '6' => new DistanceDataEventArgs(fullNumber, null, false, null, null),
                 '7' => new SpeedDataEventArgs(fullNumber, GetHillId(0)),
                 '8' => new SpeedDataEventArgs(fullNumber, GetHillId(1)),
                 _ => null

@@ -14,7 +14,7 @@ public class HegoServer : MultiHillServer
 {
     private UdpClient _client = null!;
 
-    public void Start(int port, int?[] hillMap)
+    public HegoServer(IServerHandler handler, int port, int?[] hillMap) : base(handler)
     {
         if (Running) return;
 
@@ -25,7 +25,7 @@ public class HegoServer : MultiHillServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;

@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using SelreLin.Servers.Types;
 using Serilog;
 
 namespace SelreLin.Servers;
@@ -11,7 +12,7 @@ public class HttpEmitServer : EmitServer
 {
     private HttpListener _httpListener = null!;
 
-    public void Start(int port)
+    public HttpEmitServer(IServerHandler handler, int port) : base(handler)
     {
         if (Running)
             return;
@@ -24,7 +25,7 @@ public class HttpEmitServer : EmitServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using SelreLin.Lib;
 using SelreLin.Lib.Extensions;
@@ -16,44 +17,34 @@ public class JudgeServer : ReceiverServer
     private readonly object _clientLock = new();
     private readonly List<JudgeServerClient> _clients;
 
+    private readonly CancellationTokenSource _cancellation;
     private IJudgeDataProvider? _dataProvider;
     private Task? _runTask;
     private TcpListener? _tcp;
 
-    public JudgeServer()
+    public JudgeServer(IServerHandler handler, IJudgeDataProvider dataProvider, WindClient? windClient, string? ecPassword, CancellationTokenSource cancellation) : base(handler)
     {
         _clients = new List<JudgeServerClient>();
+        _cancellation = cancellation;
 
-        WindClient = new WindClient(WindTimeout);
-        WindClient.Received += (_, e) => OnReceived(e);
+        WindClient = windClient;
+        WindClient?.Received += (_, e) => OnReceived(e);
+        Start(dataProvider, ecPassword);
     }
 
     public string? EquipmentControlPassword { get; private set; }
-    public WindClient WindClient { get; }
+    public WindClient? WindClient { get; }
     public bool WindEnabled { get; private set; }
     public bool DisplayWindSpeed { get; private set; }
 
-    public void Start(IJudgeDataProvider dataProvider, string? ecPassword, string windAddress, string windPassword, bool displayWindSpeed)
+    private void Start(IJudgeDataProvider dataProvider, string? ecPassword)
     {
         if (Running)
             return;
 
         _dataProvider = dataProvider ?? throw new ArgumentNullException(nameof(dataProvider));
         EquipmentControlPassword = ecPassword;
-        DisplayWindSpeed = displayWindSpeed;
-
-        if (!windAddress.IsNullOrEmpty())
-        {
-            try
-            {
-                Task.Run(() => WindClient.StartAsync(windAddress, windPassword)).Wait();
-                WindEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                throw new ConnectionFailedException("Could not connect to wind server", ex);
-            }
-        }
+        WindEnabled = WindClient != null;
 
         try
         {
@@ -69,7 +60,7 @@ public class JudgeServer : ReceiverServer
         }
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;
@@ -77,7 +68,8 @@ public class JudgeServer : ReceiverServer
         _tcp?.Stop();
         _tcp = null;
 
-        WindClient.Stop();
+        _cancellation.Cancel();
+        WindClient?.Stop();
         WindEnabled = false;
         _dataProvider = null;
 

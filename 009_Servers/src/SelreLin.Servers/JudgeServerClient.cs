@@ -261,7 +261,7 @@ public sealed class JudgeServerClient
             case JudgeType.Distance:
                 var distance = ParseDecimal(cmdArgs[0]);
                 var timestamp = cmdArgs.Length >= 2 ? ParseTimestamp(cmdArgs[1]) : null;
-                OnReceived(new DistanceDataEventArgs(distance, timestamp, referee, round));
+                OnReceived(new DistanceDataEventArgs(distance, timestamp, false, referee, round));
                 break;
             case JudgeType.Speed:
                 var speed = ParseDecimal(cmdArgs[0]);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SelreLin.Servers.Types;
 
 namespace SelreLin.Servers;
 
@@ -7,7 +8,7 @@ public abstract class MultiHillServer : ReceiverServer
 {
     private int?[] _hillMap = Array.Empty<int?>();
 
-    protected MultiHillServer()
+    protected MultiHillServer(IServerHandler handler) : base(handler)
     {
     }
 

@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace SelreLin.Servers;
 
-public class WindClient : ReceiverServer
+public class WindClient : ReceiverServer, IWindClient
 {
     private const int PollInterval = 1000;
 
@@ -19,10 +19,26 @@ public class WindClient : ReceiverServer
 
     public event EventHandler<WindStatusEventArgs>? ReceivedStatus;
 
-    public WindClient(int timeout)
+    public WindClient(int timeout) : base(null)
     {
         _timeout  = timeout;
         _password = null;
+    }
+
+    public bool IsConnected => Running;
+
+    public static async Task<WindClient> CreateAsync(string address, string password, CancellationToken ct)
+    {
+        var client = new WindClient(3000);
+        try
+        {
+            await client.StartAsync(address, password).WaitAsync(ct);
+            return client;
+        }
+        catch (Exception e) when (e is not AuthFailedException)
+        {
+            throw new ConnectionFailedException("Could not connect to wind server", e);
+        }
     }
 
     public async Task StartAsync(string address, string password)
@@ -48,7 +64,7 @@ public class WindClient : ReceiverServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
         {
@@ -83,7 +99,7 @@ public class WindClient : ReceiverServer
         }
     }
 
-    public async Task<WindDataEventArgs> CreateResultAsync(int cid, decimal kpoint, long? time1, long? time2, decimal? distance, string? round, string? bib)
+    public async Task<WindDataEventArgs> CreateResultAsync(int cid, int kpoint, int hillSize, long? time1, long? time2, decimal? distance, string? round, string? bib)
     {
         if (!time1.HasValue && !time2.HasValue)
         {
@@ -107,6 +123,7 @@ public class WindClient : ReceiverServer
             { "password", _password ?? string.Empty },
             { "cid", cid.ToString() },
             { "kpoint", kpoint.ToString(CultureInfo.InvariantCulture) },
+            { "hillsize", hillSize.ToString(CultureInfo.InvariantCulture) },
             { "time1", time1.ToString()! },
             { "time2", time2.ToString()! },
             { "distance", distance.Value.ToString(CultureInfo.InvariantCulture) },
@@ -139,6 +156,21 @@ public class WindClient : ReceiverServer
 
         using var response = await _client!.PostAsync("/api/get-result", body);
         return await HandleResultResponse(response, round, bib);
+    }
+
+    public async Task<WindStatus?> StartAsync(bool abort, int cid, string? round, string? bib)
+    {
+        var body = new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            { "password", _password ?? string.Empty },
+            { "cid", cid.ToString() },
+            { "abort", abort ? "true" : "false" },
+            { "round", round ?? string.Empty },
+            { "bib", bib ?? string.Empty },
+        });
+        using var response = await _client!.PostAsync("/api/start", body);
+        await CheckResponse(response);
+        return JsonConvert.DeserializeObject<WindStatus>(await response.Content.ReadAsStringAsync());
     }
 
     public async Task GetResultsAsync()
@@ -216,6 +248,7 @@ public class WindClient : ReceiverServer
     }
 }
 
+#if LEGACY_WIND_TYPES // the 010 SelreLin.Servers.Types copies (Wind.cs) are built
 public class WindStatus
 {
     public decimal Tws { get; set; }
@@ -248,3 +281,4 @@ public class WindResult
     public long? Time1 { get; set; }
     public long? Time2 { get; set; }
 }
+#endif

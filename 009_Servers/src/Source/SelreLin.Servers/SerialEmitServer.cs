@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
+using SelreLin.Servers.Types;
 using Serilog;
 
 namespace SelreLin.Servers;
@@ -12,7 +13,7 @@ public class SerialEmitServer : EmitServer
 
     public SerialPort? Port { get; private set; }
 
-    public void Start(string port, int?[] hillMap)
+    public SerialEmitServer(IServerHandler handler, string port, int?[] hillMap) : base(handler)
     {
         if (Running) return;
         SetHills(hillMap);
@@ -29,7 +30,7 @@ public class SerialEmitServer : EmitServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running) return;
         Port?.Close();
