@@ -60,8 +60,8 @@ public class WindClient : ReceiverServer, IWindClient
         await Login();
         await SyncTimeAsync();
 
-        new Task(Run, TaskCreationOptions.LongRunning).Start();
         OnStarted();
+        new Task(Run, TaskCreationOptions.LongRunning).Start();
     }
 
     public override void Stop()
