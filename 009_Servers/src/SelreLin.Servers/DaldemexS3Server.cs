@@ -10,7 +10,7 @@ public class DaldemexS3Server : ReceiverServer
 {
     public SerialClient Client { get; private set; } = null!;
 
-    public void Start(string port)
+    public DaldemexS3Server(IServerHandler handler, string port) : base(handler)
     {
         if (Running)
             return;
@@ -21,7 +21,7 @@ public class DaldemexS3Server : ReceiverServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;

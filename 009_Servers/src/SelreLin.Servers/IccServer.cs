@@ -13,7 +13,7 @@ public class IccServer : ReceiverServer
 
     public SerialClient Client { get; private set; } = null!;
 
-    public void Start(string port, int baudRate, string unit)
+    public IccServer(IServerHandler handler, string port, int baudRate, string unit) : base(handler)
     {
         if (Running)
             return;
@@ -26,7 +26,7 @@ public class IccServer : ReceiverServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
             return;

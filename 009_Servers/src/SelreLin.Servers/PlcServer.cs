@@ -11,26 +11,26 @@ public class PlcServer : ReceiverServer
 {
     public IClient? Client { get; private set; }
 
-    public void StartTcpClient(string hostname, int port)
+    public static PlcServer CreateTcpClient(IServerHandler handler, string hostname, int port)
     {
-        Start(new TcpClientWrapper(hostname, port, true));
+        return new PlcServer(handler, new TcpClientWrapper(hostname, port, true));
     }
 
-    public void StartTcpServer(int port)
+    public static PlcServer CreateTcpServer(IServerHandler handler, int port)
     {
-        Start(new TcpServerClient(port));
+        return new PlcServer(handler, new TcpServerClient(port));
     }
 
-    public void StartSerial(string port, int baudRate)
+    public static PlcServer CreateSerial(IServerHandler handler, string port, int baudRate)
     {
-        Start(new SerialClient(new(port, baudRate, Parity.None, 8, StopBits.One)
+        return new PlcServer(handler, new SerialClient(new(port, baudRate, Parity.None, 8, StopBits.One)
                                {
                                    ReadTimeout = 1000,
                                    WriteTimeout = 1000
                                }));
     }
 
-    private void Start(IClient client)
+    protected PlcServer(IServerHandler serverHandler, IClient client) : base(serverHandler)
     {
         Client = client;
         var handler = new ControlMessageHandler(client);
@@ -39,7 +39,7 @@ public class PlcServer : ReceiverServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running) return;
         Client?.Stop();

@@ -12,12 +12,12 @@ public class SwissTimingServer : ReceiverServer
     public IClient? Client { get; private set; }
     public ControlMessageHandler? MessageHandler { get; private set; }
 
-    public void StartTcpClient(string hostname, int port)
+    public static SwissTimingServer CreateTcp(IServerHandler handler, string hostname, int port)
     {
-        Start(new TcpClientWrapper(hostname, port, true));
+        return new SwissTimingServer(handler, new TcpClientWrapper(hostname, port, true));
     }
 
-    public void StartSerial(string port, int baudRate)
+    public static SwissTimingServer CreateSerial(IServerHandler handler, string port, int baudRate)
     {
         var serial = new SerialClient(new(port, baudRate, Parity.None, 8, StopBits.One)
                                       {
@@ -25,11 +25,10 @@ public class SwissTimingServer : ReceiverServer
                                           WriteTimeout = 1000
                                       });
         
-        IClient client = Client = serial;
-        Start(client);
+        return new SwissTimingServer(handler, serial);
     }
 
-    private void Start(IClient client)
+    private SwissTimingServer(IServerHandler handler, IClient client) : base(handler)
     {
         Client = client;
         MessageHandler = new(Client);
@@ -38,7 +37,7 @@ public class SwissTimingServer : ReceiverServer
         OnStarted();
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running) return;
         Client?.Stop();
