@@ -1,9 +1,7 @@
 using System.Text.Json.Serialization;
 
-namespace SelreLin.Live.Types;
+namespace SelreLin.Live.Types.StartLights;
 
-public static class StartLights
-{
     public class MessageEventArgs : EventArgs
     {
         public required Message Message { get; init; }
@@ -90,8 +88,8 @@ public static class StartLights
     {
         public enum Level
         {
-            Off   = 0,
-            On    = 1,
+            None     = 0,
+            Blocking = 1,
             Warn  = 2
         }
 
@@ -217,21 +215,22 @@ public static class StartLights
     [Flags]
     public enum Receiver
     {
-        Views = 1,
+        Info = 1,
         Control = 2,
         Gates = 4,
-        All = 7
+        All = 7,
+        NotificationAudio = 8
     }
 
     public enum ResponseCode
     {
-        Success = 0,
-        Error = 1,
-        Unauthorized = 2,
-        ErrorStartCanceled = 10,
-        ErrorWindConnectionError = 11,
-        ErrorWindConnectionTimeout = 12,
-        ErrorAlreadyStarted = 13
+        Ok = 0,
+        ServerError = 1,
+        AuthorizationFailed = 2,
+        PreconditionFailed = 10,
+        OperationFailed = 11,
+        OperationCanceled = 12,
+        Pending = 13
     };
 
     public enum Stage
@@ -239,9 +238,12 @@ public static class StartLights
         Paused = 0,
         Red = 1,
         Yellow = 2,
-        Green = 3
+        Green = 3,
+        Inactive = Paused,
+        Intro = Paused,
+        Prepare = Red,
+        Followup = Yellow
     }
-}
 
 public static class StageExtensions
 {
