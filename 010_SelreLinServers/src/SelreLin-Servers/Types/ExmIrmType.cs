@@ -5,5 +5,9 @@ public enum ExmIrmType
     NO = 0,
     DNS,
     DSQ,
-    NPS
+    NPS,
+    None = NO,
+    Approved = NO,
+    Disqualified = DSQ,
+    NotRated = NPS
 }

@@ -17,5 +17,22 @@ public enum ExmMessageType
     LP_FALL,
     LP_WIND,
     LP_JUDGEPOINTS,
-    LP_IRM
+    LP_IRM,
+    HEART_BEAT = KA,
+    Ping = KA,
+    Event_data = REQ_ED,
+    Fetch_startlist = REQ_SL,
+    Fetch_hill_data = REQ_HD,
+    Fetch_officials = REQ_OFF,
+    Fetch_schedule = REQ_SCHED,
+    Bulk_update_heat_data = RES_BULK,
+    Base_info = LP_BASEINFO,
+    Current = LP_CURRENT,
+    Finished = LP_FINISHED,
+    Update_speed = LP_SPEED,
+    Update_distance = LP_DISTANCE,
+    Update_fall = LP_FALL,
+    Update_wind = LP_WIND,
+    Update_judge_points = LP_JUDGEPOINTS,
+    Update_IRM = LP_IRM
 }

@@ -28,5 +28,11 @@ public enum JudgeType
 
     PhotoFinish,
 
-    Unknown = 255
+    Unknown = 255,
+
+    Telemark = StyleA,
+    Form = StyleB,
+    Flight = StyleC,
+    Outrun = StyleE,
+    Video = Landing
 }

@@ -3,5 +3,6 @@ namespace SelreLin.Servers.Types;
 public enum WindHillMode
 {
     Kpoint,
-    HillSize
+    HillSize,
+    Hillsize = HillSize
 }

@@ -5,6 +5,10 @@ namespace SelreLin.Servers.Types
         OK,
         DSQ,
         Warning,
-        Advice
+        Advice,
+        Ok = OK,
+        InvalidSkis = DSQ,
+        InvalidSuit = Warning,
+        Blocked = Advice
     }
 }

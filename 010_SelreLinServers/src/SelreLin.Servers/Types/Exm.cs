@@ -55,7 +55,11 @@ namespace SelreLin.Servers.Types
             OFF = 0,
             RED = 1,
             YELLOW = 2,
-            GREEN = 3
+            GREEN = 3,
+            None = OFF,
+            Startlights = RED,
+            Yellow = YELLOW,
+            Jump = GREEN
         }
 
         public class StartlightType

@@ -5,12 +5,16 @@ namespace SelreLin.Servers.Types
         public Tv.Message Message { get; init; } = message;
     }
 
-    public class Tv
+    namespace Tv
     {
         public enum MessageEventType
         {
             DSQ,
-            NPS
+            NPS,
+            Dsq = DSQ,
+            Nps = NPS,
+            Disqualify = DSQ,
+            MarkAbsent = NPS
         }
 
         public class MessageEvent
