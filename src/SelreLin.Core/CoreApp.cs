@@ -34,7 +34,7 @@ public abstract class CoreApp : Application
             Environment.Exit(0);
         }
 
-        var language = Properties.Settings.Default.Language;
+        var language = SelreLin.Core.Properties.Settings.Default.Language;
         if (!string.IsNullOrEmpty(language))
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(language);
