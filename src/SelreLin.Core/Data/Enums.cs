@@ -23,17 +23,18 @@ public enum StatusFlag
     NPS = 7,
 }
 
+// WC, COC and FIS came later; TypeExtensions.OrderedCupGroups gives the display order.
 public enum CupGroup
 {
     None,
-    WC,
-    COC,
-    FIS,
     Elite,
     A,
     B,
     C,
     D,
+    WC,
+    COC,
+    FIS,
 }
 
 public enum CupDevelopmentLevel

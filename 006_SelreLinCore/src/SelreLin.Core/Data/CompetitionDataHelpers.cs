@@ -4,7 +4,7 @@ namespace SelreLin.Core.Data;
 
 public static class CompetitionDataHelpers
 {
-    public static decimal? GetPointFactor(CombinedFormat combinedFormat)
+    public static decimal? GetPointFactor(this CombinedFormat combinedFormat)
     {
         int INDIVIDUAL_FEI_CWC = 15;
         int MASS_START_FEI_CWC = 20;
@@ -22,7 +22,7 @@ public static class CompetitionDataHelpers
         };
     }
 
-    public static string? GetLandingDescription(int landing)
+    public static string? GetLandingDescription(this int landing)
     {
         return landing switch
         {

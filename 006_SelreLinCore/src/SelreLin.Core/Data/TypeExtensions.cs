@@ -3,6 +3,7 @@ namespace SelreLin.Core.Data;
 public static class TypeExtensions
 {
     #region CupGroup Extensions
+    public static readonly Array OrderedCupGroups = new[] { CupGroup.None, CupGroup.WC, CupGroup.COC, CupGroup.FIS, CupGroup.Elite, CupGroup.A, CupGroup.B, CupGroup.C, CupGroup.D };
     public static CupDevelopmentLevel ToLevel(this CupGroup group)
     {
         return group switch
