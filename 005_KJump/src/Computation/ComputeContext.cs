@@ -186,7 +186,7 @@ namespace SelreLin.App.Computation
                     _computer.Configure(classes);
                     switch (Competition.Type)
                     {
-                        case Core.Data.CompetitionType.Ski:
+                        case Core.Data.CompetitionType.Individual:
                             _computer.EntryComputeJumping();
                             break;
                         case Core.Data.CompetitionType.Combined:
@@ -213,7 +213,7 @@ namespace SelreLin.App.Computation
                                     break;
                             }
                             break;
-                        case Core.Data.CompetitionType.TeamSki:
+                        case Core.Data.CompetitionType.Team:
                             _computer.EntryComputeTeamJumping();
                             break;
                     }

@@ -4,7 +4,7 @@ namespace SelreLin.App.Computation
     {
         public static bool ShouldRecompute(this ComputeMode mode, params ComputeMode[] validModes)
         {
-            return mode == ComputeMode.Always || validModes.Contains(mode);
+            return mode == ComputeMode.All || validModes.Contains(mode);
         }
     }
 }

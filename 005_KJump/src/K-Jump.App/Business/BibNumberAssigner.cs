@@ -35,7 +35,7 @@ namespace SelreLin.App.Business
                 Assign(cls, competitorFilterMap, numiter, method);
             }
 
-            if (reuseMode != BibReuseMode.None)
+            if (reuseMode != BibReuseMode.Disabled)
             {
                 ReuseBibs(numiter.CompetitorBibMap);
             }
@@ -58,7 +58,7 @@ namespace SelreLin.App.Business
         {
             var compByDataComp = new Dictionary<DataCompetitor, Competitor>();
 
-            if (reuseMode == BibReuseMode.None)
+            if (reuseMode == BibReuseMode.Disabled)
             {
                 return compByDataComp;
             }

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.LinqBridge;
 using SelreLin.Core.Data;
 using SelreLin.Lib.Extensions;
 
@@ -1314,8 +1313,8 @@ public class Computer
 
 	private void UpdateFirstHeats(LapInfo lapInfo, List<Lap> laps, int lapCount, bool setHeats)
 	{
-		var ssFormat = Competition.CombinedFormat == CombinedFormat.Super;
-		var kombiFormat = Competition.CombinedFormat == CombinedFormat.Kombi;
+		var ssFormat = Competition.CombinedFormat == CombinedFormat.SuperSprint;
+		var kombiFormat = Competition.CombinedFormat == CombinedFormat.KombiSprint;
 
 		int crossSection;
 		int qualifiedCount;
@@ -1371,7 +1370,7 @@ public class Computer
 		if (!laps.Any())
 			return;
 
-		var kombi = Competition.CombinedFormat == CombinedFormat.Kombi;
+		var kombi = Competition.CombinedFormat == CombinedFormat.KombiSprint;
 		foreach (var heat in laps.GroupBy(x => x.HeatGroup))
 		{
 			// Order by rank, qualified for final should always have a rank...

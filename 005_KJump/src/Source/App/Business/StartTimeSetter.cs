@@ -1,9 +1,7 @@
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
-using SelreLin.App.Computation.Orderers;
 using SelreLin.App.Data.Entities;
 using SelreLin.Core.Data;
-using SelreLin.Core.Types;
 using SelreLin.Lib.Extensions;
 
 namespace SelreLin.App.Business;
