@@ -17,6 +17,7 @@ public class CourseInfoLaps : Migration
     /// <inheritdoc />
     protected override void Up(MigrationBuilder migrationBuilder)
     {
+        migrationBuilder.AddColumn<int>(name: "PhotoFinishOrder", table: "Competitors", type: "INTEGER", nullable: true);
         migrationBuilder.AddColumn<int>(
             name: "CombinedLaps",
             table: "Classes",
@@ -27,6 +28,7 @@ public class CourseInfoLaps : Migration
     /// <inheritdoc />
     protected override void Down(MigrationBuilder migrationBuilder)
     {
+        migrationBuilder.DropColumn(name: "PhotoFinishOrder", table: "Competitors");
         migrationBuilder.DropColumn(
             name: "CombinedLaps",
             table: "Classes");

@@ -15,6 +15,8 @@ namespace SelreLin.App.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<DateTime>(name: "GreenTime", table: "Rounds", type: "TEXT", nullable: true);
+            migrationBuilder.AddColumn<int>(name: "CrotchExtra", table: "Classes", type: "INTEGER", nullable: true);
             migrationBuilder.AddColumn<string>(
                 name: "ImportedFunctionaries",
                 table: "Competitions",
@@ -25,6 +27,8 @@ namespace SelreLin.App.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(name: "GreenTime", table: "Rounds");
+            migrationBuilder.DropColumn(name: "CrotchExtra", table: "Classes");
             migrationBuilder.DropColumn(
                 name: "ImportedFunctionaries",
                 table: "Competitions");

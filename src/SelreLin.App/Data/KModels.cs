@@ -40,6 +40,13 @@ public class KModels : DbContext
         optionsBuilder.UseSqlite(_connectionString).UseLazyLoadingProxies();
     }
 
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        // lazy loading needs the backing fields; these two are not named by convention
+        modelBuilder.Entity<Lap>().Navigation(x => x.Competitor).HasField("_comp");
+        modelBuilder.Entity<LapInfo>().Navigation(x => x.Class).HasField("_cls");
+    }
+
     /// <summary>Highest entity id in the database (ids are allocated by the program, see EntityBase).</summary>
     public int GetMaxId() => new[]
     {

@@ -14,6 +14,7 @@ namespace SelreLin.App.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<DateTime>(name: "FinishTime", table: "Rounds", type: "TEXT", nullable: true);
             migrationBuilder.AddColumn<bool>(
                 name: "CoachRequest",
                 table: "Competitions",
@@ -25,6 +26,7 @@ namespace SelreLin.App.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(name: "FinishTime", table: "Rounds");
             migrationBuilder.DropColumn(
                 name: "CoachRequest",
                 table: "Competitions");
