@@ -2,19 +2,19 @@ using SelreLin.App.Business;
 using SelreLin.App.Computation;
 using SelreLin.App.Data;
 using SelreLin.App.Data.Entities;
+using SelreLin.App.Properties;
 using SelreLin.Core.Data;
 
 namespace SelreLin.Tests.App.Computation;
 
-/// <summary>A competition made through the EntityLayer in a temp SQLite file, computed by the program's ComputeContext.</summary>
+/// <summary>A competition made through the EntityLayer in a temp SQLite file, computed by the program's ComputeContext.
+/// The database path is a static setting, so the tests that open a database run in the collection "KModels database".</summary>
 public sealed class CompetitionFixture : IDisposable
 {
-	private static readonly object DbLock = new();
 	private readonly string _path = Path.Combine(Path.GetTempPath(), $"kjump-{Guid.NewGuid():N}.sqlite");
 
 	public CompetitionFixture(CompetitionType type, CombinedFormat format = CombinedFormat.Individual, int rounds = 2)
 	{
-		Monitor.Enter(DbLock);
 		KModels.DefaultConnectionString = $"Pooling=False;Data Source={_path}";
 		Layer = new EntityLayer(false);
 		Hill = Layer.AddHill(new Hill("HS100", 90, 2.0m, 100, gateFactor: 7.0m) { HeadFactor = 8.0m, TailFactor = 9.68m });
@@ -33,16 +33,17 @@ public sealed class CompetitionFixture : IDisposable
 	public ComputeContext Compute { get; }
 	public Round Round(int index) => Competition.RoundsOrdered.ElementAt(index);
 
-	public Class AddClass(string name) => Layer.AddClass(new Class(Competition, Hill, null, null, name));
+	public Class AddClass(string name, int? groupBib = null) => Layer.AddClass(new Class(Competition, Hill, null, null, name, groupBib: groupBib));
 
 	public Competitor AddAthlete(string name, int? bib, Class cls = null, JumpingTeam team = null, bool combined = false) =>
 		Layer.AddCompetitor(new Competitor(Competition, Layer.AddDataCompetitor(new DataCompetitor(name, "Test", null)), combined, cls: cls ?? Class, jumpingTeam: team, bib: bib));
 
-	public static Jump SetJump(Competitor competitor, int round, decimal distance, decimal[] style, int? gate = null, decimal? wind = null)
+	public static Jump SetJump(Competitor competitor, int round, decimal distance, decimal[] style = null, int? gate = null, decimal? wind = null)
 	{
 		var jump = competitor.Jumps.Single(x => x.Round.OrderIndex == round);
 		jump.Distance = distance;
-		(jump.StyleA, jump.StyleB, jump.StyleC, jump.StyleD, jump.StyleE) = (style[0], style[1], style[2], style[3], style[4]);
+		if (style != null)
+			(jump.StyleA, jump.StyleB, jump.StyleC, jump.StyleD, jump.StyleE) = (style[0], style[1], style[2], style[3], style[4]);
 		jump.Gate = gate;
 		jump.Wind = wind;
 		return jump;
@@ -54,6 +55,6 @@ public sealed class CompetitionFixture : IDisposable
 	{
 		Layer.Dispose();
 		File.Delete(_path);
-		Monitor.Exit(DbLock);
+		Settings.Default.Reload();
 	}
 }

@@ -1,9 +1,11 @@
+using SelreLin.App.Data.Entities;
 using SelreLin.App.Properties;
 using SelreLin.Core.Data;
 using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.Computation;
 
+[Collection("KModels database")]
 public class JumpingComputeTests
 {
 	private static readonly decimal[] Style = [17.5m, 18.0m, 18.5m, 18.0m, 17.0m];
@@ -44,5 +46,44 @@ public class JumpingComputeTests
 		Assert.Equal(28.7m, second[2].TotalPointsBehind);
 		// the second round starts in reverse order of the first round's results
 		Assert.Equal(new[] { 3, 2, 1 }, second.Select(x => x.ClassOrder));
+	}
+
+	[Fact]
+	public void DisqualifiedAndNotStartedAthletesDropOutOfTheRanking()
+	{
+		using var f = new CompetitionFixture(CompetitionType.Individual, rounds: 1);
+		var a = f.AddAthlete("A", 1);
+		var b = f.AddAthlete("B", 2);
+		var c = f.AddAthlete("C", 3);
+		SetJump(a, 0, 88m, Style);
+		SetJump(b, 0, 99m, Style).Status = StatusFlag.DSQ;
+		c.Jumps.Single().Status = StatusFlag.DNS;
+		f.Recompute();
+
+		Assert.Equal(1, f.Compute[a.Jumps.Single()].TotalRank);
+		Assert.All(new[] { b, c }, x => Assert.Null(f.Compute[x.Jumps.Single()].Points));
+		Assert.All(new[] { b, c }, x => Assert.Null(f.Compute[x.Jumps.Single()].TotalRank));
+	}
+
+	[Fact]
+	public void TeamEventTotalIsTheSumOfItsMembersJumps()
+	{
+		using var f = new CompetitionFixture(CompetitionType.Team, rounds: 1);
+		var teamClass = f.Layer.AddTeamClass(new TeamClass(f.Competition, "Teams"));
+		var t1 = f.Layer.AddJumpingTeam(new JumpingTeam(f.Competition, "One", bib: 1, teamClass: teamClass));
+		var t2 = f.Layer.AddJumpingTeam(new JumpingTeam(f.Competition, "Two", bib: 2, teamClass: teamClass));
+		var g1 = f.AddClass("Group 1", 1);
+		var g2 = f.AddClass("Group 2", 2);
+		SetJump(f.AddAthlete("A1", 1, g1, t1), 0, 90m);    // 60
+		SetJump(f.AddAthlete("A2", 2, g2, t1), 0, 95m);    // 70
+		SetJump(f.AddAthlete("B1", 3, g1, t2), 0, 100m);   // 80
+		SetJump(f.AddAthlete("B2", 4, g2, t2), 0, 91m);    // 62
+		f.Recompute();
+
+		var round = f.Round(0);
+		Assert.Equal(130.0m, f.Compute[t1, round].TotalPoints);
+		Assert.Equal(142.0m, f.Compute[t2, round].TotalPoints);
+		Assert.Equal(1, f.Compute[t2, round].TotalRank);
+		Assert.Equal(2, f.Compute[t1, round].TotalRank);
 	}
 }

@@ -6,6 +6,7 @@ using SelreLin.Core.Data;
 
 namespace SelreLin.Tests.App.Data;
 
+[Collection("KModels database")]
 public class EntityLayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("kjump-").FullName;

@@ -1,0 +1,24 @@
+using SelreLin.App.Business;
+using SelreLin.Core.Data;
+
+namespace SelreLin.Tests.App.Computation;
+
+[Collection("KModels database")]
+public class BibNumberTests
+{
+	[Fact]
+	public void AssignByNameSkipsTheMissingJumpingBibs()
+	{
+		using var f = new CompetitionFixture(CompetitionType.Individual, rounds: 1);
+		var c = f.AddAthlete("C", null);
+		var a = f.AddAthlete("A", null);
+		var b = f.AddAthlete("B", null);
+		f.Layer.UpdateMissingBibs(f.Competition, [2], false);
+		f.Layer.UpdateMissingBibs(f.Competition, [3], true);
+
+		new BibNumberAssigner(f.Compute).Assign([f.Class], 1, AssignmentMethod.Name, BibReuseMode.Disabled);
+
+		Assert.Equal(new int?[] { 1, 3, 4 }, new[] { a, b, c }.Select(x => x.Bib));
+		Assert.Equal((1, 4), (f.Class.FirstBib, f.Class.LastBib));
+	}
+}
