@@ -1,0 +1,12 @@
+using SelreLin.App.Data.Entities;
+
+namespace SelreLin.App.Business;
+
+// built together with CompetitionState (see Parts/Computation.props)
+public partial class CompetitionCopier
+{
+	public CompetitionCopier(CompetitionCopyOptions options, CompetitionState target, Competition source)
+		: this(options, target.EntityLayer, target.Competition, source)
+	{
+	}
+}
