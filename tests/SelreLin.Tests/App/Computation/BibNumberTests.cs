@@ -1,4 +1,5 @@
 using SelreLin.App.Business;
+using SelreLin.App.Data.Entities;
 using SelreLin.Core.Data;
 
 namespace SelreLin.Tests.App.Computation;
@@ -20,5 +21,19 @@ public class BibNumberTests
 
 		Assert.Equal(new int?[] { 1, 3, 4 }, new[] { a, b, c }.Select(x => x.Bib));
 		Assert.Equal((1, 4), (f.Class.FirstBib, f.Class.LastBib));
+	}
+
+	[Fact]
+	public void ReuseGivesAnAthleteInTwoClassesTheBibOfTheFirstClass()
+	{
+		using var f = new CompetitionFixture(CompetitionType.Individual, rounds: 1);
+		var juniors = f.AddClass("Juniors");
+		var x = f.AddAthlete("X", null);
+		var xJunior = f.Layer.AddCompetitor(new Competitor(f.Competition, x.DataCompetitor, false, cls: juniors));
+		var y = f.AddAthlete("Y", null, juniors);
+
+		new BibNumberAssigner(f.Compute).Assign([f.Class, juniors], 1, AssignmentMethod.Name, BibReuseMode.Lowest);
+
+		Assert.Equal((1, 1, 2), (x.Bib.Value, xJunior.Bib.Value, y.Bib.Value));
 	}
 }
