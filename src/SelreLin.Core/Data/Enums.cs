@@ -58,7 +58,7 @@ public enum KombiMode
 public enum CombinedFormat
 {
     Individual,
-    Gundersen,
+    Gundersen = Individual,
     Compact,
     MassStart,
     Team,
