@@ -241,7 +241,7 @@ public class DialogInputGroup : DialogInput
     private readonly bool? _stretch;
     private readonly int _spacing;
 
-    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, null)
+    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, (bool?)null)
     {
     }
 
@@ -252,12 +252,20 @@ public class DialogInputGroup : DialogInput
         _spacing = spacing;
     }
 
+    /// <summary>A null width shares the rest of the row.</summary>
+    public DialogInputGroup(DialogInput[] inputs, GridLength?[] widths, int spacing = 8) : this(inputs, (bool?)null, spacing)
+    {
+        _widths = widths;
+    }
+
+    private readonly GridLength?[]? _widths;
+
     protected override FrameworkElement GetElement(Binding binding)
     {
         var grid = new Grid();
         for (var i = 0; i < _inputs.Length; i++)
         {
-            var width = _stretch == false ? GridLength.Auto : new GridLength(1, GridUnitType.Star);
+            var width = _widths?.ElementAtOrDefault(i) ?? (_stretch == false ? GridLength.Auto : new GridLength(1, GridUnitType.Star));
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = width });
             var element = _inputs[i].CreateElement(binding.Source);
             element.Margin = new Thickness(i == 0 ? 0 : _spacing, 0, 0, 0);

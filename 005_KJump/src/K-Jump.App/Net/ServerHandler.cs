@@ -8,7 +8,6 @@ using SelreLin.App.Business;
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Data.Helpers;
 using SelreLin.App.Properties;
 using SelreLin.Core.Data;
 using SelreLin.Lib;
@@ -17,7 +16,6 @@ using SelreLin.Localization.Properties;
 using SelreLin.Servers.Types;
 using SelreLin.Timing;
 using Serilog;
-using Error = SelreLin.Servers.Types.Error;
 
 namespace SelreLin.App.Net;
 
@@ -346,16 +344,16 @@ public class ServerHandler : IAsyncDisposable
                 switch (equipmentEvent.Flag)
                 {
                     case EquipmentFlag.Ok:
-                        status = StatusFlag.Ok;
+                        status = StatusFlag.OK;
                         break;
                     case EquipmentFlag.InvalidSkis:
-                        status = StatusFlag.InvalidSkis;
+                        status = StatusFlag.DSQ;
                         break;
                     case EquipmentFlag.InvalidSuit:
-                        status = StatusFlag.InvalidSuit;
+                        status = StatusFlag.Warning;
                         break;
                     case EquipmentFlag.Blocked:
-                        status = StatusFlag.Blocked;
+                        status = StatusFlag.Advice;
                         break;
                     default:
                         return;
@@ -371,7 +369,7 @@ public class ServerHandler : IAsyncDisposable
                     JudgeType.Telemark => 0,
                     JudgeType.Form => 1,
                     JudgeType.Flight => 2,
-                    JudgeType.Landing => 3,
+                    JudgeType.StyleD => 3,
                     JudgeType.Outrun => 4,
                     _ => -1,
                 };
@@ -554,7 +552,7 @@ public class ServerHandler : IAsyncDisposable
         {
             if (!competition.EnableCombinedStartFinish)
             {
-                if (e.Type != TimingType.RunTime)
+                if (e.Type is not (TimingType.RunTime or TimingType.FinishOffset))
                 {
                     Log.Warning("Prologue timing mode not set to start and finish time");
                     e.SetError(R.S_ErrorCCTimingFormatMismatch.Get());
@@ -571,15 +569,15 @@ public class ServerHandler : IAsyncDisposable
                 return true;
             }
 
-            var isFinish = e.Type is TimingType.Finish or TimingType.RunTime
+            var isFinish = e.Type is TimingType.Finish or TimingType.RunTime or TimingType.FinishOffset
                 || ((e.Type is TimingType.Split or TimingType.SplitRunTime) && competition.EnableLaps)
-                || (e.Type == TimingType.Lap && e.LapIndex == competitor.CcClass?.LapsInfo.Count);
+                || (e.Type is TimingType.Lap or TimingType.SplitOrFinish && e.LapIndex == competitor.CcClass?.LapsInfo.Count);
 
             // Finish time of the competitor
             if (isFinish)
             {
                 var time = e.Time?.ToTimeOnly();
-                if (e.Type is TimingType.RunTime or TimingType.SplitRunTime)
+                if (e.Type is TimingType.RunTime or TimingType.FinishOffset or TimingType.SplitRunTime)
                 {
                     var startTimeDiff = e.ReferenceTime ?? competitor.ClassStartTime;
                     time = startTimeDiff != null
@@ -607,7 +605,7 @@ public class ServerHandler : IAsyncDisposable
 
             // Split time of a lap
             if (e.Type is TimingType.Split or TimingType.SplitRunTime
-                || (e.Type == TimingType.Lap && e.LapIndex != competitor.CcClass?.LapsInfo.Count))
+                || (e.Type is TimingType.Lap or TimingType.SplitOrFinish && e.LapIndex != competitor.CcClass?.LapsInfo.Count))
             {
                 var time = e.Time?.ToTimeOnly();
                 if (e.Type == TimingType.SplitRunTime)
@@ -626,7 +624,7 @@ public class ServerHandler : IAsyncDisposable
                 }
 
                 Lap? lastLap;
-                if (e.Type == TimingType.Lap)
+                if (e.Type is TimingType.Lap or TimingType.SplitOrFinish)
                 {
                     lastLap = competitor.Laps.FirstOrDefault(x => x.OrderIndex == e.LapIndex);
                 }
@@ -703,7 +701,7 @@ public class ServerHandler : IAsyncDisposable
             return true;
         }
 
-        if (e.Type is TimingType.RunTime or TimingType.SplitRunTime)
+        if (e.Type is TimingType.RunTime or TimingType.FinishOffset or TimingType.SplitRunTime)
         {
             var lapInfo = lap.GetLapInfo();
 
@@ -862,7 +860,7 @@ public class ServerHandler : IAsyncDisposable
 
     private void UpdateData()
     {
-        if (_state.Competition.Type != CompetitionType.SkatingCrossCountry)
+        if (_state.Competition.Type != CompetitionType.CrossCountry)
         {
             return;
         }

@@ -9,13 +9,11 @@ using System.Windows.Threading;
 using SelreLin.App.Business.Edits;
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
-using SelreLin.App.Computation.Extensions;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.Net;
 using SelreLin.Core.Data;
 using SelreLin.MVVM;
 using SelreLin.Servers.Types;
-using SelreLin.Servers.Extensions;
 using Serilog;
 
 namespace SelreLin.App.Business;
@@ -49,7 +47,7 @@ public class CompetitionState : IAsyncDisposable
 	public CompetitionState(EntityLayer entityLayer, Competition competition, IWindClient windClient)
 	{
 		_timer = new DispatcherTimer(DispatcherPriority.Normal, Application.Current.Dispatcher) { Interval = TimeSpan.FromSeconds(1) };
-		_forejumper = new Competitor(competition) { IsForejumper = true };
+		_forejumper = new Competitor(competition, null, false) { IsForejumper = true };
 
 		EntityLayer = entityLayer;
 		Competition = competition;

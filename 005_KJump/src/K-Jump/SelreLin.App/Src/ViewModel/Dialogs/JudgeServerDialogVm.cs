@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using FontAwesome5;
+using SelreLin.Discovery;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM.Util;
 using SelreLin.MVVM.ViewModel.Dialogs;
