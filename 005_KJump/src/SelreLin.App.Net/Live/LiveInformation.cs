@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SelreLin.App.Business;
-using SelreLin.App.Computation.Extensions;
 using SelreLin.App.Properties;
 using SelreLin.Core.Data;
 using SelreLin.App.ViewModel.Entities;

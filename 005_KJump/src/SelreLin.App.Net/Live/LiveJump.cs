@@ -30,7 +30,7 @@ class LiveJump
     public int Order => _jump.Order;
     public string Flag => _jump.Model.HasFlag() ? _jump.Status.ToFlagString() : null;
     public bool HasJumped => _jump.Model.HasJumped();
-    public bool HasFinished => _jump.Model.HasFinished();
+    public bool HasFinished => _jump.Model.HasFinished(true);
     public decimal? ToBeat => _information.IsCurrentOrNext(_jump.Model) ? _jump.ToBeat : null;
     public bool? WillQualify => _jump.WillQualify;
     public decimal? Distance => NullIfFlag(_jump.Distance);

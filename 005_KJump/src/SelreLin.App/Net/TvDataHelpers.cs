@@ -1,7 +1,6 @@
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Extensions;
 using SelreLin.Servers.Types.Tv;
 
 namespace SelreLin.App.Net;
@@ -40,7 +39,7 @@ public static class TvDataHelpers
 		{
 			Name = competition.Name ?? "",
 			Teams = competition.EnableTeams,
-			NordicCombined = competition.Type == Core.Data.CompetitionType.CombinedTeamSprint10km
+			NordicCombined = competition.Type == Core.Data.CompetitionType.Combined
 		};
 	}
 
@@ -310,10 +309,10 @@ public static class TvDataHelpers
 	{
 		return jump.Status switch
 		{
-			Core.Data.StatusFlag.DidNotStart => "DNS",
-			Core.Data.StatusFlag.DidNotFinish => "DNF",
-			Core.Data.StatusFlag.Disqualified => "DSQ",
-			Core.Data.StatusFlag.DisqualifiedNextPerson => "NPS",
+			Core.Data.StatusFlag.DNS => "DNS",
+			Core.Data.StatusFlag.DNF => "DNF",
+			Core.Data.StatusFlag.DSQ => "DSQ",
+			Core.Data.StatusFlag.NPS => "NPS",
 			_ => "",
 		};
 	}

@@ -5,7 +5,7 @@ using SelreLin.Live.Types;
 using SelreLin.Live.Types.StartLights;
 using SelreLin.Lib;
 using Nito.AsyncEx;
-using ServerHandler;
+using static SelreLin.App.Net.ServerHandler;
 using System;
 using System.Linq;
 using System.Security.Cryptography;
@@ -109,7 +109,7 @@ namespace SelreLin.App.Net
         
         private string GetData()
         {
-            var isXc = _state.Competition.Type == CompetitionType.Nordic &&
+            var isXc = _state.Competition.Type == CompetitionType.Combined &&
                         ControlInfo.CrossCountryClassIds.Any();
 
             string result;

@@ -268,7 +268,7 @@ public class TvDataProvider : ITvDataProvider
         var athletes = _compute[_compute.Helpers.ValidJumps(cls, round)]
             .OrderByNullLast(x => x.TotalRank)
             .ThenBy(x => x.Order)
-            .Select(jump => TvDataHelpers.CreateResultListAthlete(_compute, jump, prevRound, hillInfo, forceFormattedEmpty: false))
+            .Select(jump => TvDataHelpers.CreateResultListAthlete(_compute, jump, prevRound, hillInfo, requireWind: false))
             .ToList();
 
         return new ResultListResponse

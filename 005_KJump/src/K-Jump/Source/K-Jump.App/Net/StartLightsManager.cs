@@ -18,6 +18,7 @@ using SelreLin.Live.Types;
 using SelreLin.Lib;
 using SelreLin.MVVM;
 using SelreLin.Servers.Types;
+using SelreLin.Live.Types.StartLights;
 using Serilog;
 using Config = SelreLin.Live.Types.StartLights.Config;
 using Control = SelreLin.Live.Types.StartLights.Control;
@@ -900,7 +901,7 @@ public class StartLightsManager : PropertyChangedBase, IStartLightsManager, IDis
         int? rank = null;
         decimal? points = null;
 
-        if (_editedJump?.HasFinished() == true)
+        if (_editedJump?.HasFinished(true) == true)
         {
             if (_state.Competition.EnableTeams)
             {
