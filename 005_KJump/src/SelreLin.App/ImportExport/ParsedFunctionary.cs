@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SelreLin.Core.ImportExport.SportsAdmin;
+using static SelreLin.Core.ImportExport.SportsAdmin;
 
 namespace SelreLin.App.ImportExport;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using SelreLin.App.Business;
 using SelreLin.App.Data.Entities;
 using SelreLin.Core.Data;
-using SelreLin.Core.ImportExport.SportsAdmin;
+using static SelreLin.Core.ImportExport.SportsAdmin;
 using SelreLin.Lib;
 using SelreLin.Localization;
 using SelreLin.Localization.Properties;
@@ -18,7 +18,7 @@ public static class SportsAdmin
 
     public static int[] Import(string path, ConflictsResolver conflictsResolver, Func<bool> promptSplitCallback)
     {
-        var competitions = SelreLin.Core.ImportExport.SportsAdmin.SportsAdmin.Import(path);
+        var competitions = SelreLin.Core.ImportExport.SportsAdmin.Import(path);
         var ids = new List<int>();
         var splitCompetitions = false;
         
@@ -27,7 +27,7 @@ public static class SportsAdmin
             splitCompetitions = promptSplitCallback();
         }
         
-        using (_entityLayer = new EntityLayer())
+        using (_entityLayer = new EntityLayer(false))
         {
             using (new AutoContext(_entityLayer))
             {
@@ -68,7 +68,7 @@ public static class SportsAdmin
 
     public static SaCompetition? ImportCompetition(string path, DateTime? startTime)
     {
-        var saCompetitions = SelreLin.Core.ImportExport.SportsAdmin.SportsAdmin.Import(path);
+        var saCompetitions = SelreLin.Core.ImportExport.SportsAdmin.Import(path);
         return saCompetitions
             .FirstOrDefault(saCompetition => saCompetition.StartTime == startTime);
     }
@@ -168,7 +168,7 @@ public static class SportsAdmin
         var className = FormatClassName(saCompetition, saClass);
         if (saCompetition.IsTeams)
         {
-            var teamClass = _entityLayer.FindOrAddTeamClass(competition, className);
+            var teamClass = _entityLayer.FindOrAddTeamClass(competition, className, null);
             foreach (var gr in saClass.Competitors.GroupBy(x => x.TeamBib).OrderBy(x => x.Key))
             {
                 var groupBib = gr.Key;
@@ -178,7 +178,7 @@ public static class SportsAdmin
                 if (gr.Key != null)
                 {
                     var combinedClassName = $"{R.T_Team.Get()} {groupBib}";
-                    cls = _entityLayer.FindOrAddClass(competition, combinedClassName, hill);
+                    cls = _entityLayer.FindOrAddClass(competition, combinedClassName, hill, null, null);
                     if (cls != null)
                     {
                         cls.GroupBib = groupBib;
@@ -195,7 +195,7 @@ public static class SportsAdmin
         {
             var hillName = FormatHillName(saClass);
             var hill = _entityLayer.FindOrAddHill(hillName);
-            var cls = _entityLayer.FindOrAddClass(competition, className, hill);
+            var cls = _entityLayer.FindOrAddClass(competition, className, hill, null, null);
             AddCompetitorsInner(saClass.Competitors, cls, null, competition, addAllCompetitors, conflictsResolver);
             if (importFunctionaries)
             {
@@ -253,7 +253,7 @@ public static class SportsAdmin
         {
             if (saCompetitor.Firstname != null || saCompetitor.Lastname != null)
             {
-                var competitor = _entityLayer.FindOrAddDataCompetitor(saCompetitor.Firstname ?? "", saCompetitor.Lastname ?? "");
+                var competitor = _entityLayer.FindOrAddDataCompetitor(saCompetitor.Firstname ?? "", saCompetitor.Lastname ?? "", null);
                 var group = conflictsResolver.Add(competitor, competitor.Fullname);
                 group.AutoResolve<DateTime?>(R.DC_Birthdate.Get(), () => competitor.Birthdate, saCompetitor.Birthdate, x => x?.ToShortDateString());
                 group.AutoResolve<string>(R.DC_Club.Get(), () => competitor.Club, saCompetitor.Club);

@@ -48,9 +48,9 @@ namespace SelreLin.App.ImportExport
             using (new AutoContext(entityLayer, false))
             {
                 // Object tables must be mapped to convert Id fields with id mapping
-                ConvertObjectTable(nameof(Club), nameof(Club.Name));
-                ConvertObjectTable(nameof(District), nameof(District.Name));
-                ConvertObjectTable(nameof(Team), nameof(Team.Name));
+                ConvertObjectTable("Club", "Name");
+                ConvertObjectTable("District", "Name");
+                ConvertObjectTable("Team", "Name");
 
                 ConvertTable(entityLayer.Context.Hills, null, (a, b) => a.Name == b.Name, nameof(Hill.HillSize),
                     nameof(Hill.HillRecord), nameof(Hill.GateFactor), nameof(Hill.JuryDistance), nameof(Hill.HeadFactor), nameof(Hill.TailFactor), nameof(Hill.Gates));

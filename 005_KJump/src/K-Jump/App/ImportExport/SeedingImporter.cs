@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 using SelreLin.App.Properties;
-using SelreLin.Core.Extensions;
 using SelreLin.Core.ImportExport;
 using SelreLin.Core.ImportExport.Types;
 using SelreLin.App.Business;

@@ -55,10 +55,10 @@ public class CompetitorImporter : ICsvImporter
                 cag0.AutoResolve(R.DataCompetitorDistrict.Get(), () => dataCompetitor.District, record.District);
                 cag0.AutoResolve(R.DataCompetitorTeam.Get(), () => dataCompetitor.Team, record.Team);
                 cag0.AutoResolve(R.DataCompetitorNation.Get(), () => dataCompetitor.Nation, record.Nation);
-                cag0.AutoResolve(R.DataCompetitorGender.Get(), () => dataCompetitor.Gender, record.Gender, x => x == Gender.Unknown, x => x.GetDescription());
+                cag0.AutoResolve(R.DataCompetitorGender.Get(), () => dataCompetitor.Gender, record.Gender, x => x == Gender.None, x => x.GetDescription());
 
                 Hill hill = _entityLayer.FindOrAddHill(record.Hill);
-                Class cls = _entityLayer.FindOrAddClass(_competition, record.Class, hill);
+                Class cls = _entityLayer.FindOrAddClass(_competition, record.Class, hill, null, null);
 
                 Competitor? competitor = _competition.Competitors.OrderBy(x => x.Class == null).FirstOrDefault(x => x.DataCompetitor == dataCompetitor && (x.Class == cls || x.Class == null));
 

@@ -24,7 +24,7 @@ public class IntermediateCompetitor
         Firstname = dataCompetitor?.Firstname ?? "";
         Lastname = dataCompetitor?.Lastname ?? "";
         Birthdate = dataCompetitor?.Birthdate;
-        Gender = dataCompetitor?.Gender ?? Gender.Unknown;
+        Gender = dataCompetitor?.Gender ?? Gender.None;
         Club = dataCompetitor?.Club;
         District = dataCompetitor?.District;
         Team = dataCompetitor?.Team;

@@ -60,7 +60,8 @@ namespace SelreLin.App.ImportExport.FIS.Export
 	public enum FisSector
 	{
 		JP,
-		NK
+		NK,
+		CC
 	}
 
 	public enum FisRaceGender
@@ -121,6 +122,7 @@ namespace SelreLin.App.ImportExport.FIS.Export
 		QSP,
 		HCS,
 		PEN,
+		NB, NBC, NBS, NC, NHC, NHS, JCB, CT, JT, TC,
 	}
 
 	public enum FisHill

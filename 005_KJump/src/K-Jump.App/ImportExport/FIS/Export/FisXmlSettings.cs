@@ -1,6 +1,3 @@
-using SelreLin.Core.Competitors;
-using SelreLin.Core.ImportExport.FIS;
-using Services.IO.File.DTO;
 using System;
 
 namespace SelreLin.App.ImportExport.FIS.Export

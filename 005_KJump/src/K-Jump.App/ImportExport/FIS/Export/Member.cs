@@ -1,4 +1,3 @@
-using SelreLin.FisConnect.Shared;
 using System;
 using System.Xml.Serialization;
 

@@ -10,6 +10,7 @@ using SelreLin.Lib;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization;
 using SelreLin.Localization.Properties;
+using Competitor = SelreLin.App.Data.Entities.Competitor;
 
 namespace SelreLin.App.ImportExport.FIS;
 
@@ -135,7 +136,7 @@ public class FisAthletesImporter : ICsvImporter
             R.Gender.Get(),
             () => dataCompetitor.Gender,
             _gender,
-            x => x == Gender.Unknown,
+            x => x == Gender.None,
             x => x.GetDescription()
         );
         
@@ -174,7 +175,7 @@ public class FisAthletesImporter : ICsvImporter
 
     private static Competition CreateCompetition(FisCompetitionAthleteData entry)
     {
-        var competition = new Competition("", CompetitionType.Single)
+        var competition = new Competition("", CompetitionType.Individual, CombinedFormat.Gundersen)
         {
             Name = (entry.Catcode + " " + entry.Disciplinecode).Trim(),
         };
@@ -206,10 +207,10 @@ public class FisAthletesImporter : ICsvImporter
             competition.Type = CompetitionType.Combined;
             competition.CombinedFormat = discipline switch
             {
-                FisDiscipline.MS => CombinedFormat.StartListSummerNormalHill,
-                FisDiscipline.TE => CombinedFormat.StartListSummerLargeHill,
-                FisDiscipline.TSP => CombinedFormat.StartListSummerTeamSprint,
-                _ => CombinedFormat.Combined
+                FisDiscipline.MS => CombinedFormat.MassStart,
+                FisDiscipline.TE => CombinedFormat.Team,
+                FisDiscipline.TSP => CombinedFormat.TeamSprint,
+                _ => CombinedFormat.Gundersen
             };
         }
         else if (discipline.IsDisciplineTeam())
