@@ -1,15 +1,12 @@
 using CsvHelper;
-using Dna;
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.ViewModel.Entities;
 using SelreLin.Core.Data;
 using SelreLin.Core.ImportExport;
 using SelreLin.Core.ImportExport.TypeConverters;
 using SelreLin.Core.ImportExport.Types;
 using SelreLin.Lib.Extensions;
-using SelreLin.Lib.Static;
 using System.Collections.Generic;
 using System.Linq;
 using EfClass = SelreLin.App.Data.Entities.Class;
@@ -51,7 +48,7 @@ public class CupDataExporter : ICsvExporter
 
 		var query = comp.Competitors.AsEnumerable();
 
-		if (comp.Type == CompetitionType.Cup)
+		if (comp.Type == CompetitionType.Combined)
 		{
 			if (!useCcClasses || exportUsingCcClasses)
 			{

@@ -51,6 +51,9 @@ namespace SelreLin.Core.ImportExport.Types
         /// </summary>
         private static readonly int[] PointsLookup = { 100, 80, 60, 50, 45, 40, 36, 32, 29, 26, 24, 22, 20, 18, 16, 15, 14, 13, 12, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 };
 
+        // the tree holds no other scale than the FIS one, so a rekrutt cup (cupTypeRc) uses it too
+        public static int? LookupPoints(int? rank, bool cupTypeRc) => rank is > 0 && rank <= PointsLookup.Length ? PointsLookup[rank.Value - 1] : null;
+
         public class FlagEntry
         {
             public FlagEntry(StatusFlag status, string reason)
