@@ -78,7 +78,6 @@ namespace SelreLin.App.ImportExport
         /// </summary>
         [CsvHelper.Configuration.Attributes.Name("K-point")]
         [CsvHelper.Configuration.Attributes.Optional]
-        [CsvHelper.Configuration.Attributes.TypeConverter(typeof(SelreLin.Core.ImportExport.TypeConverters.DecimalConverter))]
         public int? KPoint { get; set; }
 
         /// <summary>
@@ -94,7 +93,6 @@ namespace SelreLin.App.ImportExport
         /// </summary>
         [CsvHelper.Configuration.Attributes.Name("Hill size")]
         [CsvHelper.Configuration.Attributes.Optional]
-        [CsvHelper.Configuration.Attributes.TypeConverter(typeof(SelreLin.Core.ImportExport.TypeConverters.DecimalConverter))]
         public int? HillSize { get; set; }
 
         /// <summary>

@@ -1,0 +1,77 @@
+using System.Text;
+using CsvHelper;
+using SelreLin.App.Data.Entities;
+using SelreLin.App.ImportExport;
+using SelreLin.Core.Data;
+using SelreLin.Core.ImportExport;
+using SelreLin.Core.ImportExport.Types;
+using SelreLin.Tests.App.Computation;
+
+namespace SelreLin.Tests.App.ImportExport;
+
+public class CsvImportExportTests
+{
+    [Fact]
+    public void Competitors_ExportThenImport_GiveTheSameRows()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Individual);
+        using var files = new Files();
+        var anna = f.AddAthlete("Anna", 1).DataCompetitor;
+        (anna.Club, anna.Nation, anna.FISCode, anna.Gender) = ("IL Tryving", "NOR", 1001, Gender.Female);
+        f.AddAthlete("Bo", 2, f.AddClass("Junior"));
+        string Rows() => string.Join("|", f.Competition.Competitors.OrderBy(x => x.Bib).Select(x =>
+            $"{x.Bib} {x.Class?.Name} {x.Class?.Hill?.Name} {x.DataCompetitor.Fullname} {x.DataCompetitor.Club} {x.DataCompetitor.Nation} {x.DataCompetitor.FISCode} {x.DataCompetitor.Gender}"));
+        var before = Rows();
+
+        var path = files.Export(new CompetitorExporter(f.Competition));
+        files.Import(new CompetitorImporter(f.Layer, f.Competition, false, Files.Resolver()), path);
+
+        Assert.Equal(before, Rows());
+        Assert.Equal(2, f.Layer.DataCompetitors.Count());
+    }
+
+    [Fact]
+    public void HillsAndCourses_ExportThenImport_GiveTheSameRows()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Individual);
+        using var files = new Files();
+        var big = f.Layer.AddHill(new Hill("HS140", 125, 1.8m, 140, 146.5m, gateFactor: 7.24m) { HeadFactor = 10.8m, TailFactor = 13.07m, JuryDistance = 137m });
+        var course = f.Layer.AddCourse(new Course("5 km", 5000m, 40m, 30m, 150m));
+        string Rows() => string.Join("|", f.Layer.Hills.OrderBy(x => x.Name).Select(h => $"{h.Name} {h.KPoint} {h.MeterValue} {h.HillSize} {h.HillRecord} {h.GateFactor} {h.HeadFactor} {h.TailFactor} {h.JuryDistance}")
+            .Concat(f.Layer.Courses.Select(c => $"{c.Name} {c.Distance} {c.HeightDiff} {c.MaximumClimb} {c.TotalClimb}")));
+        var before = Rows();
+
+        var hills = files.Export(new HillExporter(f.Layer), "hills.csv");
+        var courses = files.Export(new CourseExporter(f.Layer), "courses.csv");
+        f.Layer.RemoveHill(big);
+        f.Layer.RemoveCourse(course);
+        files.Import(new HillImporter(f.Layer, Files.Resolver()), hills);
+        files.Import(new CourseImporter(f.Layer, Files.Resolver()), courses);
+
+        Assert.Equal(before, Rows());
+    }
+
+    [Fact]
+    public void Athletes_ImportAddsAndUpdates_AChangedValueGoesToTheResolver()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Individual);
+        using var files = new Files();
+        var anna = f.Layer.AddDataCompetitor(new DataCompetitor("Anna", "Berg", 1001) { Club = "Old club" });
+        var path = files.Path("athletes.csv");
+        using (var sw = new StreamWriter(path))
+        using (var writer = new CsvWriter(sw, new FileConfiguration(ValueDelimiter.Semicolon, Encoding.UTF8)))
+            IntermediateDataCompetitor.Export(writer, [
+                new IntermediateDataCompetitor("Anna", "Berg", null, Gender.Female, "New club", null, null, "NOR", null, 1001, null),
+                new IntermediateDataCompetitor("Bo", "Lund", new DateTime(2008, 3, 4), Gender.Male, "IL Bo", null, null, "SWE", 3, null, "T17"),
+            ], false);
+        var shown = new List<ConflictsResolver.Conflict>();
+
+        files.Import(new DataCompetitorImporter(f.Layer, false, Files.Resolver(shown)), path);
+
+        var conflict = Assert.Single(shown);
+        Assert.Equal(("Old club", "New club"), (conflict.OldValue, conflict.NewValue));
+        Assert.Equal(("New club", "NOR", Gender.Female), (anna.Club, anna.Nation, anna.Gender));
+        var bo = Assert.Single(f.Layer.DataCompetitors, x => x.Lastname == "Lund");
+        Assert.Equal(("IL Bo", "SWE", new DateTime(2008, 3, 4), 3, "T17"), (bo.Club, bo.Nation, bo.Birthdate, bo.Seed, bo.CombinedTag));
+    }
+}
