@@ -51,6 +51,7 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting, DefaultSettingValue("")] public string GprsSerialNumber { get => (string)this[nameof(GprsSerialNumber)]; set => this[nameof(GprsSerialNumber)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string LimetimeKey { get => (string)this[nameof(LimetimeKey)]; set => this[nameof(LimetimeKey)] = value; }
     [UserScopedSetting, DefaultSettingValue("10")] public int LimetimeUpdateInterval { get => (int)this[nameof(LimetimeUpdateInterval)]; set => this[nameof(LimetimeUpdateInterval)] = value; }
+    [UserScopedSetting, DefaultSettingValue("https://www.live-results.example/live/")] public string LiveResultsUrl { get => (string)this[nameof(LiveResultsUrl)]; set => this[nameof(LiveResultsUrl)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string EwoxxHost { get => (string)this[nameof(EwoxxHost)]; set => this[nameof(EwoxxHost)] = value; }
     [UserScopedSetting, DefaultSettingValue("0")] public ushort EwoxxPort { get => (ushort)this[nameof(EwoxxPort)]; set => this[nameof(EwoxxPort)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EwoxxLogging { get => (bool)this[nameof(EwoxxLogging)]; set => this[nameof(EwoxxLogging)] = value; }

@@ -8,8 +8,7 @@ using SelreLin.Lib;
 using SelreLin.Live.Types;
 using SelreLin.Live.Types.StartLights;
 using SelreLin.Servers.Types;
-using SocketIO.Serializer.Core;
-using SocketIO.Serializer.SystemTextJson;
+using System.Collections.Specialized;
 using SocketIOClient;
 
 namespace SelreLin.App.Net;
@@ -28,19 +27,16 @@ public class WsLiveInterface(WebSession session) : ILiveInterface
             throw new AuthFailedException();
         }
 
-        _socket = new SocketIOClient.SocketIO("https://www.live-results.example/live/", new SocketIOOptions
+        _socket = new SocketIOClient.SocketIO(new Uri(Properties.Settings.Default.LiveResultsUrl), new SocketIOOptions
         {
             ConnectionTimeout = TimeSpan.FromSeconds(5),
-            Query = new List<KeyValuePair<string, string>>
+            Query = new NameValueCollection
             {
-                new("session", Settings.Default.SessionId),
-                new("token", token),
+                { "session", Settings.Default.SessionId },
+                { "token", token },
             },
-        })
-        {
-            Serializer = new SystemTextJsonSerializer(SerializerOptions),
-        };
-        _socket.On("resend", _ => OnResend?.Invoke(this, EventArgs.Empty));
+        }, services => services.AddSystemTextJson(SerializerOptions));
+        _socket.On("resend", _ => { OnResend?.Invoke(this, EventArgs.Empty); return Task.CompletedTask; });
         _socket.OnConnected += (_, _) => OnReconnect?.Invoke(this, EventArgs.Empty);
         try
         {

@@ -540,16 +540,16 @@ public class EwoxxClient : ServerBase
 
     private static bool HasIrm(Jump jump)
     {
-        return jump.Status is StatusFlag.Good or StatusFlag.Disqualified or StatusFlag.NotRated;
+        return jump.Status is StatusFlag.OK or StatusFlag.DSQ or StatusFlag.NPS;
     }
 
     private static ExmIrm CreateIrm(Jump jump)
     {
         var irmType = jump.Status switch
         {
-            StatusFlag.Good => ExmIrmType.Approved,
-            StatusFlag.Disqualified => ExmIrmType.Disqualified,
-            StatusFlag.NotRated => ExmIrmType.NotRated,
+            StatusFlag.OK => ExmIrmType.Approved,
+            StatusFlag.DSQ => ExmIrmType.Disqualified,
+            StatusFlag.NPS => ExmIrmType.NotRated,
             _ => ExmIrmType.None,
         };
         string? reason = jump.Reason;

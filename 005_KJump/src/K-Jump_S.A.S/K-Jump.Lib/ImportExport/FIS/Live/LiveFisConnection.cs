@@ -89,7 +89,7 @@ internal class LiveFisConnection : IDisposable
         var client = _currentClient;
 
         Log.Warning("Live fis connecting");
-        var port = Mode == LiveFisMode.JudgesProtocol ? _settings.PortJp : _settings.PortCc;
+        var port = Mode == LiveFisMode.Jumping ? _settings.PortJp : _settings.PortCc;
 
         await client.ConnectAsync(_settings.Host ?? "", port, _cancellation.Token).AsTask()
             .WaitAsync(TimeSpan.FromMilliseconds(Timeout), _cancellation.Token);

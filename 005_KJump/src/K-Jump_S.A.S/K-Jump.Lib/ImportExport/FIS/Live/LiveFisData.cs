@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Xml.Serialization;
 using SelreLin.App.ImportExport.FIS.Export;
 using SelreLin.Lib;
+using SelreLin.Lib.Extensions;
 
 namespace SelreLin.App.ImportExport.FIS.Live;
 
