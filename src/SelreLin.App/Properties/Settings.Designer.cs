@@ -68,6 +68,8 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting] public global::SelreLin.Live.Types.StartLights.Views StartLightsViews { get => (global::SelreLin.Live.Types.StartLights.Views)this[nameof(StartLightsViews)]; set => this[nameof(StartLightsViews)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string SwissTimingServerAddress { get => (string)this[nameof(SwissTimingServerAddress)]; set => this[nameof(SwissTimingServerAddress)] = value; }
     [UserScopedSetting, DefaultSettingValue("0")] public ushort SwissTimingServerPort { get => (ushort)this[nameof(SwissTimingServerPort)]; set => this[nameof(SwissTimingServerPort)] = value; }
+    [UserScopedSetting, DefaultSettingValue("0")] public ushort PlcServerPort { get => (ushort)this[nameof(PlcServerPort)]; set => this[nameof(PlcServerPort)] = value; }
+    [UserScopedSetting, DefaultSettingValue("")] public string PlcServerAddress { get => (string)this[nameof(PlcServerAddress)]; set => this[nameof(PlcServerAddress)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string SessionId { get => (string)this[nameof(SessionId)]; set => this[nameof(SessionId)] = value; }
 }
