@@ -1,4 +1,3 @@
-using SelreLin.App.Interfaces.OBS;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM.ViewModel;
 using SelreLin.MVVM.ViewModel.Dialogs;
