@@ -29,12 +29,8 @@ public sealed class JudgeDataTests : IDisposable
         _f.AddAthlete("A", 1);
         _f.AddAthlete("B", 2);
         _state = ServerStates.Create(_f);
-        // the judge server listens on 8001; the Servers tests may still hold it for a moment
-        for (var i = 0; _server == null; i++)
-        {
-            try { _server = new JudgeServer(new Handler(_state.ServerHandler), new JudgeDataProvider(_state), null, "secret", new CancellationTokenSource()); }
-            catch (SocketException) when (i < 40) { Thread.Sleep(250); }
-        }
+        ServerStates.WaitForJudgePort();
+        _server = new JudgeServer(new Handler(_state.ServerHandler), new JudgeDataProvider(_state), null, "secret", new CancellationTokenSource());
         _target = $"\"{_state.CurrentRound.Name}\" {_state.CurrentCompetitor.DisplayBib}";
     }
 
