@@ -66,6 +66,7 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting, DefaultSettingValue("")] public string StartLightsPassword { get => (string)this[nameof(StartLightsPassword)]; set => this[nameof(StartLightsPassword)] = value; }
     [UserScopedSetting] public global::SelreLin.Live.Types.StartLights.Config StartLightsConfig { get => (global::SelreLin.Live.Types.StartLights.Config)this[nameof(StartLightsConfig)]; set => this[nameof(StartLightsConfig)] = value; }
     [UserScopedSetting] public global::SelreLin.Live.Types.StartLights.Views StartLightsViews { get => (global::SelreLin.Live.Types.StartLights.Views)this[nameof(StartLightsViews)]; set => this[nameof(StartLightsViews)] = value; }
+    [UserScopedSetting] public global::SelreLin.App.Net.ObsConfig ObsConfig { get => (global::SelreLin.App.Net.ObsConfig)this[nameof(ObsConfig)]; set => this[nameof(ObsConfig)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string SwissTimingServerAddress { get => (string)this[nameof(SwissTimingServerAddress)]; set => this[nameof(SwissTimingServerAddress)] = value; }
     [UserScopedSetting, DefaultSettingValue("0")] public ushort SwissTimingServerPort { get => (ushort)this[nameof(SwissTimingServerPort)]; set => this[nameof(SwissTimingServerPort)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }

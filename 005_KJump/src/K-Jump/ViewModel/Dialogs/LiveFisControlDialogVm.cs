@@ -39,7 +39,7 @@ public partial class LiveFisControlDialogVm : ViewModelBase, IDialogResultVmHelp
 		set {
 			if (value != IsJumpingSelected) {
 				try {
-					Server.Restart(value ? LiveFisMode.Jumping : LiveFisMode.WC);
+					Server.Restart(value ? LiveFisMode.Jumping : LiveFisMode.CrossCountry);
 				} catch (Exception ex) {
 					Serilog.Log.Error(ex, "Change fis live mode");
 					SelreLin.MVVM.Util.DialogUtils.ShowErrorDialog(ex);

@@ -14,18 +14,18 @@ namespace SelreLin.App.ViewModel.Dialogs
             EnableStartLights = showStartLights && startLightsToggled;
             EnableTv = showTv && tvToggled;
             
-            AddInput(new NumberDialogInput(nameof(Port), Resources.Port_78, 1, 65535));
+            AddInput(new NumberDialogInput(nameof(Port), R.Port.Get(), 1, 65535));
             
             var list = new List<DialogInput>();
 
             if (showStartLights)
             {
-                list.Add(new BoolDialogInput(nameof(EnableStartLights), Resources.StartLights));
+                list.Add(new BoolDialogInput(nameof(EnableStartLights), R.StartLights.Get()));
             }
             
             if (showTv)
             {
-                list.Add(new BoolDialogInput(nameof(EnableTv), Resources.Timer_3));
+                list.Add(new BoolDialogInput(nameof(EnableTv), R.TvServer.Get()));
             }
             
             AddInput(new DialogInputGroup(list.ToArray()));

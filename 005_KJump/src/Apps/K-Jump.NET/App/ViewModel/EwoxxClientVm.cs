@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Business;
-using SelreLin.App.Computation;
+using ComputeMode = SelreLin.App.Computation.ComputeMode;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ImportExport.Ewoxx;
 using SelreLin.App.Properties;
@@ -369,12 +369,12 @@ public partial class EwoxxClientVm : ServerVm<EwoxxClient>
                 state.SetCompetitionType(CompetitionType.CrossCountry);
                 state.SetCombinedFormat(eventData.Format switch
                 {
-                    "IG" => CombinedFormat.Individual100_200,
-                    "IG2" => CombinedFormat.Individual100_200,
-                    "MS" => CombinedFormat.Mass_4x5,
-                    "TS" => CombinedFormat.Team_4x5,
-                    "SS" => CombinedFormat.Sprint_2x2p5,
-                    "T" => CombinedFormat.IndividualPursuit,
+                    "IG" => CombinedFormat.Gundersen,
+                    "IG2" => CombinedFormat.Gundersen,
+                    "MS" => CombinedFormat.MassStart,
+                    "TS" => CombinedFormat.Team,
+                    "SS" => CombinedFormat.TeamSprint,
+                    "T" => CombinedFormat.Gundersen,
                     "C" => CombinedFormat.MassStart,
                     _ => comp.CombinedFormat
                 });
@@ -540,13 +540,13 @@ public partial class EwoxxClientVm : ServerVm<EwoxxClient>
             {
                 "M" => Gender.Male,
                 "F" => Gender.Female,
-                _ => Gender.Unspecified,
+                _ => Gender.None,
             };
-            group.AutoResolve(R.FieldGender.Get(), () => dataCompetitor.Gender, gender, x => x == Gender.Unspecified, x => x.GetDescription(), forceNew: false);
+            group.AutoResolve(R.FieldGender.Get(), () => dataCompetitor.Gender, gender, x => x == Gender.None, x => x.GetDescription(), forceNew: false);
                 
             Competitor? cid = comp.Competitors.FirstOrDefault(x => x.DataCompetitor == dataCompetitor);
             if (cid is null)
-                cid = state.EntityLayer.AddCompetitor(new Competitor(comp, dataCompetitor));
+                cid = state.EntityLayer.AddCompetitor(new Competitor(comp, dataCompetitor, false));
             cid.Class = cls;
             cid.Bib = entry.Bib;
         }

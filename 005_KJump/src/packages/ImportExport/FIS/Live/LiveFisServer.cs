@@ -9,6 +9,8 @@ using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ImportExport.FIS.Export;
+using Competitor = SelreLin.App.Data.Entities.Competitor;
+using Jump = SelreLin.App.Data.Entities.Jump;
 using SelreLin.Core.Data;
 using SelreLin.Lib.Extensions;
 using SelreLin.Servers;
@@ -789,16 +791,16 @@ public class LiveFisServer : ServerBase
 
         switch (status)
         {
-            case StatusFlag.Dns:
+            case StatusFlag.DNS:
                 raceEvent.DnsList.Add(bibAttributeBase);
                 return true;
-            case StatusFlag.Dnf:
+            case StatusFlag.DNF:
                 raceEvent.DnfList.Add(bibAttributeBase);
                 return true;
-            case StatusFlag.NonStarted:
+            case StatusFlag.NPS:
                 raceEvent.NpsList.Add(bibAttributeBase);
                 return true;
-            case StatusFlag.Dsq:
+            case StatusFlag.DSQ:
                 raceEvent.DsqList.Add(bibAttributeBase);
                 return true;
         }
