@@ -72,10 +72,10 @@ internal class CompetitionReportContext
         return competitors.ToList();
     }
 
-    public List<CompetitorComputed> GetQualifiedCompetitorsJumping(bool anyRound, bool modeCc = false)
+    public List<CompetitorComputed> GetQualifiedCompetitorsJumping(bool applyActualRound = false, bool applyCcClassesFilter = false)
     {
-        IEnumerable<Competitor> competitors = GetCompetitorsJumping(modeCc);
-        if (anyRound)
+        IEnumerable<Competitor> competitors = GetCompetitorsJumping(applyCcClassesFilter);
+        if (applyActualRound)
         {
             var rounds = Args.Rounds;
             if (rounds!.Any())

@@ -19,6 +19,7 @@ namespace SelreLin.App.Reporting
 
         public virtual string GetDefaultTitle(Competition competition) => "";
         public virtual string GetDefaultHeader(Competition competition) => GetDefaultTitle(competition);
+        public virtual object GetReport(CompetitionReportContext context) => throw new System.NotSupportedException();
 
         protected void AddOptions(params ReportOption[] options)
         {

@@ -14,7 +14,7 @@ using static Localization.Properties.R;
 
 internal static class CellHelpers
 {
-    public static CellBuilder Bib(TableEntryBuilder entryBuilder, Competitor competitor)
+    public static CellBuilder Bib(this TableEntryBuilder entryBuilder, Competitor competitor)
     {
         return Bib(entryBuilder, competitor.DisplayBib);
     }
@@ -51,7 +51,7 @@ internal static class CellHelpers
         return entryBuilder.Cell(competitor.CombinedDisplayBib).AlignCenter().SemiBold();
     }
 
-    public static CellBuilder CcBibSmall(TableEntryBuilder entryBuilder, Competitor competitor)
+    public static CellBuilder CcBibSmall(this TableEntryBuilder entryBuilder, Competitor competitor)
     {
         return entryBuilder.Cell(competitor.CombinedDisplayBib).AlignCenter().FontSize(8);
     }
@@ -77,10 +77,10 @@ internal static class CellHelpers
         if (c)
             return entryBuilder.Cell(tag2).AlignCenter().FontSize(7);
 
-        return entryBuilder.Cell(null);
+        return entryBuilder.Cell();
     }
 
-    public static CellBuilder LicenseWarning(TableEntryBuilder entryBuilder, Competitor competitor, bool licenseOption, bool licenseAgeOption)
+    public static CellBuilder LicenseWarning(this TableEntryBuilder entryBuilder, Competitor competitor, bool licenseOption, bool licenseAgeOption)
     {
         var showWarning = licenseOption && IsMissingLicense(competitor, licenseAgeOption);
 
@@ -107,14 +107,14 @@ internal static class CellHelpers
         return true;
     }
 
-    public static CellBuilder NameClub(TableEntryBuilder entryBuilder, DataCompetitor dataCompetitor, TextStyle topStyle = null, TextStyle bottomStyle = null)
+    public static CellBuilder NameClub(this TableEntryBuilder entryBuilder, DataCompetitor dataCompetitor, TextStyle topStyle = null, TextStyle bottomStyle = null)
     {
         return TableHelpers.VerticalList(entryBuilder,
             _ => _.Text(dataCompetitor?.Fullname).Style(topStyle ?? TableHelpers.TopHeaderStyle),
             _ => _.Text(dataCompetitor?.Club).Style(bottomStyle ?? TableHelpers.BottomHeaderStyle));
     }
 
-    public static CellBuilder NameTeam(TableEntryBuilder entryBuilder, DataCompetitor dataCompetitor)
+    public static CellBuilder NameTeam(this TableEntryBuilder entryBuilder, DataCompetitor dataCompetitor)
     {
         return TableHelpers.VerticalList(entryBuilder,
             _ => _.Text(dataCompetitor?.Fullname).Style(TableHelpers.TopHeaderStyle),
@@ -291,7 +291,7 @@ internal static class CellHelpers
         entryBuilder.Cell(Total.Get()).AlignCenter();    // P
     }
 
-    public static void JumpCells(CompetitionReportContext context, TableEntryBuilder entryBuilder, Competitor competitor, bool bottomBorder)
+    public static void JumpCells(CompetitionReportContext context, TableEntryBuilder entryBuilder, Competitor competitor, bool bottomBorder = false)
     {
         var multipleRounds = context.Args.Rounds?.Length > 1;
 
@@ -442,7 +442,7 @@ internal static class CellHelpers
             }));
     }
 
-    public static void CcTitle(TableBuilder tableBuilder, object groupKey)
+    public static void CcTitle(this TableBuilder tableBuilder, object groupKey)
     {
         string name = null, secondName = null;
         decimal? distance = null, pointFactor = null;

@@ -22,7 +22,7 @@ internal class JudgeListReport : CompetitionReportBase
     {
         TableHelpers.StandardColumn(container, column =>
         {
-            foreach (IGrouping<Class, CompetitorComputed> item in from x in Context.GetQualifiedCompetitorsJumping(convert: false)
+            foreach (IGrouping<Class, CompetitorComputed> item in from x in Context.GetQualifiedCompetitorsJumping()
                                                                   orderby x.SelectedOrder
                                                                   group x by x.Model.Class)
             {
@@ -75,11 +75,11 @@ internal class JudgeListReport : CompetitionReportBase
                 content.Bib(competitor.Model);
                 content.Cell(name).MinHeight(18f).PaddingLeft(4f)
                     .BorderVertical(0.5f);
-                content.Cell(null).BorderVertical(0.5f);
-                content.Cell(null).BorderVertical(0.5f);
-                content.Cell(null).BorderVertical(0.5f);
-                content.Cell(null).BorderVertical(0.5f);
-                content.Cell(null).BorderVertical(0.5f);
+                content.Cell().BorderVertical(0.5f);
+                content.Cell().BorderVertical(0.5f);
+                content.Cell().BorderVertical(0.5f);
+                content.Cell().BorderVertical(0.5f);
+                content.Cell().BorderVertical(0.5f);
             });
         }
         return tableBuilder;

@@ -17,7 +17,7 @@ internal class JudgeProtocolReport : CompetitionReportBase
 
     public override void Compose(IContainer container)
     {
-        DataHelpers.HillClassGroupingColumn(horizontalSpacing: false, Context.GetQualifiedCompetitorsJumping(), container, delegate (ColumnDescriptorWrapper column, Class cls, IEnumerable<CompetitorComputed> classCompetitors)
+        DataHelpers.HillClassGroupingColumn(combined: false, Context.GetQualifiedCompetitorsJumping(), container, delegate (ColumnDescriptorWrapper column, Class cls, IEnumerable<CompetitorComputed> classCompetitors)
         {
             column.Item().Component(CreateTable(cls, classCompetitors.ToList()));
         });
@@ -81,7 +81,7 @@ internal class JudgeProtocolReport : CompetitionReportBase
                     .BorderRight(0.5f);
                 foreach (Jump item in Context.GetCompetitorJumps(competitor.Model).OrderBy(x => x.Round.OrderIndex))
                 {
-                    content.Cell(null).BorderRight(0.5f);
+                    content.Cell().BorderRight(0.5f);
                     CellHelpers.ValueOrJumpFlag(content, item, $"{item.Distance:F1}", true).BorderVertical(0.5f)
                         .AlignRight(8f);
                     ScoreCell(item.FlightA);
@@ -106,7 +106,7 @@ internal class JudgeProtocolReport : CompetitionReportBase
                     ScoreCell(item.StyleE).BorderRight(0.5f);
                 }
                 content.Skip();
-                content.Span(21).Cell(null).Height(6f)
+                content.Span(21).Cell().Height(6f)
                     .BorderTop(0.5f);
 
                 CellBuilder ScoreCell(decimal? value)

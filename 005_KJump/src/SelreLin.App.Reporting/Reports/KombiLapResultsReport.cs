@@ -1,7 +1,5 @@
-using SelreLin.App.Competitions.Base.Entities;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
-using SelreLin.App.Reporting.Services;
 using SelreLin.Localization.Properties;
 using SelreLin.Lib.Extensions;
 using SelreLin.Reporting;

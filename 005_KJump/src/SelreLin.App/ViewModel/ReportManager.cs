@@ -99,7 +99,7 @@ internal class ReportManager
             yield return NewItem(StartListCombinedReportBuilder);
             yield return NewItem(ResultListCombinedReportBuilder);
 
-            if (_state.Competition.CombinedFormat == CombinedFormat.Kombisprint)
+            if (_state.Competition.CombinedFormat == CombinedFormat.KombiSprint)
                 yield return NewItem(ResultListKombisprintReportBuilder);
 
             if (_state.Competition.EnableLaps)

@@ -1,6 +1,5 @@
 using SelreLin.App.Data;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Reporting.Compute.Models;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.Core.Data;
 using SelreLin.Localization.Properties;

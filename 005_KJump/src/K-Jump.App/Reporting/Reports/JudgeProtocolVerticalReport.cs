@@ -68,7 +68,7 @@ internal class JudgeProtocolVerticalReport : CompetitionReportBase
             {
                 content.DisableBorders();
 
-                content.DefaultTextStyle(tsx => tsx.FontSize(8f));
+                content.DefaultTextStyle(TextStyle.Default.FontSize(8f));
 
                 CellHelpers.Bib(content, competitor.Model)
                     .BorderHorizontal(0.5f)

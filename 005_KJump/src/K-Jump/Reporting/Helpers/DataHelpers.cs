@@ -20,7 +20,7 @@ internal static class DataHelpers
     /// </summary>
     /// <param name="value">The object to convert.</param>
     /// <returns>The display title as a string, or null if the object is not supported.</returns>
-    public static string? ConvertToTitle(object? value)
+    public static string? ConvertToTitle(this object? value)
     {
         return value switch
         {
@@ -64,7 +64,7 @@ internal static class DataHelpers
         return rank == null || !competitor.PhotoFinish ? rank?.ToString() : !competitor.PhotoFinishReady ? null : $"{rank}*";
     }
 
-    public static void AddFlagsComponent(ColumnDescriptorWrapper column, FlagsComponent flagsComponent)
+    public static void AddFlagsComponent(this ColumnDescriptorWrapper column, FlagsComponent flagsComponent)
     {
         if (flagsComponent.Empty())
         {
@@ -201,7 +201,7 @@ internal static class DataHelpers
     /// <param name="laps">The group of laps.</param>
     /// <param name="container">The container to render the column in.</param>
     /// <param name="handler">Handler for rendering the grouped column.</param>
-    public static void LapClassGroupingColumn(IEnumerable<LapComputed> laps, IContainer container, Action<ColumnDescriptorWrapper, Class, IEnumerable<LapComputed>> handler)
+    public static void LapClassGroupingColumn(this IEnumerable<LapComputed> laps, IContainer container, Action<ColumnDescriptorWrapper, Class, IEnumerable<LapComputed>> handler)
     {
         TableHelpers.StandardColumn(container, column =>
         {

@@ -1,7 +1,6 @@
 using SelreLin.App.Computation;
 using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Data.Extensions;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization.Properties;
@@ -100,14 +99,14 @@ internal class TournamentReport(TournamentReportContext context) : TournamentRep
 
                 foreach (var competitionEntry in entry.CompetitionEntries)
                 {
-                    content.Cell(null!).BorderRight(0.5F);
+                    content.Cell().BorderRight(0.5F);
 
                     content.Span(2).Cell(competitionEntry.Competitor.Competition.Name!).BorderHorizontal(0.5F);
                     content.Cell(competitionEntry.Rank).AlignRight().BorderHorizontal(0.5F);
                     content.Cell($"{competitionEntry.Points:F1}").AlignCenter().BorderHorizontal(0.5F).BorderRight(0.5F);
                 }
 
-                content.Span(5).Cell(null!).Height(6);
+                content.Span(5).Cell().Height(6);
             });
         }
 
@@ -164,7 +163,7 @@ internal class TournamentReport(TournamentReportContext context) : TournamentRep
                     competitionRanks[competitor] = null;
                 }
 
-                competitionRanks.SetRankBy(x => competitionPoints[x.Key]!, true);
+                CalculationExtensions.SetRankBy(competitionRanks, x => competitionPoints[x.Key]!, true);
 
                 foreach (var competitor in competitorGroup)
                 {
@@ -193,7 +192,7 @@ internal class TournamentReport(TournamentReportContext context) : TournamentRep
                 entry.Points = entry.CompetitionEntries.Sum(x => x.Points);
             }
 
-            competitorEntries.Values.SetRankBy(x => x.Points!, x => x.Rank, true);
+            CalculationExtensions.SetRankBy(competitorEntries.Values, x => x.Points!, x => x.Rank, true);
         }
 
         return entries;

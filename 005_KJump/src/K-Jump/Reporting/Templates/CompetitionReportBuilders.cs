@@ -410,8 +410,8 @@ namespace SelreLin.App.Reporting
       {
          return context.Args.Competition.CombinedFormat switch
                 {
-                   CombinedFormat.Superlap => new SuperLapStartlistReport(context),
-                   CombinedFormat.Kombination => new KombiLapStartlistReport(context),
+                   CombinedFormat.SuperSprint => new SuperLapStartlistReport(context),
+                   CombinedFormat.KombiSprint => new KombiLapStartlistReport(context),
                    _ => throw new NotImplementedException()
                 };
       }
@@ -436,8 +436,8 @@ namespace SelreLin.App.Reporting
       {
          return context.Args.Competition.CombinedFormat switch
                 {
-                   CombinedFormat.Superlap => new SuperLapResultsReport(context),
-                   CombinedFormat.Kombination => new KombiLapResultsReport(context),
+                   CombinedFormat.SuperSprint => new SuperLapResultsReport(context),
+                   CombinedFormat.KombiSprint => new KombiLapResultsReport(context),
                    _ => throw new NotImplementedException()
                 };
       }

@@ -5,7 +5,6 @@ using SelreLin.App.Reporting.Helpers;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization.Properties;
 using SelreLin.Reporting;
-using SelreLin.Reporting.Extensions;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 
@@ -117,16 +116,16 @@ internal class CcTeamResultsReport(CompetitionReportContext context) : Competiti
             {
                 content.DisableBorders();
 
-                content.Cell(null).BorderRight(0.5f);
+                content.Cell().BorderRight(0.5f);
                 CellHelpers.CcBibSmall(content, competitor.Model).BorderHorizontal(0.5f);
                 CellHelpers.NameClub(content, dataCompetitor).BorderHorizontal(0.5f);
                 content.Cell(dataCompetitor?.Team).BorderHorizontal(0.5f);
                 content.Cell($"{competitor.SelectedPoints:F1}").AlignCenter()
                        .BorderLeft(0.5f).BorderHorizontal(0.5f);
                 content.Cell(competitor.SelectedRank).AlignCenter().BorderHorizontal(0.5f);
-                content.Cell(null).AlignCenter().BorderHorizontal(0.5f);
+                content.Cell().AlignCenter().BorderHorizontal(0.5f);
 
-                content.Span(3).Cell(null).Border(0.5f);
+                content.Span(3).Cell().Border(0.5f);
             });
         }
 

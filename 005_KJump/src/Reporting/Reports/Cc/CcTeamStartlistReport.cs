@@ -3,12 +3,9 @@ using SelreLin.App.Data.Entities;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.App.Reporting.Reports;
-using SelreLin.App.ViewModel;
-using SelreLin.App.ViewModel.Entities;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization.Properties;
 using SelreLin.Reporting;
-using SelreLin.Reporting.Extensions;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 
@@ -27,7 +24,7 @@ internal class CcTeamStartlistReport(CompetitionReportContext context)
             {
                 var competitors = classCompetitors.ToList();
 
-                var competitorVms = competitors.Select(x => x.Model).FindVm<CompetitorVm>();
+                var competitorVms = competitors.Select(x => (x.Model, ActualStartDiffString: x.Model.CombinedStartTime.SubtractNormalized(x.Model.ClassStartTime, 1)?.ToShortString())).ToList();
 
                 var starts3 = competitorVms.Any(x => x.Model.CombinedGate == 3 && x.ActualStartDiffString != null);
                 var starts2 = starts3 || competitorVms.Any(
@@ -131,7 +128,7 @@ internal class CcTeamStartlistReport(CompetitionReportContext context)
                 content.Cell($"{competitor.SelectedPoints:F1}").AlignCenter().BorderLeft(0.5f);
                 content.Span(2).Skip();
 
-                content.Span(3).Cell(null)
+                content.Span(3).Cell()
                        .BorderVertical(0.5f);
             });
         }

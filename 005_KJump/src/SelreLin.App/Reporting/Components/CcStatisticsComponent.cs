@@ -2,7 +2,6 @@ using System.Globalization;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using SelreLin.App.Data.Entities.Base;
 using SelreLin.Reporting;
 using SelreLin.Core.Data;
 using System.Linq;

@@ -1,3 +1,6 @@
+using SelreLin.App.Computation.Entities;
+using SelreLin.App.Data.Entities;
+using SelreLin.Lib.Extensions;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.Localization.Properties;
@@ -38,18 +41,18 @@ internal class SuperLapResultsReport(CompetitionReportContext context) : Competi
             for (var j = 0; j < 2; j++)
             {
                 header.DefaultTextStyle(TopHeaderStyle);
-                header.Cell(R.Rnk.Value()).AlignCenter().BorderLeft(0.5f);
-                header.Cell(R.Bib.Value()).AlignCenter();
+                header.Cell(R.Rnk.Get()).AlignCenter().BorderLeft(0.5f);
+                header.Cell(R.Bib.Get()).AlignCenter();
                 header.Cell();
-                header.Cell(R.Name.Value());
-                header.Cell(R.Time.Value()).AlignCenter().SemiBold();
+                header.Cell(R.Name.Get());
+                header.Cell(R.Time.Get()).AlignCenter().SemiBold();
             }
             for (var j = 0; j < 2; j++)
             {
                 header.DefaultTextStyle(BottomHeaderStyle);
                 header.Cell().BorderLeft(0.5f);
                 header.Span(2).Skip();
-                header.Cell(R.Club.Value());
+                header.Cell(R.Club.Get());
                 header.Cell();
             }
         });

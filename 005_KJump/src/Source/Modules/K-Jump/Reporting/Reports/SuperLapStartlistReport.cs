@@ -1,3 +1,5 @@
+using SelreLin.App.Computation.Entities;
+using SelreLin.App.Data.Entities;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.Localization.Properties;
@@ -36,16 +38,16 @@ internal class SuperLapStartlistReport(CompetitionReportContext context) : Compe
             for (var j = 0; j < 2; j++)
             {
                 header.DefaultTextStyle(TopHeaderStyle);
-                header.Cell(R.Bib.Value()).AlignCenter().BorderLeft(0.5f);
-                header.Cell(R.Name.Value());
+                header.Cell(R.Bib.Get()).AlignCenter().BorderLeft(0.5f);
+                header.Cell(R.Name.Get());
             }
-            header.Cell(R.Start.Value()).AlignCenter();
+            header.Cell(R.Start.Get()).AlignCenter();
 
             for (var j = 0; j < 2; j++)
             {
                 header.DefaultTextStyle(BottomHeaderStyle);
                 header.Cell().BorderLeft(0.5f);
-                header.Cell(R.Club.Value());
+                header.Cell(R.Club.Get());
             }
             header.Skip();
         });

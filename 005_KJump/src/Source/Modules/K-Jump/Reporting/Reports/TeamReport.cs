@@ -1,6 +1,8 @@
+using SelreLin.App.Computation.Entities;
+using SelreLin.App.Data.Entities;
+using SelreLin.Lib.Extensions;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
-using SelreLin.App.Reporting.Lib;
 using SelreLin.Localization.Properties;
 using SelreLin.Reporting;
 using QuestPDF.Fluent;
@@ -14,7 +16,7 @@ internal class TeamReport(CompetitionReportContext context) : CompetitionReportB
 {
     public override void Compose(IContainer container)
     {
-        container.StandardColumn(column =>
+        StandardColumn(container, column =>
         {
             foreach (var hillGroup in Context.GetCompetitorsJumping()
                 .OrderBy(x => string.IsNullOrEmpty(x.DataCompetitor?.Team))
@@ -46,14 +48,14 @@ internal class TeamReport(CompetitionReportContext context) : CompetitionReportB
         b.HeaderTable(header =>
         {
             header.DefaultTextStyle(TopHeaderStyle);
-            header.Cell(R.Bib.Value()).AlignCenter();
-            header.Cell(R.Name.Value());
+            header.Cell(R.Bib.Get()).AlignCenter();
+            header.Cell(R.Name.Get());
             CellHelpers.DistrictOrNationHeader(Context, header);
             header.Skip();
             header.DefaultTextStyle(BottomHeaderStyle);
             header.Skip();
-            header.Cell(showClub ? R.Club.Value() : R.Team.Value());
-            header.Cell(R.License.Value());
+            header.Cell(showClub ? R.Club.Get() : R.Team.Get());
+            header.Cell(R.License.Get());
             header.Skip();
         });
         foreach (var competitor in competitors)

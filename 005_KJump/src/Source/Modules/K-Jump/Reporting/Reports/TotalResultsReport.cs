@@ -1,3 +1,6 @@
+using SelreLin.App.Computation.Entities;
+using SelreLin.App.Data.Entities;
+using SelreLin.Lib.Extensions;
 using SelreLin.App.Reporting.Components;
 using SelreLin.App.Reporting.Helpers;
 using SelreLin.Core.Data;
@@ -44,26 +47,26 @@ internal class TotalResultsReport(CompetitionReportContext context) : Competitio
         b.HeaderTable(header =>
         {
             header.DefaultTextStyle(TopHeaderStyle);
-            header.Cell(R.Rnk.Value()).AlignCenter();
-            header.Cell(R.Bib.Value()).AlignCenter();
-            header.Cell(R.Name.Value());
+            header.Cell(R.Rnk.Get()).AlignCenter();
+            header.Cell(R.Bib.Get()).AlignCenter();
+            header.Cell(R.Name.Get());
             CellHelpers.DistrictOrNationHeader(Context, header).AlignRight(3);
-            header.Span(5).Cell(R.Jumping.Value()).AlignCenter().BorderVertical(0.5f);
-            header.Span(2).Cell(R.Cross.Value()).AlignCenter().BorderVertical(0.5f);
-            header.Span(2).Cell(R.Common.Value()).AlignCenter().BorderVertical(0.5f);
+            header.Span(5).Cell(R.Jumping.Get()).AlignCenter().BorderVertical(0.5f);
+            header.Span(2).Cell(R.Cross.Get()).AlignCenter().BorderVertical(0.5f);
+            header.Span(2).Cell(R.Common.Get()).AlignCenter().BorderVertical(0.5f);
             header.DefaultTextStyle(BottomHeaderStyle);
             header.Span(2).Skip();
-            header.Cell(R.Club.Value());
-            header.Cell(R.License.Value()).AlignRight(3);
-            header.Cell(R.Time.Value()).AlignCenter().BorderLeft(0.5f).SemiBold();
-            header.Cell(R.Rnk.Value()).AlignCenter().SemiBold();
-            header.Cell(R.Diff.Value()).AlignCenter().SemiBold();
-            header.Cell(R.Bns.Value()).AlignCenter().SemiBold();
-            header.Cell(R.Pts.Value()).AlignCenter().SemiBold();
-            header.Cell(R.Pts.Value()).AlignCenter().BorderLeft(0.5f).SemiBold();
-            header.Cell(R.Rnk.Value()).AlignCenter().SemiBold();
-            header.Cell(R.Pts.Value()).AlignCenter().BorderLeft(0.5f).SemiBold();
-            header.Cell(R.Diff.Value()).AlignCenter().SemiBold();
+            header.Cell(R.Club.Get());
+            header.Cell(R.License.Get()).AlignRight(3);
+            header.Cell(R.Time.Get()).AlignCenter().BorderLeft(0.5f).SemiBold();
+            header.Cell(R.Rnk.Get()).AlignCenter().SemiBold();
+            header.Cell(R.Diff.Get()).AlignCenter().SemiBold();
+            header.Cell(R.Bns.Get()).AlignCenter().SemiBold();
+            header.Cell(R.Pts.Get()).AlignCenter().SemiBold();
+            header.Cell(R.Pts.Get()).AlignCenter().BorderLeft(0.5f).SemiBold();
+            header.Cell(R.Rnk.Get()).AlignCenter().SemiBold();
+            header.Cell(R.Pts.Get()).AlignCenter().BorderLeft(0.5f).SemiBold();
+            header.Cell(R.Diff.Get()).AlignCenter().SemiBold();
         });
         foreach (var competitor in competitors.OrderByNullLast(x => x.SelectedRank))
         {
