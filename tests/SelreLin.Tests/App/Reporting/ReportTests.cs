@@ -136,6 +136,9 @@ public class ReportTests
 
 		InOrder(Pdf((ReportBase)Build(f, new StartListCombinedReportBuilder())), "Alpha", "10:00:00", "Bravo", "10:00:20", "Charlie", "10:00:52");
 		InOrder(Pdf((ReportBase)Build(f, new ResultListCombinedReportBuilder())), "Bravo", "24:30", "Charlie", "24:03", "Alpha", "25:00");
+
+		(a.CombinedGate, b.CombinedGate, c.CombinedGate) = (2, 1, 1);
+		InOrder(Pdf((ReportBase)Build(f, new LaneListReportBuilder())), "Lane 1", "Bravo", "10:00:20", "Charlie", "Lane 2", "Alpha", "10:00:00");
 	}
 
 	[Fact]

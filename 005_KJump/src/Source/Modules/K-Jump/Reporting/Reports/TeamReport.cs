@@ -1,4 +1,3 @@
-using SelreLin.App.Computation.Entities;
 using SelreLin.App.Data.Entities;
 using SelreLin.Lib.Extensions;
 using SelreLin.App.Reporting.Components;
