@@ -9,6 +9,7 @@ using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.ImportExport;
 
+[Collection(AppDatabase.Name)]
 public class CsvImportExportTests
 {
     [Fact]

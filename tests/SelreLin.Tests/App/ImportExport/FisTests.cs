@@ -8,6 +8,7 @@ using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.ImportExport;
 
+[Collection(AppDatabase.Name)]
 public class FisTests
 {
     private const string AthletesHeader = "Fiscode,Lastname,Firstname,Nationcode,Birthdate,Disciplinecode,Catcode,Racedate\n";

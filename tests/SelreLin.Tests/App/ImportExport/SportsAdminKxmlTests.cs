@@ -6,6 +6,7 @@ using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.ImportExport;
 
+[Collection(AppDatabase.Name)]
 public class SportsAdminKxmlTests
 {
     private const string SportsAdminXml = """

@@ -5,6 +5,7 @@ using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.ImportExport;
 
+[Collection(AppDatabase.Name)]
 public class TimingCupFilesTests
 {
     [Fact]
