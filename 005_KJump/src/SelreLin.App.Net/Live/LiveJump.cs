@@ -62,12 +62,12 @@ class LiveJump
 
     T? IfFinished<T>(T? val) where T : struct
     {
-        return _jump.Model.HasFinished() ? val : null;
+        return _jump.Model.HasFinished(true) ? val : null;
     }
 
     T? IfPreviousFinished<T>(T? val) where T : struct
     {
-        return (_prevJump?.Model.HasFinished() == true) ? val : null;
+        return (_prevJump?.Model.HasFinished(true) == true) ? val : null;
     }
 
     T? NullIfFlag<T>(T? val) where T : struct
