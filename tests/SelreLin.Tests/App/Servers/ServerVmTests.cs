@@ -1,4 +1,4 @@
-#if APP_STATE
+#if APP_STATE && APP_VIEWS
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
