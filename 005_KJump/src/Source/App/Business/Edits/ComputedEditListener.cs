@@ -6,25 +6,20 @@ using System.Collections.ObjectModel;
 
 namespace SelreLin.App.Business.Edits;
 
-public abstract class ComputedEditListener<TModel, TComputed>
-    : TypedEditListener<TModel>
-    where TModel : EntityBase
-    where TComputed : ComputedEntity<TModel>, new() {
-    private readonly Dictionary<string, PropertyName> _lookup;
-    private readonly Dictionary<string, PropertyName> _computedLookup;
-
-    protected ComputedEditListener(ObservableCollection<TModel> collection,
+public abstract class ComputedEditListener<TModel, TComputed>(ObservableCollection<TModel> collection,
                                    ComputeContext compute,
                                    Dictionary<string, PropertyName> lookup,
-                                   Dictionary<string, PropertyName> computedLookup) : base(collection) {
-        Compute = compute;
-        _lookup = lookup;
-        _computedLookup = computedLookup;
-    }
+                                   Dictionary<string, PropertyName> computedLookup)
+    : TypedEditListener<TModel>(collection)
+    where TModel : EntityBase
+    where TComputed : ComputedEntity<TModel>, new() {
+    // set by initializers: the base constructor already attaches the collection's items
+    private readonly Dictionary<string, PropertyName> _lookup = lookup;
+    private readonly Dictionary<string, PropertyName> _computedLookup = computedLookup;
 
     protected ComputeContext Compute {
         get;
-    }
+    } = compute;
 
     protected abstract TComputed GetComputed(TModel item);
 
