@@ -13,7 +13,7 @@ public abstract class ComputedEditListener<TModel, TComputed>(ObservableCollecti
     : TypedEditListener<TModel>(collection)
     where TModel : EntityBase
     where TComputed : ComputedEntity<TModel>, new() {
-    // set by initializers: the base constructor already attaches the collection's items
+    // set before the base constructor attaches the items of the collection
     private readonly Dictionary<string, PropertyName> _lookup = lookup;
     private readonly Dictionary<string, PropertyName> _computedLookup = computedLookup;
 
