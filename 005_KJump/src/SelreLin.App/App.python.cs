@@ -24,7 +24,7 @@ public partial class App
     {
         InitializeComponent();
 
-        Properties.Settings.Default.UpgradeIfRequired();
+        SelreLin.App.Properties.Settings.Default.UpgradeIfRequired();
         SetupFirewall();
     }
 

@@ -15,6 +15,8 @@ public class DialogService<TView> : IDialogService where TView : Window, new()
         return view.ShowDialog();
     }
 
+    public bool? ShowDialog(Enum title, object dataContext) => ShowDialog(SelreLin.Localization.CustomResourceManager.Get(title), dataContext);
+
     public virtual void Show(string title, object dataContext)
     {
         Create(title, dataContext, false).Show();

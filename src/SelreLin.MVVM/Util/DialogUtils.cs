@@ -15,6 +15,9 @@ public static class DialogUtils
             R.Error.Get(), MessageBoxButton.OK, MessageBoxImage.Error);
     }
 
+    public static void ShowErrorDialog(string message) =>
+        MessageBox.Show(message, R.Error.Get(), MessageBoxButton.OK, MessageBoxImage.Error);
+
     /// <summary>Asks "Delete {what} '{name}'?"; true on yes.</summary>
     public static bool ShowDeleteConfirmation(string what, string? name = null) =>
         MessageBox.Show(string.Format(R.MsgDeleteConfirmationItem.Get(), what, name), R.MsgDeleteConfirmation.Get(),

@@ -17,7 +17,7 @@ namespace SelreLin.App.ViewModel
                 ListDialogVm<DataCompetitorVm> ListDialogViewModel =
                     new ListDialogVm<DataCompetitorVm>(EntityRepository.Instance.DataCompetitors.Except(except).OrderBy(x => x.Fullname), nameof(DataCompetitorVm.Fullname), ListSelectionMode.Single, null, x => x.Fullname);
 
-                if (((DialogService<ListDialogView>)new ListDialogService()).ShowDialog(title, ListDialogViewModel) == true)
+                if (new ListDialogService().ShowDialog(title, ListDialogViewModel) == true)
                 {
                     return ListDialogViewModel.SelectedItem;
                 }

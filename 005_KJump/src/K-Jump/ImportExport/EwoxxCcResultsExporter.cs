@@ -31,7 +31,7 @@ namespace SelreLin.App.ImportExport
         }
 
         /// <inheritdoc />
-        public ValueDelimiter? DefaultDelimiter => ValueDelimiter.SeimiColon;
+        public ValueDelimiter? DefaultDelimiter => ValueDelimiter.Semicolon;
 
         /// <inheritdoc />
         public Encoding DefaultEncoding => Encoding.UTF8;
@@ -45,7 +45,7 @@ namespace SelreLin.App.ImportExport
         /// <inheritdoc />
         public void Export(CsvWriter writer)
         {
-            writer.Context.RegisterClassMap(new IntermediateCompetitorClassMap(state.Competition.CrossCountryStart, state.Competition.CombinedFormat == CombinedFormat.Kombis));
+            writer.Context.RegisterClassMap(new IntermediateCompetitorClassMap(state.Competition.CrossCountryStart, state.Competition.CombinedFormat == CombinedFormat.KombiSprint));
 
             var competitors = state.Competition.CombinedCompetitors
                 .FindVm<CompetitorVm>(null)
@@ -55,7 +55,6 @@ namespace SelreLin.App.ImportExport
 
             writer.WriteRecords(competitors);
         }
-    }
 
     internal class IntermediateCompetitor
     {
@@ -65,7 +64,7 @@ namespace SelreLin.App.ImportExport
 
         public IntermediateCompetitor(CompetitorVm competitor)
         {
-            var kombis = competitor.Model.Competition.CombinedFormat == CombinedFormat.Kombis;
+            var kombis = competitor.Model.Competition.CombinedFormat == CombinedFormat.KombiSprint;
 
             this.Fiscode = competitor.FISCode;
             this.Lastname = competitor.DataCompetitor?.FisLastname;
@@ -169,5 +168,6 @@ namespace SelreLin.App.ImportExport
             Map(m => m.Status).Name("status");
             Map(m => m.Reason).Name("reason");
         }
+    }
     }
 }

@@ -51,7 +51,7 @@ namespace SelreLin.App.ImportExport
             foreach (var entry in entries)
             {
                 var dataCompetitor = ImportDataCompetitor(entry);
-                var competitor = state.EntityLayer.FindOrAddCompetitor(state.Competition, dataCompetitor, true, null, null, this.cls);
+                var competitor = state.EntityLayer.FindOrAddCompetitor(state.Competition, dataCompetitor, true, null, null, this.cls, null);
 
                 competitor.JumpingPointsOverride = entry.PointsJp;
                 competitor.CombinedBib = entry.BibCc;

@@ -55,9 +55,9 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
     {
         get
         {
-            yield return FilterType.NoFilter;
+            yield return FilterType.All;
             if (_includeCurrentFilter)
-                yield return FilterType.CurrentClass;
+                yield return FilterType.Current;
 
             var usedClasses = _state.Competition.ClassesOrdered
                 .Where(x => _combined ? x.CombinedCompetitors.Any() : x.Competitors.Any())
@@ -112,7 +112,7 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
         }
     }
 
-    public bool FilterCurrent => SelectedFilter is FilterType.CurrentClass;
+    public bool FilterCurrent => SelectedFilter is FilterType.Current;
 
     private bool Filter(object obj)
     {
@@ -132,7 +132,7 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
             case FilterType t:
                 switch (t)
                 {
-                    case FilterType.CurrentClass when item.Model.Class != _state.CurrentClass:
+                    case FilterType.Current when item.Model.Class != _state.CurrentClass:
                         return false;
                 }
 

@@ -24,7 +24,7 @@ public class BibNumberDialogVm : InputDialogVm
 	public BibNumberDialogVm(bool seeding, IEnumerable<TeamClassVm> teamClasses, params AssignmentMethod[] methods)
 		: this(false, seeding, methods)
 	{
-		AddInput(new ItemDialogInput(nameof(SelectedTeamClassObject), Generics_Text_Teams, teamClasses.InsertNullModel(), nameof(TeamClassVm.Name)));
+		AddInput(new ItemDialogInput(nameof(SelectedTeamClassObject), R.Teams.Get(), teamClasses.InsertNullModel(), nameof(TeamClassVm.Name)));
 	}
 
 	public BibNumberDialogVm(bool enableReuse, bool seeding, IEnumerable<ClassVm> classes, params AssignmentMethod[] methods)
@@ -50,13 +50,13 @@ public class BibNumberDialogVm : InputDialogVm
 			new ItemDialogInput
 			(
 				nameof(Method),
-				Generics_Text_Method,
+				R.AssignBy.Get(),
 				methodList
 			),
 			new NumberDialogInput
 			(
 				nameof(Bib),
-				Competition_Text_StartNumber,
+				R.Bib.Get(),
 				1
 			)
 		});
@@ -68,7 +68,7 @@ public class BibNumberDialogVm : InputDialogVm
 			AddInput(new ItemDialogInput
 			(
 				nameof(ReuseMode),
-				Competition_Text_StartNumberReuseMode,
+				R.AssignDifferentBibs.Get(),
 				typeof(BibReuseMode)
 			));
 

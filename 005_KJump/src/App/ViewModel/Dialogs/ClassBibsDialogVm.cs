@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ViewModel.Entities;
-using SelreLin.App.ViewModel.Extensions;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Services;
 using SelreLin.MVVM.ViewModel;

@@ -1,14 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using EntityLayer.Event;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Source;
 using SelreLin.Core;
 using SelreLin.Core.Data;
-using SelreLin.Core.Event;
 using SelreLin.MVVM.Attributes;
 using SelreLin.MVVM.Extensions;
-using SelreLin.MVVM.Helper;
-using SelreLin.MVVM.VM;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Drawing;
@@ -101,13 +96,13 @@ namespace SelreLin.App.ViewModel.Entities
         [DependsOn(nameof(StartTime))]
         public string ShortStartDate => StartTime?.ToShortDateString();
         [DependsOn(nameof(Type))]
-        public bool TypeJumping => Type == CompetitionType.JUMPING;
+        public bool TypeJumping => Type == CompetitionType.Individual;
         [DependsOn(nameof(Type))]
-        public bool TypeTeams => Type == CompetitionType.TEAMS;
+        public bool TypeTeams => Type == CompetitionType.Team;
         [DependsOn(nameof(Type))]
-        public bool TypeCombined => Type == CompetitionType.COMBINED;
+        public bool TypeCombined => Type == CompetitionType.Combined;
         [DependsOn(nameof(CombinedFormat))]
-        public bool FormatMassStart => CombinedFormat == CombinedFormat.MASS_START;
+        public bool FormatMassStart => CombinedFormat == CombinedFormat.MassStart;
         [DependsOn]
         public bool EnableTeams => Model.EnableTeams;
         [DependsOn("ImportedFunctionaries")]

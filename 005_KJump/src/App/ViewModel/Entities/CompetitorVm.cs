@@ -325,7 +325,7 @@ public class CompetitorVm : StateEntityViewModel<Competitor, CompetitorComputed>
         get => _timeHelper.TrySetValue(RunTime, @"hh\:mm\:ss\.f");
         set
         {
-            if (_timeHelper.SetInput(value, out var timeSpan))
+            if (_timeHelper.SetInput(value, out TimeSpan? timeSpan))
             {
                 RunTime = timeSpan;
                 if (timeSpan == null)
@@ -348,7 +348,7 @@ public class CompetitorVm : StateEntityViewModel<Competitor, CompetitorComputed>
         get => _startTimeHelper.TrySetValue(CombinedStartTime, "HH:mm:ss");
         set
         {
-            if (_startTimeHelper.SetInput(value, out var timeSpan))
+            if (_startTimeHelper.SetInput(value, out TimeOnly? timeSpan))
             {
                 CombinedStartTime = timeSpan;
                 CalculateCombined();
@@ -363,7 +363,7 @@ public class CompetitorVm : StateEntityViewModel<Competitor, CompetitorComputed>
         get => _finishTimeHelper.TrySetValue(CombinedFinishTime, "HH:mm:ss.f");
         set
         {
-            if (_finishTimeHelper.SetInput(value, out var timeSpan))
+            if (_finishTimeHelper.SetInput(value, out TimeOnly? timeSpan))
             {
                 CombinedFinishTime = timeSpan;
                 if (CombinedFinishTime == null)

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.ViewModel.Entities.Configuration;
-using SelreLin.App.ViewModel.Extensions;
 using SelreLin.MVVM.Attributes;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.Properties;
-using CoreExtensions = SelreLin.Core.Wpf.Extensions.CoreExtensions;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization;
 using SelreLin.Localization.Properties;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Service;
 using SelreLin.Core.Data;
 using SelreLin.Core.ViewModel;
 using SelreLin.Localization.Properties;

@@ -213,14 +213,14 @@ namespace SelreLin.App.ViewModel.Pages {
         }
 
         private void AssignBibs() {
-            List<AssignmentMethod> methods = new() { Competition.Model.CrossCountryStart ? AssignmentMethod.Custom : AssignmentMethod.JumpingResults };
+            List<AssignmentMethod> methods = new() { Competition.Model.CrossCountryStart ? AssignmentMethod.Random : AssignmentMethod.Points };
             if (Competition.EnableCombinedStartFinish) {
                 methods.Add(AssignmentMethod.StartTimes);
             }
             methods.Add(AssignmentMethod.CopyJumping);
 
             bool showSeeding = Competition.Model.CrossCountryStart && SelreLin.App.Properties.Settings.Default.EnableSeeding;
-            BibNumberDialogVm vm = new(includeLaps: false, showSeeding, methods.ToArray());
+            BibNumberDialogVm vm = new(enableReuse: false, showSeeding, methods.ToArray());
             if (new InputDialogService().ShowDialog(R.AssignCrossCountryNumbers.Get(), vm) != true)
                 return;
 
@@ -234,7 +234,7 @@ namespace SelreLin.App.ViewModel.Pages {
 
         private void AssignLapsBibs() {
             List<ClassVm> classes = Competition.Model.Classes.OrderBy(x => x.ActualStartTime).FindVm<ClassVm>(null);
-            BibNumberDialogVm vm = new(includeLaps: false, seeding: false, classes, new[] { AssignmentMethod.PrologueResults, AssignmentMethod.CopyPrologue });
+            BibNumberDialogVm vm = new(enableReuse: false, seeding: false, classes, new[] { AssignmentMethod.PrologueResults, AssignmentMethod.CopyPrologue });
             if (new InputDialogService().ShowDialog(R.AssignCrossCountryNumbers.Get(), vm) != true)
                 return;
 

@@ -12,7 +12,6 @@ using SelreLin.MVVM;
 using SelreLin.MVVM.Services;
 using SelreLin.MVVM.Util;
 using SelreLin.MVVM.ViewModel.Dialogs;
-using SelreLin.MVVM.ViewModel.Tabs;
 using Serilog;
 
 namespace SelreLin.App.ViewModel.Pages;

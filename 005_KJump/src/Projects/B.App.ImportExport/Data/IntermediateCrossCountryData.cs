@@ -1,5 +1,4 @@
 using CsvHelper.Configuration.Attributes;
-using Dna;
 using SelreLin.App.ViewModel.Entities;
 using SelreLin.Core.ImportExport;
 using SelreLin.Core.ImportExport.TypeConverters;

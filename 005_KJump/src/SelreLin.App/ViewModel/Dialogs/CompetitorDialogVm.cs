@@ -139,13 +139,13 @@ public class CompetitorDialogVm : InputDialogVm
         {
             AddInput(new ItemDialogInput(nameof(ClassObject), R.Class.Get(), classes, nameof(ClassVm.DisplayName), addClass));
             AddInput(new TextDialogInput(nameof(Bib), R.Bib.Get(), null));
-            if (competition.Type == Core.Data.CompetitionType.Combined_Standalone)
+            if (competition.Type == Core.Data.CompetitionType.CrossCountry)
             {
                 AddInput(new TextDialogInput(nameof(CombinedTag), R.CombinedTag.Get(), null));
             }
         }
 
-        if (competition.Type == Core.Data.CompetitionType.Combined_Standalone && !competition.Model.AllCompetitorsCombined)
+        if (competition.Type == Core.Data.CompetitionType.CrossCountry && !competition.Model.AllCompetitorsCombined)
         {
             AddInput(new BoolDialogInput(nameof(Combined), R.Combined.Get()));
         }

@@ -9,7 +9,7 @@ using SelreLin.App.ImportExport.FIS.Export;
 using SelreLin.App.ViewModel.Entities;
 using SelreLin.Core.Data;
 using SelreLin.Lib;
-using SelreLin.Lib.Extensions.StringExtensions;
+using static SelreLin.Lib.Extensions.StringExtensions;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Services;
@@ -292,12 +292,12 @@ public partial class FisXmlDialogVm : ViewModelBase, IDialogResultVmHelper
     private FisDiscipline? DetectDiscipline() => _competition.Type switch
     {
         CompetitionType.Individual => FisDiscipline.NH,
-        CompetitionType.TeamJumping => FisDiscipline.TN,
+        CompetitionType.Team => FisDiscipline.TN,
         CompetitionType.Combined => _competition.CombinedFormat switch
         {
-            CombinedFormat.Gundersen70mFIS or CombinedFormat.NordicSwedish => FisDiscipline.GUN,
-            CombinedFormat.Markusplass or CombinedFormat.Normalbakken or CombinedFormat.Skaladamen => FisDiscipline.MS,
-            CombinedFormat.TeamGundersen => FisDiscipline.TE,
+            CombinedFormat.Gundersen => FisDiscipline.GUN,
+            CombinedFormat.MassStart => FisDiscipline.MS,
+            CombinedFormat.Team => FisDiscipline.TE,
             CombinedFormat.TeamSprint => FisDiscipline.TSP,
             _ => null
         },

@@ -27,7 +27,7 @@ namespace SelreLin.App.ViewModel.Dialogs
 
             Settings.Default.Save();
             var dialog = new MainViewDialogService();
-            _ = dialog.Show(string.Empty, new MainViewModel());
+            dialog.Show(string.Empty, new MainViewModel());
         }
     }
 }

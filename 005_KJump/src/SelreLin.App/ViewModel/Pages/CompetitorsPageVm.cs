@@ -23,7 +23,7 @@ using SelreLin.MVVM.View.Dialogs;
 
 namespace SelreLin.App.ViewModel.Pages;
 
-public class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBase
+public partial class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBase
 {
     public FilteredCompetitorView FilteredCompetitors { get; }
 
@@ -77,8 +77,8 @@ public class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBase
     [RelayCommand]
     private void MarkAllCrossCountry()
     {
-        if (MessageBox.Show(R.MarkAllCrossCountry,
-                            R.Note,
+        if (MessageBox.Show(R.MarkAllCrossCountry.Get(),
+                            R.Note.Get(),
                             MessageBoxButton.YesNo,
                             MessageBoxImage.Warning) == MessageBoxResult.Yes)
         {
@@ -133,7 +133,7 @@ public class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBase
         if (Competition.Model.Competitors.Any(x => x.Class is null && x.Bib.HasValue) ||
             classes.SelectMany(x => x.Model.Competitors).Any(x => x.Bib.HasValue))
         {
-            return MessageBox.Show(R.RewriteAssignedBibNumbers, R.ConfirmDeletion, MessageBoxButton.YesNo, MessageBoxImage.Warning) ==
+            return MessageBox.Show(R.RewriteAssignedBibNumbers.Get(), R.ConfirmDeletion.Get(), MessageBoxButton.YesNo, MessageBoxImage.Warning) ==
                    MessageBoxResult.Yes;
         }
         return true;
@@ -154,8 +154,8 @@ public class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBase
             return;
         }
         DataCompetitorVm? current = competitor.DataCompetitor is not null
-                                        ? DialogHelpers.SelectCompetitor(R.SelectSportsman, competitor.DataCompetitor)
-                                        : DialogHelpers.SelectCompetitor(R.SelectSportsman);
+                                        ? DialogHelpers.SelectCompetitor(R.SelectSportsman.Get(), competitor.DataCompetitor)
+                                        : DialogHelpers.SelectCompetitor(R.SelectSportsman.Get());
 
         if (current is not null)
         {

@@ -10,7 +10,7 @@ using SelreLin.MVVM.View.Dialogs;
 
 namespace SelreLin.App.ViewModel.Pages;
 
-public class CoursesPageVm : MainViewModel.PageBase
+public partial class CoursesPageVm : MainViewModel.PageBase
 {
     public SearchableViewWrapper<CourseVm> FilteredCourses { get; }
 

@@ -20,16 +20,16 @@ public class CrossCountryImporter : ICsvImporter
     private readonly bool _runTimes;
     private readonly bool _tagNumbers;
 
-    public CrossCountryImporter(Competition competition, bool bibs = false, bool startTimes = false,
-        bool timeDiffs = false, bool finishTimes = false, bool runTimes = false, bool tagNumbers = false)
+    public CrossCountryImporter(Competition competition, bool importCombinedBibs = false, bool importStartTimes = false,
+        bool importTimeDifferences = false, bool importFinishTimes = false, bool importRunTimes = false, bool importTags = false)
     {
         _competition = competition;
-        _bibs = bibs;
-        _startTimes = startTimes;
-        _timeDiffs = timeDiffs;
-        _finishTimes = finishTimes;
-        _runTimes = runTimes;
-        _tagNumbers = tagNumbers;
+        _bibs = importCombinedBibs;
+        _startTimes = importStartTimes;
+        _timeDiffs = importTimeDifferences;
+        _finishTimes = importFinishTimes;
+        _runTimes = importRunTimes;
+        _tagNumbers = importTags;
     }
 
     public void Import(CsvReader reader)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelreLin.App.Computation;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Lib.ViewModel.Entities;
 using SelreLin.App.Properties;
 using SelreLin.App.ViewModel.Entities;
 using SelreLin.Localization.Properties;
@@ -40,7 +39,7 @@ namespace SelreLin.App.ViewModel.Dialogs
                 }
 
                 Inputs.Add(new ItemDialogInput(nameof(SelectedLap), Resources.Lap, laps.ToArray(),
-                    displayMember: nameof(DialogLapVm.DisplayName)));
+                    labelProp: nameof(DialogLapVm.DisplayName)));
 
                 SelectedLap = laps.FirstOrDefault();
             }

@@ -1,14 +1,11 @@
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Business;
 using SelreLin.App.Computation;
-using SelreLin.App.Config;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ViewModel.Entities;
-using SelreLin.Core.Extensions;
 using SelreLin.Core.ViewModel;
 using SelreLin.Lib.Extensions;
 using SelreLin.MVVM.PropertyListener;
-using SelreLin.OBS;
 using System;
 using System.Collections.Generic;
 using System.Linq;

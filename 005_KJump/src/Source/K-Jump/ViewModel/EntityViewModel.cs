@@ -3,7 +3,6 @@ using SelreLin.App.Computation;
 using SelreLin.App.Data.Entities;
 using SelreLin.Core.Data;
 using SelreLin.Core.ViewModel;
-using SelreLin.Lib.Event;
 using SelreLin.MVVM.PropertyListener;
 using System;
 using System.ComponentModel;

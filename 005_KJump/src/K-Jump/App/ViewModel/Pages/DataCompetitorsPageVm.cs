@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ViewModel.Dialogs;
 using SelreLin.App.ViewModel.Entities;
-using SelreLin.Core.Ctxt;
 using SelreLin.Core.Data;
 using SelreLin.Core.ViewModel;
 using SelreLin.Lib;

@@ -3,7 +3,6 @@ using SelreLin.App.Data.Entities;
 using SelreLin.App.Services;
 using SelreLin.App.ViewModel.Dialogs;
 using SelreLin.App.ViewModel.Entities;
-using SelreLin.Core.Ctxt;
 using SelreLin.Core.ViewModel;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
@@ -60,7 +59,7 @@ public partial class HillsPageVm : MainViewModel.PageBase
 		var entity = new Hill(
 					model.Name!,
 					model.KPoint ?? 0,
-					model.MeterValue ?? 0f,
+					model.MeterValue ?? 0m,
 					model.HillSize,
 					model.HillRecord,
 					model.GateFactor,

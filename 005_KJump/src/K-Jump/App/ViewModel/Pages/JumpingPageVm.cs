@@ -4,7 +4,6 @@ using SelreLin.App.Business;
 using SelreLin.App.Business.Edits;
 using SelreLin.App.Computation;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Extensions;
 using SelreLin.App.Net;
 using SelreLin.App.Properties;
 using SelreLin.App.Services;
@@ -394,7 +393,7 @@ public partial class JumpingPageVm : CompetitionViewModel.CompetitionPageBase
         if (jump == null) return;
 
         var deductions = jump.Model.GetDeductions(index);
-        var vm = new DeductionsDialogVm(deductions.Flight1, deductions.Landing1, deductions.Outrun1);
+        var vm = new DeductionsDialogVm(deductions.Flight, deductions.Landing, deductions.Outrun);
         var dialog = new InputDialogService();
 
         char judge = (char)('A' + index);

@@ -34,7 +34,7 @@ public class ClassDialogVm : InputDialogVm
 
         AddInput(new TextDialogInput(nameof(Name), R.Name.Get()));
         AddInput(new ItemDialogInput(nameof(HillObject), R.Hill.Get(), hills, nameof(HillVm.Name), addHill));
-        if (competition.Type == CompetitionType.Normal && !competition.Model.EnableCombinedTeams)
+        if (competition.Type == CompetitionType.Individual && !competition.Model.EnableCombinedTeams)
             AddInput(new ItemDialogInput(nameof(MasterClassObject), R.MasterClass.Get(), masterClasses,
                 nameof(MasterClassVm.DisplayName), addMasterClass));
         _numKeepInputs = Inputs.Count;
@@ -198,7 +198,7 @@ public class ClassDialogVm : InputDialogVm
         Ranked = true;
         UnusedBibs = 0;
 
-        if (MasterClass == null && _competition.Type == CompetitionType.Normal && !_competition.Model.EnableCombinedTeams)
+        if (MasterClass == null && _competition.Type == CompetitionType.Individual && !_competition.Model.EnableCombinedTeams)
         {
             if (_competition.Model.EnablePointFactor)
                 AddInput(new TextDialogInput(nameof(CombinedPointFactor),

@@ -3,7 +3,6 @@ using SelreLin.App.Business;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ViewModel.Dialogs;
 using SelreLin.App.ViewModel.Entities;
-using SelreLin.App.ViewModel.Standings.Competitor;
 using SelreLin.Core.Data;
 using SelreLin.Localization.Properties;
 using SelreLin.Lib;
@@ -20,7 +19,7 @@ using System.Linq;
 
 namespace SelreLin.App.ViewModel.Pages
 {
-  public class InformationPageVm : CompetitionPageBase
+  public partial class InformationPageVm : CompetitionViewModel.CompetitionPageBase
   {
     public CompetitionType CurrentCompetitionType { get => Competition.Type; set { if (CurrentCompetitionType != value) { State.SetCompetitionType(value); OnPropertyChanged(nameof(CurrentCompetitionType)); } } }
     public CombinedFormat CurrentCombinedFormat { get => Competition.CombinedFormat; set { if (CurrentCombinedFormat != value) { State.SetCombinedFormat(value); OnPropertyChanged(nameof(CurrentCombinedFormat)); } } }
@@ -301,7 +300,7 @@ namespace SelreLin.App.ViewModel.Pages
 
         EntityLayer.AddRound(round);
 
-        State.Compute.SetResultRoundLast(Competition.Model.Rounds, trackChanges: false);
+        State.Compute.SetResultRoundLast(Competition.Model.Rounds);
         VmRepo.SortCompetitorRounds();
       }
     }
@@ -318,7 +317,7 @@ namespace SelreLin.App.ViewModel.Pages
           State.SetCurrentRound(null);
 
         EntityLayer.RemoveRounds(new Round[] { round.Model });
-        State.Compute.SetResultRoundLast(Competition.Model.Rounds, trackChanges: false);
+        State.Compute.SetResultRoundLast(Competition.Model.Rounds);
       }
     }
 
@@ -365,7 +364,7 @@ namespace SelreLin.App.ViewModel.Pages
         return;
 
       EntityLayer.MoveRoundUp(round.Model);
-      State.Compute.SetResultRoundLast(Competition.Model.Rounds, trackChanges: false);
+      State.Compute.SetResultRoundLast(Competition.Model.Rounds);
       VmRepo.SortCompetitorRounds();
     }
 
@@ -376,7 +375,7 @@ namespace SelreLin.App.ViewModel.Pages
         return;
 
       EntityLayer.MoveRoundDown(round.Model);
-      State.Compute.SetResultRoundLast(Competition.Model.Rounds, trackChanges: false);
+      State.Compute.SetResultRoundLast(Competition.Model.Rounds);
       VmRepo.SortCompetitorRounds();
     }
 

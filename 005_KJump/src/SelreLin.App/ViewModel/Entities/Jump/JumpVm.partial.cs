@@ -11,6 +11,7 @@ using SelreLin.Localization.Properties;
 using SelreLin.MVVM.Attributes;
 using SelreLin.MVVM.Services;
 using SelreLin.MVVM.ViewModel.Dialogs;
+using SelreLin.Core.Services;
 
 namespace SelreLin.App.ViewModel.Entities;
 
@@ -174,9 +175,9 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
             }
 
             // Status: None -> DNS
-            if (value == StatusFlag.Dns 
+            if (value == StatusFlag.DNS 
                 // Status: DNS -> None
-                || value == StatusFlag.None && Model.Status == StatusFlag.Dns)
+                || value == StatusFlag.None && Model.Status == StatusFlag.DNS)
             {
                 if (PromptDnsUpdateAll())
                 {
@@ -184,7 +185,7 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
                 }
             }
             // Status -> DSQ
-            else if (value == StatusFlag.Dsq && PromptDsqReason())
+            else if (value == StatusFlag.DSQ && PromptDsqReason())
             {
                 return;
             }
@@ -198,21 +199,21 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
     public bool DNS
     {
         get => Status.IsDns();
-        set => ToggleStatus(StatusFlag.Dns, value);
+        set => ToggleStatus(StatusFlag.DNS, value);
     }
 
     [DependsOn(nameof(Status))]
     public bool DSQ
     {
         get => Status.IsDsq();
-        set => ToggleStatus(StatusFlag.Dsq, value);
+        set => ToggleStatus(StatusFlag.DSQ, value);
     }
 
     [DependsOn(nameof(Status))]
     public bool NPS
     {
         get => Status.IsNps();
-        set => ToggleStatus(StatusFlag.Nps, value);
+        set => ToggleStatus(StatusFlag.NPS, value);
     }
 
     [DependsOn(nameof(Status))]
@@ -405,7 +406,7 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
     private bool PromptDnsUpdateAll()
     {
         var competitionJumps = Model.Competitor.Jumps;
-        var newStatus = DNS ? StatusFlag.None : StatusFlag.Dns;
+        var newStatus = DNS ? StatusFlag.None : StatusFlag.DNS;
         if (!competitionJumps.Any(x => x != Model && x.Status != newStatus))
         {
             // Skip dialog because other jumps are the same or there aren't any

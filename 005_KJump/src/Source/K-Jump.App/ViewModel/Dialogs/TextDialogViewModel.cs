@@ -13,7 +13,7 @@ namespace SelreLin.App.ViewModel.Dialogs
     {
         private readonly string _defaultFileName;
 
-        public TextDialogViewModel(string text, string defaultFileName)
+        public TextDialogViewModel(string text, string defaultFileName = null)
         {
             _defaultFileName = defaultFileName;
             DialogText = text;
