@@ -37,8 +37,6 @@ public partial class MainViewModel : ViewModelBase
 
     public MainViewModel()
     {
-        EntityRepository = EntityRepository.Instance;
-        EntityLayer = EntityRepository.EntityLayer;
         Servers = new ServerManager(EntityRepository, WebSession.Instance);
         HillsPageContext = new HillsPageVm(this);
         DataCompetitorsPageContext = new DataCompetitorsPageVm(this);
@@ -46,9 +44,9 @@ public partial class MainViewModel : ViewModelBase
         Competitions = EntityRepository.Competitions.WrapViewSearchable(x => x.Model.StartTime, x => x.Name);
     }
 
-    public EntityRepository EntityRepository { get; }
+    public EntityRepository EntityRepository => EntityRepository.Instance;
 
-    public EntityLayer EntityLayer { get; }
+    public EntityLayer EntityLayer => EntityRepository.EntityLayer;
 
     public ServerManager Servers { get; }
 
