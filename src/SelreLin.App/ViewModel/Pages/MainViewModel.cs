@@ -1,6 +1,8 @@
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Business;
 using SelreLin.App.Data.Entities;
+using SelreLin.App.Properties;
+using SelreLin.App.Services;
 using SelreLin.App.ViewModel.Dialogs;
 using SelreLin.App.ViewModel.Entities;
 using SelreLin.Core.Net;
@@ -8,6 +10,8 @@ using SelreLin.Core.Services;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Util;
+using SelreLin.MVVM.ViewModel.Dialogs;
+using CoreSettings = SelreLin.Core.Properties.Settings;
 using Serilog;
 
 namespace SelreLin.App.ViewModel.Pages;
@@ -171,6 +175,35 @@ public partial class MainViewModel : ViewModelBase
         if (CompetitionContext?.Competition == item)
             await CloseCompetition();
         EntityLayer.RemoveCompetitions(item.Model);
+    }
+
+    [RelayCommand]
+    private void EditPoints()
+    {
+        var matrix = new KombiFinalMatrix();
+        matrix.TryLoad(Settings.Default.KombiMatrix);
+        new PointsDialogService().ShowDialog(R.Points.Get(), new PointsDialogVm(matrix));
+    }
+
+    [RelayCommand]
+    private void EditSpeedLimits()
+    {
+        var vm = new SpeedLimitsDialogVm();
+        if (new InputDialogService().ShowDialog(R.Speed.Get(), vm) != true)
+            return;
+        Settings.Default.SpeedMin = vm.SpeedMin;
+        Settings.Default.SpeedMax = vm.SpeedMax;
+        Settings.Default.Save();
+    }
+
+    [RelayCommand]
+    private void ChangeLanguage()
+    {
+        var vm = new ValueDialogVm<string>(CoreSettings.Default.Language, R.Language.Get());
+        if (new InputDialogService().ShowDialog(R.Language.Get(), vm) != true)
+            return;
+        CoreSettings.Default.Language = vm.Value;
+        CoreSettings.Default.Save();
     }
 
     public async Task<bool> TryClose()
