@@ -51,6 +51,7 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting, DefaultSettingValue("")] public string GprsSerialNumber { get => (string)this[nameof(GprsSerialNumber)]; set => this[nameof(GprsSerialNumber)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string LimetimeKey { get => (string)this[nameof(LimetimeKey)]; set => this[nameof(LimetimeKey)] = value; }
     [UserScopedSetting, DefaultSettingValue("10")] public int LimetimeUpdateInterval { get => (int)this[nameof(LimetimeUpdateInterval)]; set => this[nameof(LimetimeUpdateInterval)] = value; }
+    [UserScopedSetting, DefaultSettingValue("https://www.live-results.example/live/")] public string LiveResultsUrl { get => (string)this[nameof(LiveResultsUrl)]; set => this[nameof(LiveResultsUrl)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string EwoxxHost { get => (string)this[nameof(EwoxxHost)]; set => this[nameof(EwoxxHost)] = value; }
     [UserScopedSetting, DefaultSettingValue("0")] public ushort EwoxxPort { get => (ushort)this[nameof(EwoxxPort)]; set => this[nameof(EwoxxPort)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EwoxxLogging { get => (bool)this[nameof(EwoxxLogging)]; set => this[nameof(EwoxxLogging)] = value; }
@@ -67,6 +68,8 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting] public global::SelreLin.Live.Types.StartLights.Views StartLightsViews { get => (global::SelreLin.Live.Types.StartLights.Views)this[nameof(StartLightsViews)]; set => this[nameof(StartLightsViews)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string SwissTimingServerAddress { get => (string)this[nameof(SwissTimingServerAddress)]; set => this[nameof(SwissTimingServerAddress)] = value; }
     [UserScopedSetting, DefaultSettingValue("0")] public ushort SwissTimingServerPort { get => (ushort)this[nameof(SwissTimingServerPort)]; set => this[nameof(SwissTimingServerPort)] = value; }
+    [UserScopedSetting, DefaultSettingValue("0")] public ushort PlcServerPort { get => (ushort)this[nameof(PlcServerPort)]; set => this[nameof(PlcServerPort)] = value; }
+    [UserScopedSetting, DefaultSettingValue("")] public string PlcServerAddress { get => (string)this[nameof(PlcServerAddress)]; set => this[nameof(PlcServerAddress)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string Language { get => (string)this[nameof(Language)]; set => this[nameof(Language)] = value; }
     [UserScopedSetting, DefaultSettingValue("")] public string SessionId { get => (string)this[nameof(SessionId)]; set => this[nameof(SessionId)] = value; }
 }
