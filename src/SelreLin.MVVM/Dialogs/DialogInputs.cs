@@ -245,6 +245,7 @@ public class DialogInputGroup : DialogInput
     {
     }
 
+    [System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
     public DialogInputGroup(DialogInput[] inputs, bool? stretch, int spacing = 8) : base(null, null)
     {
         _inputs = inputs;

@@ -3,6 +3,8 @@ using System.Linq;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM.ViewModel.Dialogs;
 
+using SelreLin.App.Properties;
+
 namespace SelreLin.App.ViewModel.Dialogs
 {
     public class SerialEmitServerDialogVm : MultiHillDialogVm
