@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Net.Sockets;
 using System.Text;
 using SelreLin.App.Business;
@@ -90,4 +89,3 @@ public sealed class JudgeDataTests : IDisposable
         _f.Dispose();
     }
 }
-#endif

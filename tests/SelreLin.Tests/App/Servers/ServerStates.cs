@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -61,4 +60,3 @@ public static class ServerStates
     private static void Set(CompetitionState state, string property, object value) =>
         typeof(CompetitionState).GetField($"<{property}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(state, value);
 }
-#endif

@@ -1,4 +1,3 @@
-#if APP_STATE && APP_VIEWS
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -41,4 +40,3 @@ public class ServerVmTests
         await manager.State!.ServerHandler.DisposeAsync();
     }
 }
-#endif

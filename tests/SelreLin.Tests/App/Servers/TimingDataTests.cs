@@ -1,4 +1,3 @@
-#if APP_STATE
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
 using SelreLin.Tests.Net;
@@ -48,4 +47,3 @@ public class TimingDataTests
         await state.ServerHandler.DisposeAsync();
     }
 }
-#endif
