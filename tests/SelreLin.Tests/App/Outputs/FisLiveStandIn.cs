@@ -22,12 +22,12 @@ public sealed class FisLiveStandIn : IDisposable
     public string? Error { get; set; }
     public List<string> Messages { get; } = [];
 
-    public async Task<string> WaitForAsync(string text)
+    public async Task<string> WaitForAsync(Func<string, bool> match)
     {
         while (true)
         {
             lock (Messages)
-                if (Messages.FirstOrDefault(x => x.Contains(text)) is { } found)
+                if (Messages.FirstOrDefault(match) is { } found)
                     return found;
             await Task.Delay(20, _stop.Token);
         }
