@@ -2,7 +2,9 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using SelreLin.App.Business;
 using SelreLin.App.Business.Edits;
+using SelreLin.App.ViewModel;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ImportExport.FIS.Live;
 using SelreLin.App.Net;
@@ -35,6 +37,20 @@ public class OutputsTests
         public bool Enabled => false;
         public Message CreateAllMessage(string? password = null) => new();
         public Message? HandleMessage(RequestMessage message) => null;
+    }
+
+    private sealed class RecordingLive : ILiveInterface
+    {
+        public readonly TaskCompletionSource<string> Data = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        public event EventHandler? OnReconnect { add { } remove { } }
+        public event EventHandler? OnResend { add { } remove { } }
+        public Task ConnectAsync(string token) => Task.CompletedTask;
+        public Task DisconnectAsync() => Task.CompletedTask;
+        public Task StartAsync() => Task.CompletedTask;
+        public Task FinishAsync() => Task.CompletedTask;
+        public Task SendDeltaAsync(string delta, string hash) => Task.CompletedTask;
+        public Task UpdateDataAsync(string data) { Data.TrySetResult(data); return Task.CompletedTask; }
+        public Task SendStartLightsAsync(Message msg) => Task.CompletedTask;
     }
 
     /// <summary>Raises the listener's Edited as its dispatcher flush does.</summary>
@@ -83,6 +99,36 @@ public class OutputsTests
         finally
         {
             await server.StopAsync();
+        }
+    }
+
+    [Fact]
+    public async Task LiveTicker_SendsTheCompetitionWithTheJumpThroughItsInterface()
+    {
+        using var f = Competition(out var first, out _);
+        var state = ServerStates.Create(f);
+        // the start lights' constructor starts the state's WPF timer: the live data only listens to its coach requests
+        typeof(CompetitionState).GetField("<StartLightsManager>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .SetValue(state, System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StartLightsManager)));
+        var repository = typeof(EntityRepository).GetConstructors(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single().Invoke([f.Layer, f.Compute, true, false]);
+        var instance = typeof(EntityRepository).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+        instance.SetValue(null, repository);
+        var live = new RecordingLive();
+        await using var data = new LiveDataProvider(state);
+        var ticker = await LiveTicker.CreateAsync(live, data, state.StartLightsManager, "token");
+        try
+        {
+            var json = JsonNode.Parse(await live.Data.Task.WaitAsync(TimeSpan.FromSeconds(10)))!;
+
+            var athlete = json["Competitors"]!.AsArray().Single(x => (string?)x!["Bib"] == "7")!;
+            var jump = json["Rounds"]![0]!["Jumps"]!.AsArray().Single(x => (int?)x!["CompetitorId"] == (int?)athlete["Id"])!;
+            Assert.Equal(95.5m, (decimal?)jump["Distance"]);
+            Assert.Equal(f.Compute[first].TotalPoints, (decimal?)jump["TotalPoints"]);
+        }
+        finally
+        {
+            await ticker.StopAsync();
+            instance.SetValue(null, null);
         }
     }
 
