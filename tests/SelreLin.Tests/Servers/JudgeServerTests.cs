@@ -18,6 +18,8 @@ public sealed class JudgeServerFixture : IDisposable, IJudgeDataProvider
     public void Dispose() => Server.StopAsync().Wait(5000);
 }
 
+// the judge server listens on 8001, as in the App.Servers tests of that collection: never at the same time
+[Collection("KModels database")]
 public class JudgeServerTests(JudgeServerFixture fixture) : IClassFixture<JudgeServerFixture>
 {
     private const string Address = "127.0.0.1:8001";

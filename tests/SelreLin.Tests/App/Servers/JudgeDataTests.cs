@@ -28,7 +28,6 @@ public sealed class JudgeDataTests : IDisposable
         _f.AddAthlete("A", 1);
         _f.AddAthlete("B", 2);
         _state = ServerStates.Create(_f);
-        ServerStates.WaitForJudgePort();
         _server = new JudgeServer(new Handler(_state.ServerHandler), new JudgeDataProvider(_state), null, "secret", new CancellationTokenSource());
         _target = $"\"{_state.CurrentRound.Name}\" {_state.CurrentCompetitor.DisplayBib}";
     }

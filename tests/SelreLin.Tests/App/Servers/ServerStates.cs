@@ -31,23 +31,6 @@ public static class ServerStates
         return state;
     }
 
-    /// <summary>The judge server listens on 8001; the Servers tests may still hold it for a moment.</summary>
-    public static void WaitForJudgePort()
-    {
-        for (var i = 0; i < 40; i++)
-        {
-            try
-            {
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.IPv6Any, 8001);
-                probe.Server.DualMode = true;
-                probe.Start();
-                probe.Stop();
-                return;
-            }
-            catch (System.Net.Sockets.SocketException) { Thread.Sleep(250); }
-        }
-    }
-
     /// <summary>What ServerManager.HandleJudgeEvent → ServerHandler.AddJudgeEvent → dispatcher end in.</summary>
     public static void HandleJudgeEvent(this ServerHandler handler, JudgeDataEventArgs e) => Call(handler, "HandleBufferedJudgeEvents", new[] { e });
 

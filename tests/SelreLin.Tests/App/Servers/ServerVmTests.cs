@@ -26,7 +26,6 @@ public class ServerVmTests
         SetProperty(manager, nameof(manager.JudgeServer), vm);
         SetProperty(manager, nameof(manager.SpeakerServer), new SpeakerServerVm(manager));
 
-        ServerStates.WaitForJudgePort();
         // OnStartAsync's state machine names the WPF dialogs: the start it makes when neither equipment control nor wind is on
         vm.Start(new JudgeServer(manager, new SelreLin.App.Net.JudgeDataProvider(manager.State), null, null, new CancellationTokenSource()));
 
