@@ -10,10 +10,9 @@ using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.Servers;
 
-/// <summary>CompetitionState's constructor starts a WPF DispatcherTimer and ServerHandler hands its buffered events on through
-/// the WPF dispatcher, as do the edit listeners; none runs on Linux. The state gets the parts its constructor makes (less timer,
-/// outputs and the listeners' collections), and the
-/// events go to the handler's code under the dispatcher hop.</summary>
+/// <summary>CompetitionState's constructor starts a WPF DispatcherTimer; ServerHandler and the edit listeners hand their work on
+/// through the WPF dispatcher; none of it runs on Linux. The state gets the parts its constructor makes (less the timer, the outputs
+/// and the listeners' collections), and the events go to the handler's code under the dispatcher hop.</summary>
 public static class ServerStates
 {
     public static CompetitionState Create(CompetitionFixture f)
