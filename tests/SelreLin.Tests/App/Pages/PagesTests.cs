@@ -10,11 +10,12 @@ using SelreLin.App.ViewModel.Entities;
 using SelreLin.App.ViewModel.Pages;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
+using SelreLin.Tests.App.Servers;
 
 namespace SelreLin.Tests.App.Pages;
 
 /// <summary>The main window's jobs through the page and entity view models on a temp SQLite file.
-/// The dialogs' windows and the MainViewModel's servers need WPF, so the tests fill the dialog view models,
+/// The dialogs' windows, the MainViewModel's servers and CompetitionState's timer need WPF, so the tests fill the dialog view models,
 /// add what they describe as the pages do, and use a MainViewModel whose constructor did not run.</summary>
 [Collection("KModels database")]
 public sealed class PagesTests : IDisposable
@@ -106,18 +107,42 @@ public sealed class PagesTests : IDisposable
 	}
 
 	[Fact]
-	public void JumpVm_DistanceAndMarksEntered_GiveComputedPoints()
+	public void OpenCompetition_AthletesListed_MarksEnteredOnJumpingPage_GiveComputedPoints()
 	{
 		using var f = new CompetitionFixture(CompetitionType.Individual);
-		SetRepository(f.Layer, f.Compute);
-		var athlete = f.AddAthlete("A", 1);
-		var jump = athlete.Jumps.Single(x => x.Round.OrderIndex == 0).FindVm<JumpVm>();
+		var a = f.AddAthlete("A", 1);
+		f.AddAthlete("B", 2);
+		var state = ServerStates.Create(f);
+		SetRepository(f.Layer, f.Compute).SetState(state);
+		state.SetCurrentCompetitor(a);
 
+		using var competition = new CompetitionViewModel(_main, state);
+
+		Assert.Equal([1, 2], competition.CompetitorsPageContext.FilteredCompetitors.ViewItems.Select(x => x.Bib));
+		var jump = competition.JumpingPageContext.CurrentJump!;
+		Assert.Same(a, jump.Model.Competitor);
 		jump.Distance = 95.5m;
 		(jump.StyleA, jump.StyleB, jump.StyleC, jump.StyleD, jump.StyleE) = (17.5m, 18.0m, 18.5m, 18.0m, 17.0m);
 
 		Assert.Equal(71.0m, jump.PointsDistance);
 		Assert.Equal(53.5m, jump.PointsStyle);
 		Assert.Equal(124.5m, jump.Points);
+	}
+
+	[Fact]
+	public void LapsPage_AddsLapsToTheSelectedClass_UpToTheMaximum()
+	{
+		using var f = new CompetitionFixture(CompetitionType.CrossCountry);
+		var state = ServerStates.Create(f);
+		SetRepository(f.Layer, f.Compute).SetState(state);
+		using var competition = new CompetitionViewModel(_main, state);
+		var laps = competition.LapsPageContext;
+
+		laps.Focused();
+		for (var i = 0; i <= LapInfo.MaxLaps; i++)
+			laps.AddLapCommand.Execute(null);
+
+		Assert.Same(f.Class, laps.SelectedClass!.Model);
+		Assert.Equal(Enumerable.Range(1, LapInfo.MaxLaps), laps.Laps.ViewItems.Select(x => x.OrderNumber));
 	}
 }
