@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -32,6 +31,23 @@ public static class ServerStates
         return state;
     }
 
+    /// <summary>The judge server listens on 8001; the Servers tests may still hold it for a moment.</summary>
+    public static void WaitForJudgePort()
+    {
+        for (var i = 0; i < 40; i++)
+        {
+            try
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.IPv6Any, 8001);
+                probe.Server.DualMode = true;
+                probe.Start();
+                probe.Stop();
+                return;
+            }
+            catch (System.Net.Sockets.SocketException) { Thread.Sleep(250); }
+        }
+    }
+
     /// <summary>What ServerManager.HandleJudgeEvent → ServerHandler.AddJudgeEvent → dispatcher end in.</summary>
     public static void HandleJudgeEvent(this ServerHandler handler, JudgeDataEventArgs e) => Call(handler, "HandleBufferedJudgeEvents", new[] { e });
 
@@ -44,4 +60,3 @@ public static class ServerStates
     private static void Set(CompetitionState state, string property, object value) =>
         typeof(CompetitionState).GetField($"<{property}>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(state, value);
 }
-#endif
