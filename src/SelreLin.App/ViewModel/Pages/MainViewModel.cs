@@ -206,6 +206,29 @@ public partial class MainViewModel : ViewModelBase
         CoreSettings.Default.Save();
     }
 
+    [RelayCommand]
+    private void ConfigureStartLights()
+    {
+        var state = CompetitionState.GetCurrentInstance();
+        if (state == null)
+            return;
+
+        var lights = state.StartLightsManager;
+        var vm = new StartLightsConfigDialogVm(state.Competition, Settings.Default.StartLightsPassword, lights.InfoTimeout, lights.Views);
+        if (new InputDialogService().ShowDialog(R.ConfigureStartLights.Get(), vm) != true)
+            return;
+
+        lights.SetPassword(vm.Password);
+        lights.InfoTimeout = vm.InfoTimeout;
+        var views = lights.Views;
+        views.ViewControl.ShowInfo = vm.ControlInfo;
+        (views.ViewGate.ShowInfo, views.ViewGate.ShowCountdown, views.ViewGate.ShowClock) = (vm.GateInfo, vm.GateCountdown, vm.GateClock);
+        (views.View1.ShowCurrent, views.View1.ShowNext, views.View1.ShowInfo, views.View1.ShowCountdown, views.View1.ShowClock) = (vm.View1Current, vm.View1Next, vm.View1Info, vm.View1Countdown, vm.View1Clock);
+        (views.View2.ShowCurrent, views.View2.ShowNext, views.View2.ShowInfo, views.View2.ShowCountdown, views.View2.ShowClock) = (vm.View2Current, vm.View2Next, vm.View2Info, vm.View2Countdown, vm.View2Clock);
+        (views.View3.ShowCurrent, views.View3.ShowNext, views.View3.ShowInfo, views.View3.ShowCountdown, views.View3.ShowClock) = (vm.View3Current, vm.View3Next, vm.View3Info, vm.View3Countdown, vm.View3Clock);
+        lights.ViewsUpdated();
+    }
+
     public async Task<bool> TryClose()
     {
         await CloseCompetition();
