@@ -1,4 +1,5 @@
 using SelreLin.App.ImportExport;
+using SelreLin.App.Reporting;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
 using static SelreLin.Tests.App.Computation.CompetitionFixture;
@@ -50,5 +51,29 @@ public class TimingCupFilesTests
         Assert.StartsWith("Test,", lines[0]);
         Assert.Equal(["FIS code,First name,Last name,Date of birth,Gender,Club,District,Team,Nation,Group,Points,Remarks",
             ",Bea,Test,,,,,,,A,100,", ",Anna,Test,,,,,,,A,80,", ",Cecilie,Test,,,,,,,A,0,DNS|"], lines[1..]);
+    }
+
+    [Fact]
+    public void CsvResultsFile_HoldsTheRankedUpToTheChosenNumber()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Individual, rounds: 1);
+        using var files = new Files();
+        f.Class.ClassRounds.Single().BaseGate = 10;
+        decimal[] style = [17.5m, 18.0m, 18.5m, 18.0m, 17.0m];
+        SetJump(f.AddAthlete("Anna", 1), 0, 95m, style, gate: 10);
+        SetJump(f.AddAthlete("Bea", 2), 0, 90m, style, gate: 10);
+        SetJump(f.AddAthlete("Cecilie", 3), 0, 91m, style, gate: 10);
+        f.AddAthlete("Dina", 4).Jumps!.Single().Status = StatusFlag.DNS;
+        var options = new CsvResultsOptions
+        {
+            NumCompetitorsMode = NumCompetitorsMode.Custom, CustomNumCompetitors = 2, Exercise = "Hopp", Year = "2026", Date = "10.01.2026",
+            EventName = "Cup", EventOrganizer = "IL Test", ClassNameMap = { ["Men"] = "M 17" },
+        };
+        var csv = new CsvResultsExporter();
+
+        csv.Build(options, f.Compute, [f.Class], null);
+
+        Assert.Equal(["Rank,First name,Last name,Club,Team name,Class,Exercise,Year,Date,Event,Organizer",
+            "1,Anna,Test,,,M 17,Hopp,2026,10.01.2026,Cup,IL Test", "2,Cecilie,Test,,,M 17,Hopp,2026,10.01.2026,Cup,IL Test"], File.ReadAllLines(files.Export(csv)));
     }
 }
