@@ -75,4 +75,30 @@ public class CsvImportExportTests
         var bo = Assert.Single(f.Layer.DataCompetitors, x => x.Lastname == "Lund");
         Assert.Equal(("IL Bo", "SWE", new DateTime(2008, 3, 4), 3, "T17"), (bo.Club, bo.Nation, bo.Birthdate, bo.Seed, bo.CombinedTag));
     }
+
+    [Fact]
+    public void SeedingFile_SetsTheSeeds_AthletesNotListedLoseTheirs()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Individual);
+        using var files = new Files();
+        var anna = f.Layer.AddDataCompetitor(new DataCompetitor("Anna", "Berg", null) { Seed = 5 });
+        var bo = f.Layer.AddDataCompetitor(new DataCompetitor("Bo", "Lund", null) { Seed = 3 });
+
+        files.Import(new SeedingImporter(f.Layer), files.Write("seeding.csv", "First name,Last name,Rank\nAnna,Berg,2\n"));
+
+        Assert.Equal((2, null), (anna.Seed, bo.Seed));
+    }
+
+    [Fact]
+    public void HillGates_ExportThenImport_GiveTheSameDistances()
+    {
+        using var files = new Files();
+        var path = files.Export(new HillGatesExporter([101, 103, 106]));
+        var importer = new HillGatesImporter();
+
+        files.Import(importer, path);
+
+        Assert.Equal(["1-2,101", "2-3,103", "3-4,106"], File.ReadAllLines(path));
+        Assert.Equal([101, 103, 106], importer.Distances);
+    }
 }
