@@ -9,7 +9,7 @@ using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.ImportExport;
 
-[Collection(AppDatabase.Name)]
+[Collection("KModels database")]
 public class CsvImportExportTests
 {
     [Fact]

@@ -5,13 +5,6 @@ using SelreLin.Core.ImportExport;
 
 namespace SelreLin.Tests.App.ImportExport;
 
-/// <summary>The import/export tests run alone: importers open their own EntityLayer on KModels.DefaultConnectionString, which other tests set.</summary>
-[CollectionDefinition(Name, DisableParallelization = true)]
-public class AppDatabase
-{
-    public const string Name = "App database";
-}
-
 /// <summary>Runs importers and exporters on a temp file the way ImportExportDialog does, without its dialogs.</summary>
 public sealed class Files : IDisposable
 {

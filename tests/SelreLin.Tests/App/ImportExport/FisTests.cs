@@ -8,7 +8,7 @@ using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.ImportExport;
 
-[Collection(AppDatabase.Name)]
+[Collection("KModels database")]
 public class FisTests
 {
     private const string AthletesHeader = "Fiscode,Lastname,Firstname,Nationcode,Birthdate,Disciplinecode,Catcode,Racedate\n";

@@ -6,7 +6,7 @@ using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.ImportExport;
 
-[Collection(AppDatabase.Name)]
+[Collection("KModels database")]
 public class SportsAdminKxmlTests
 {
     private const string SportsAdminXml = """

@@ -6,7 +6,7 @@ using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.ImportExport;
 
-[Collection(AppDatabase.Name)]
+[Collection("KModels database")]
 public class TimingCupFilesTests
 {
     [Fact]
