@@ -88,4 +88,25 @@ public class FisTests
         Assert.Contains(empty.Messages, x => x.Level == FisXml.LogLevel.Error);
         Assert.Throws<FisXml.FisXmlException>(() => empty.Export(files.Path("empty.xml")));
     }
+
+    [Fact]
+    public void FisXml_NordicCombined_RanksByTheCrossCountryFinish()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var files = new Files();
+        f.Class.CombinedPointFactor = 15m;
+        f.Class.CombinedStartTime = new TimeOnly(10, 0);
+        var a = f.AddAthlete("A", 1, combined: true);
+        var b = f.AddAthlete("B", 2, combined: true);
+        SetJump(a, 0, 95m);
+        SetJump(b, 0, 92.5m);
+        new SelreLin.App.Business.StartTimeSetter(f.Compute).SetStartTimes();
+        (a.CombinedFinishTime, b.CombinedFinishTime) = (new TimeOnly(10, 25, 0), new TimeOnly(10, 24, 50));
+        var settings = new FisXmlSettings { Sector = FisSector.NK, Season = 2026, Codex = 2001, Nation = "NOR", Category = "COC", Discipline = "GUN" };
+
+        new FisXml(f.Compute, settings, f.Class).Export(files.Path("nk.xml"));
+
+        Assert.Equal(["1 2 00:24:50.0 0.0 65.0 2", "2 1 00:25:00.0 10.0 70.0 1"], XDocument.Load(files.Path("nk.xml")).Descendants("NK_ranked").Select(x =>
+            $"{x.Element("Rank")!.Value} {x.Element("Bib")!.Value} " + string.Join(" ", x.Element("NK_result")!.Elements().Select(e => e.Value))));
+    }
 }
