@@ -241,21 +241,21 @@ public class DialogInputGroup : DialogInput
     private readonly bool? _stretch;
     private readonly int _spacing;
 
-    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, (bool?)null)
+    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, (GridLength?[]?)null)
     {
     }
 
-    public DialogInputGroup(DialogInput[] inputs, bool? stretch, int spacing = 8) : base(null, null)
+    public DialogInputGroup(DialogInput[] inputs, bool stretch, int spacing = 8) : this(inputs, (GridLength?[]?)null, spacing)
     {
-        _inputs = inputs;
         _stretch = stretch;
-        _spacing = spacing;
     }
 
     /// <summary>A null width shares the rest of the row.</summary>
-    public DialogInputGroup(DialogInput[] inputs, GridLength?[] widths, int spacing = 8) : this(inputs, (bool?)null, spacing)
+    public DialogInputGroup(DialogInput[] inputs, GridLength?[]? widths, int spacing = 8) : base(null, null)
     {
+        _inputs = inputs;
         _widths = widths;
+        _spacing = spacing;
     }
 
     private readonly GridLength?[]? _widths;

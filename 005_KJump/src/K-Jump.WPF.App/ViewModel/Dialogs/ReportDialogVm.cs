@@ -374,9 +374,9 @@ internal partial class ReportDialogVm : ViewModelBase, IDialogResultVmHelper
     {
         foreach (var option in this._builder.AvailableOptions)
         {
-            if (option == ReportOption.Wind && !Settings.Default.EnableWind)
+            if (option == ReportOption.Wind && !Properties.Settings.Default.EnableWind)
                 continue;
-            if (option == ReportOption.Seeding && !Settings.Default.EnableSeeding)
+            if (option == ReportOption.Seeding && !Properties.Settings.Default.EnableSeeding)
                 continue;
             if (option == ReportOption.UnusedBibs && this.Competition.EnableTeams)
                 continue;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using SelreLin.Core.Data.Models;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Services;

@@ -21,7 +21,7 @@ public partial class PointsDialogVm : ViewModelBase, IDialogResultVmHelper
     public PointsDialogVm(KombiFinalMatrix kombiMatrix)
     {
         _kombiFinalMatrix = kombiMatrix;
-        var kombiDefault = Settings.Default;
+        var kombiDefault = Properties.Settings.Default;
         LandingPoints1 = kombiDefault.LandingPoints1;
         LandingPoints2 = kombiDefault.LandingPoints2;
         LandingPoints3 = kombiDefault.LandingPoints3;
@@ -320,7 +320,7 @@ public partial class PointsDialogVm : ViewModelBase, IDialogResultVmHelper
                 Localization.Properties.R.Dialog_Validation_QuarterFinal.Get());
             return;
         }
-        var settings = Settings.Default;
+        var settings = Properties.Settings.Default;
         settings.LandingPoints1 = LandingPoints1;
         settings.LandingPoints2 = LandingPoints2;
         settings.LandingPoints3 = LandingPoints3;

@@ -1,15 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SelreLin.Core.ImportExport.SportsAdmin;
+using static SelreLin.Core.ImportExport.SportsAdmin;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.ImportExport.SportsAdmin;
+using static SelreLin.App.ImportExport.SportsAdmin;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Services;
-using SelreLin.MVVM.Validation;
 using SelreLin.MVVM.ViewModel.Dialogs;
-using SelreLin.MVVM.ViewModel.Dialogs.Rules;
 using FontAwesome5;
 
 namespace SelreLin.App.ViewModel.Dialogs;
@@ -23,7 +21,7 @@ public class ReimportDialogVm : InputDialogVm
 
         KeepExisting = true;
         var saClasses = saCompetition.Classes.Select(saClass =>
-            new SaClassVm { Class = saClass, DisplayName = saCompetition.FormatClassName(saClass) }).ToList();
+            new SaClassVm { Class = saClass, DisplayName = FormatClassName(saCompetition, saClass) }).ToList();
 
         if (saClasses.Count > 1)
         {

@@ -1,7 +1,6 @@
 using System.Windows;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.Properties;
-using CoreExtensions = SelreLin.Core.Wpf.Extensions.CoreExtensions;
 using SelreLin.Lib.Extensions;
 using SelreLin.Localization;
 using SelreLin.Localization.Properties;
@@ -79,7 +78,7 @@ namespace SelreLin.App.ViewModel.Dialogs
         
         public bool EnableWind
         {
-            get => Settings.Default.EnableWind;
+            get => Properties.Settings.Default.EnableWind;
         }
 
         private TimeOnly? endTime;

@@ -8,7 +8,7 @@ namespace SelreLin.App.ViewModel.Dialogs
     {
         public SpeedLimitsDialogVm()
         {
-            var settings = Settings.Default;
+            var settings = Properties.Settings.Default;
 
             SpeedMin = settings.SpeedMin;
             SpeedMax = settings.SpeedMax; 

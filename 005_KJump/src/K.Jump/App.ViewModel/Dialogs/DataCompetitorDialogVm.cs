@@ -31,7 +31,7 @@ public class DataCompetitorDialogVm : InputDialogVm
         AddInput(new EditableItemDialogInput(nameof(Nation), R.Nation.Get(), nations));
         AddInput(new TextDialogInput(nameof(FISCode), R.FISCode.Get()));
         
-        if (Settings.Default.EnableSeeding)
+        if (Properties.Settings.Default.EnableSeeding)
             AddInput(new TextDialogInput(nameof(Seed), R.Seed.Get()));
 
         Gender = _defaultGender;

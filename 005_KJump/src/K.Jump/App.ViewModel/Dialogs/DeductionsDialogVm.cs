@@ -10,7 +10,7 @@ public class DeductionsDialogVm : InputDialogVm
 {
     public DeductionsDialogVm(decimal? flight, decimal? landing, decimal? outrun)
     {
-        var maxd = (decimal) Settings.Default.MaxStyleDeduction;
+        var maxd = (decimal) Properties.Settings.Default.MaxStyleDeduction;
         
         AddInput(new DialogInputGroup([
             new DecimalDialogInput(nameof(Flight), R.Flight.Get(), 0m, maxd, "0.0", .5m),

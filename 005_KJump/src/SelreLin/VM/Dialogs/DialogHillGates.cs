@@ -137,7 +137,7 @@ internal partial class HillGatesDialogVm : PropertyChangedBase, IDialogResultVmH
 	private void Import()
 	{
 		HillGatesImporter hillGatesImporter = new HillGatesImporter();
-		if (ImportExportDialog.ShowCsvImportDialog(hillGatesImporter, multiple: false))
+		if (ImportExportDialog.ShowCsvImportDialog(hillGatesImporter))
 		{
 			LoadDistances(hillGatesImporter.Distances);
 		}
