@@ -241,31 +241,32 @@ public class DialogInputGroup : DialogInput
     private readonly bool? _stretch;
     private readonly int _spacing;
 
-    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, (GridLength?[]?)null)
+    public DialogInputGroup(params DialogInput[] inputs) : this(inputs, (bool?)null)
     {
     }
 
-    public DialogInputGroup(DialogInput[] inputs, bool stretch, int spacing = 8) : this(inputs, (GridLength?[]?)null, spacing)
-    {
-        _stretch = stretch;
-    }
-
-    /// <summary>A null width shares the rest of the row.</summary>
-    public DialogInputGroup(DialogInput[] inputs, GridLength?[]? widths, int spacing = 8) : base(null, null)
+    public DialogInputGroup(DialogInput[] inputs, bool? stretch, int spacing = 8) : base(null, null)
     {
         _inputs = inputs;
-        _widths = widths;
+        _stretch = stretch;
         _spacing = spacing;
     }
 
-    private readonly GridLength?[]? _widths;
+    /// <summary>Column widths (a <c>GridLength?[]</c>; a null width shares the rest of the row). Typed object so that
+    /// <c>(inputs, null, spacing)</c> picks the stretch form and the view models build without WPF.</summary>
+    public DialogInputGroup(DialogInput[] inputs, object widths, int spacing = 8) : this(inputs, (bool?)null, spacing)
+    {
+        _widths = widths;
+    }
+
+    private readonly object? _widths;
 
     protected override FrameworkElement GetElement(Binding binding)
     {
         var grid = new Grid();
         for (var i = 0; i < _inputs.Length; i++)
         {
-            var width = _widths?.ElementAtOrDefault(i) ?? (_stretch == false ? GridLength.Auto : new GridLength(1, GridUnitType.Star));
+            var width = (_widths as GridLength?[])?.ElementAtOrDefault(i) ?? (_stretch == false ? GridLength.Auto : new GridLength(1, GridUnitType.Star));
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = width });
             var element = _inputs[i].CreateElement(binding.Source);
             element.Margin = new Thickness(i == 0 ? 0 : _spacing, 0, 0, 0);
