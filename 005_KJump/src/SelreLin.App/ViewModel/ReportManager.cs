@@ -198,7 +198,7 @@ internal class ReportManager
 
         var isTeams = competition.EnableTeams;
         var isCcFinish = competition.CrossCountryFinish;
-        var reportBuilder = isTeams
+        CompetitionReportBuilder reportBuilder = isTeams
             ? isCcFinish ? null : new RoundReportBuilderStub()
             : isCcFinish
                 ? new ClassesReportBuilderStub()

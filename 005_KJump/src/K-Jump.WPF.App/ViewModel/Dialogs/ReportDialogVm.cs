@@ -1,7 +1,6 @@
 using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Extensions;
 using SelreLin.App.Properties;
 using SelreLin.App.Reporting;
 using SelreLin.App.ViewModel.Entities;
@@ -12,7 +11,6 @@ using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Extensions;
 using SelreLin.MVVM.Services;
-using SelreLin.Reporting.Extensions;
 using Serilog;
 
 namespace SelreLin.App.ViewModel.Dialogs;

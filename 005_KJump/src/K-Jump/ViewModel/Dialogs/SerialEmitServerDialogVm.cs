@@ -1,5 +1,6 @@
 using System.IO.Ports;
 using System.Linq;
+using SelreLin.App.Properties;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM.ViewModel.Dialogs;
 

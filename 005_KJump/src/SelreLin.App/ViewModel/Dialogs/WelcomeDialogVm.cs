@@ -12,20 +12,20 @@ namespace SelreLin.App.ViewModel.Dialogs
         {
             if (!LicenseManager.HasFeature(LicenseFeature.IntegratedFis))
             {
-                Settings.Default.EnableFis = false;
+                Properties.Settings.Default.EnableFis = false;
             }
 
             if (!LicenseManager.HasFeature(LicenseFeature.StartLight))
             {
-                Settings.Default.EnableStartLights = false;
+                Properties.Settings.Default.EnableStartLights = false;
             }
 
             if (!LicenseManager.HasFeature(LicenseFeature.Ewoxx))
             {
-                Settings.Default.EnableEwoxx = false;
+                Properties.Settings.Default.EnableEwoxx = false;
             }
 
-            Settings.Default.Save();
+            Properties.Settings.Default.Save();
             var dialog = new MainViewDialogService();
             _ = dialog.Show(string.Empty, new MainViewModel());
         }
