@@ -1,8 +1,9 @@
 using System.IO.Ports;
 using System.Linq;
-using SelreLin.App.Properties;
 using SelreLin.Localization.Properties;
 using SelreLin.MVVM.ViewModel.Dialogs;
+
+using SelreLin.App.Properties;
 
 namespace SelreLin.App.ViewModel.Dialogs
 {
