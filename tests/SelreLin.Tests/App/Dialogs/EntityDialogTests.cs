@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Reflection;
 using SelreLin.App.Business;
 using SelreLin.App.Computation;
@@ -69,4 +68,3 @@ public sealed class EntityDialogTests : IDisposable
 		Assert.Equal(("Kari Anne", "Dommer", "NOR", true), (member.Firstname, member.Lastname, member.Nation, member.Jury));
 	}
 }
-#endif
