@@ -67,4 +67,17 @@ public sealed class EntityDialogTests : IDisposable
 		var member = vm.Members.Single(x => x.Function.Name == function);
 		Assert.Equal(("Kari Anne", "Dommer", "NOR", true), (member.Firstname, member.Lastname, member.Nation, member.Jury));
 	}
+
+	[Fact]
+	public void CupDataDialogListsTheClassesWithAthletesAndSpotsARecruitCup()
+	{
+		_f.AddAthlete("Ola", 1);
+		_f.AddClass("Empty");
+		_f.Competition.Name = "Rekruttcup Midt";
+
+		var vm = new CupDataDialogVm(_f.Competition);
+		Assert.True(vm.CupTypeRc);
+		Assert.Equal([_f.Class], vm.Classes.Select(x => x.Model));
+		Assert.True(vm.Run(vm.SubmitCommand));
+	}
 }
