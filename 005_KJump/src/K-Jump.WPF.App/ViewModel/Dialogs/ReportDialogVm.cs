@@ -1,7 +1,6 @@
 using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Data.Entities;
-using SelreLin.App.Extensions;
 using SelreLin.App.Properties;
 using SelreLin.App.Reporting;
 using SelreLin.App.ViewModel.Entities;
@@ -12,7 +11,6 @@ using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Extensions;
 using SelreLin.MVVM.Services;
-using SelreLin.Reporting.Extensions;
 using Serilog;
 
 namespace SelreLin.App.ViewModel.Dialogs;
@@ -374,9 +372,9 @@ internal partial class ReportDialogVm : ViewModelBase, IDialogResultVmHelper
     {
         foreach (var option in this._builder.AvailableOptions)
         {
-            if (option == ReportOption.Wind && !Settings.Default.EnableWind)
+            if (option == ReportOption.Wind && !Properties.Settings.Default.EnableWind)
                 continue;
-            if (option == ReportOption.Seeding && !Settings.Default.EnableSeeding)
+            if (option == ReportOption.Seeding && !Properties.Settings.Default.EnableSeeding)
                 continue;
             if (option == ReportOption.UnusedBibs && this.Competition.EnableTeams)
                 continue;
