@@ -78,7 +78,7 @@ namespace SelreLin.App.ViewModel.Dialogs
         
         public bool EnableWind
         {
-            get => Settings.Default.EnableWind;
+            get => Properties.Settings.Default.EnableWind;
         }
 
         private TimeOnly? endTime;
