@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -54,4 +53,3 @@ public class EwoxxSenderTests
         }
     }
 }
-#endif

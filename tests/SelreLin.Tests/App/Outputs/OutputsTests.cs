@@ -1,4 +1,3 @@
-#if APP_STATE
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -158,4 +157,3 @@ public class OutputsTests
         }
     }
 }
-#endif
