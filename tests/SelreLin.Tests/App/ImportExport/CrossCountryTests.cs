@@ -1,9 +1,8 @@
-using System.Reflection;
 using SelreLin.App.Business;
 using SelreLin.App.ImportExport;
-using SelreLin.App.ViewModel;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
+using SelreLin.Tests.App.Servers;
 using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.ImportExport;
@@ -24,20 +23,70 @@ public class CrossCountryTests
         SetJump(b, 0, 92.5m);
         new StartTimeSetter(f.Compute).SetStartTimes();
         (a.CombinedBib, b.CombinedBib) = (1, 2);
-        // the importer finds the competitors' view models in EntityRepository.Instance (no property listeners: they need the Windows desktop)
-        var instance = typeof(EntityRepository).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)!;
-        instance.SetValue(null, typeof(EntityRepository).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).Single().Invoke([f.Layer, f.Compute, true, false]));
-        try
+        string[] exported;
+        using (Files.Repository(f.Layer, f.Compute))
         {
             files.Import(new CrossCountryImporter(f.Competition, importFinishTimes: true), files.Write("finish.csv", "Bib,Finish\n1,10:25:00.0\n2,10:24:50.0\n"));
+            f.Recompute();
+            exported = File.ReadAllLines(files.Export(new CrossCountryExporter(f.Competition)));
         }
-        finally
-        {
-            instance.SetValue(null, null);
-        }
-        f.Recompute();
 
         Assert.Equal((new TimeOnly(10, 25), new TimeOnly(10, 24, 50)), (a.CombinedFinishTime, b.CombinedFinishTime));
         Assert.Equal(new int?[] { 2, 1 }, new[] { a, b }.Select(x => f.Compute[x].CcTotalTimeRank));
+        Assert.Equal(["1,,,,A Test,A,Test,,Men K90,,00:00:00,10:00:00,10:25:00.0,00:25:00.0", "2,,,,B Test,B,Test,,Men K90,,00:00:20,10:00:20,10:24:50.0,00:24:30.0"], exported[1..]);
+    }
+
+    [Fact]
+    public void EwoxxStartList_SetsTheCcEntries_EwoxxResultsHoldTheRanks()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var files = new Files();
+        f.Class.CombinedPointFactor = 15m;
+        f.Class.CombinedStartTime = new TimeOnly(10, 0);
+        var state = ServerStates.Create(f);
+        var list = files.Write("ewoxx.csv", "fiscode,lastname,firstname,bd,club,noc,jppoints,bibcc,starttime_wave,lane\n" +
+            "6001,GRANERUD,Halvor,29.05.1996,IL Tryving,NOR,120.5,1,00:00,1\n6002,RIIBER,Jarl Magnus,15.10.1997,IL Heming,NOR,110,2,00:40,2\n");
+
+        files.Import(new EwoxxCcStartListImporter(state, f.Class, Files.Resolver()), list);
+
+        var halvor = f.Competition.Competitors.Single(x => x.DataCompetitor!.FISCode == 6001);
+        var jarl = f.Competition.Competitors.Single(x => x.DataCompetitor!.FISCode == 6002);
+        Assert.Equal(("Granerud", 120.5m, 1, 1, new TimeOnly(10, 0)), (halvor.DataCompetitor!.Lastname, halvor.JumpingPointsOverride, halvor.CombinedBib, halvor.CombinedGate, halvor.CombinedStartTime));
+        Assert.Equal(new TimeOnly(10, 0, 40), jarl.CombinedStartTime);
+
+        SetJump(halvor, 0, 95m);
+        SetJump(jarl, 0, 92.5m);
+        (halvor.CombinedFinishTime, jarl.CombinedFinishTime) = (new TimeOnly(10, 25, 10), new TimeOnly(10, 25, 5));
+        f.Recompute();
+        string[] lines;
+        using (Files.Repository(f.Layer, f.Compute))
+            lines = File.ReadAllLines(files.Export(new EwoxxCcResultsExporter(state)));
+        Assert.Equal(["fiscode;lastname;firstname;bd;club;noc;class;bibjp;bibcc;rankcc;totaltime;totalrank;time;starttime;finishtime;photofinish;status;reason",
+            "6002;RIIBER;Jarl Magnus;15.10.1997;IL Heming;NOR;Men K90;;2;1;00:24:45.0;1;00:24:25.0;10:00:40;10:25:05.0;;;",
+            "6001;GRANERUD;Halvor;29.05.1996;IL Tryving;NOR;Men K90;;1;2;00:25:10.0;2;00:25:10.0;10:00:00;10:25:10.0;;;"], lines);
+    }
+
+    [Fact]
+    public void EtimingAndElittimingFiles_HoldTheStartList()
+    {
+        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var files = new Files();
+        f.Class.CombinedPointFactor = 15m;
+        f.Class.CombinedStartTime = new TimeOnly(10, 0);
+        var a = f.AddAthlete("A", 1, combined: true);
+        var b = f.AddAthlete("B", 2, combined: true);
+        SetJump(a, 0, 95m);
+        SetJump(b, 0, 92.5m);
+        new StartTimeSetter(f.Compute).SetStartTimes();
+        (a.CombinedBib, a.CombinedTag, a.CombinedGate, b.CombinedBib, b.CombinedGate) = (1, "T1", 1, 2, 2);
+        var state = ServerStates.Create(f);
+        f.Recompute();
+
+        using (Files.Repository(f.Layer, f.Compute))
+        {
+            Assert.Equal(["A,Test,Men K90,,,,1,T1,10:00:00,", "B,Test,Men K90,,,,2,,10:00:20,"], File.ReadAllLines(files.Export(new EtimingExporter(state), "e.csv")));
+            Assert.Equal(["A,Test,,Men K90,1,10:00:00,10:00:00,00:00:00,1", "B,Test,,Men K90,2,10:00:20,10:00:20,00:00:20,2"],
+                File.ReadAllLines(files.Export(new ElittimingExporter(state), "elit.csv")));
+        }
     }
 }

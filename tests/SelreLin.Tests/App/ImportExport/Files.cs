@@ -1,5 +1,9 @@
+using System.Reflection;
 using System.Text;
 using CsvHelper;
+using SelreLin.App.Business;
+using SelreLin.App.Computation;
+using SelreLin.App.ViewModel;
 using SelreLin.Core.Data;
 using SelreLin.Core.ImportExport;
 
@@ -40,6 +44,20 @@ public sealed class Files : IDisposable
     /// <summary>A resolver that records the conflicts it is shown and takes the new values.</summary>
     public static ConflictsResolver Resolver(List<ConflictsResolver.Conflict>? shown = null) =>
         new(conflicts => { shown?.AddRange(conflicts); return true; });
+
+    /// <summary>Sets EntityRepository.Instance, where the exporters find the view models, on this layer until disposed
+    /// (without property listeners: they need the Windows desktop).</summary>
+    public static IDisposable Repository(EntityLayer layer, ComputeContext compute)
+    {
+        var instance = typeof(EntityRepository).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)!;
+        instance.SetValue(null, typeof(EntityRepository).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).Single().Invoke([layer, compute, true, false]));
+        return new Reset(() => instance.SetValue(null, null));
+    }
+
+    private sealed class Reset(Action reset) : IDisposable
+    {
+        public void Dispose() => reset();
+    }
 
     public void Dispose() => Directory.Delete(_dir, true);
 }
