@@ -1,10 +1,6 @@
-using System.Text;
-using CsvHelper;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.ImportExport;
 using SelreLin.Core.Data;
-using SelreLin.Core.ImportExport;
-using SelreLin.Core.ImportExport.Types;
 using SelreLin.Tests.App.Computation;
 
 namespace SelreLin.Tests.App.ImportExport;
@@ -53,18 +49,15 @@ public class CsvImportExportTests
     }
 
     [Fact]
-    public void Athletes_ImportAddsAndUpdates_AChangedValueGoesToTheResolver()
+    public void Athletes_ExportThenImport_AChangedValueGoesToTheResolver()
     {
         using var f = new CompetitionFixture(CompetitionType.Individual);
         using var files = new Files();
-        var anna = f.Layer.AddDataCompetitor(new DataCompetitor("Anna", "Berg", 1001) { Club = "Old club" });
-        var path = files.Path("athletes.csv");
-        using (var sw = new StreamWriter(path))
-        using (var writer = new CsvWriter(sw, new FileConfiguration(ValueDelimiter.Semicolon, Encoding.UTF8)))
-            IntermediateDataCompetitor.Export(writer, [
-                new IntermediateDataCompetitor("Anna", "Berg", null, Gender.Female, "New club", null, null, "NOR", null, 1001, null),
-                new IntermediateDataCompetitor("Bo", "Lund", new DateTime(2008, 3, 4), Gender.Male, "IL Bo", null, null, "SWE", 3, null, "T17"),
-            ], false);
+        var anna = f.Layer.AddDataCompetitor(new DataCompetitor("Anna", "Berg", 1001) { Club = "New club", Nation = "NOR", Gender = Gender.Female });
+        var bo = f.Layer.AddDataCompetitor(new DataCompetitor("Bo", "Lund", null) { Club = "IL Bo", Nation = "SWE", Birthdate = new DateTime(2008, 3, 4), Seed = 3, CombinedTag = "T17" });
+        var path = files.Export(new DataCompetitorExporter(f.Layer, false));
+        (anna.Club, anna.Nation) = ("Old club", null);
+        f.Layer.RemoveDataCompetitor(bo);
         var shown = new List<ConflictsResolver.Conflict>();
 
         files.Import(new DataCompetitorImporter(f.Layer, false, Files.Resolver(shown)), path);
@@ -72,7 +65,7 @@ public class CsvImportExportTests
         var conflict = Assert.Single(shown);
         Assert.Equal(("Old club", "New club"), (conflict.OldValue, conflict.NewValue));
         Assert.Equal(("New club", "NOR", Gender.Female), (anna.Club, anna.Nation, anna.Gender));
-        var bo = Assert.Single(f.Layer.DataCompetitors, x => x.Lastname == "Lund");
+        bo = Assert.Single(f.Layer.DataCompetitors, x => x.Lastname == "Lund");
         Assert.Equal(("IL Bo", "SWE", new DateTime(2008, 3, 4), 3, "T17"), (bo.Club, bo.Nation, bo.Birthdate, bo.Seed, bo.CombinedTag));
     }
 
