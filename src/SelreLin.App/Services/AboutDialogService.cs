@@ -1,0 +1,9 @@
+using SelreLin.App.View.Dialogs;
+using SelreLin.MVVM.Services;
+
+namespace SelreLin.App.Services
+{
+    public class AboutDialogService : DialogService<AboutDialogView>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelreLin.App.View.Dialogs;
+
+public partial class AboutDialogView
+{
+    public AboutDialogView()
+    {
+        InitializeComponent();
+    }
+}
