@@ -9,11 +9,8 @@ namespace SelreLin.MVVM.Util;
 /// </summary>
 public static class DialogUtils
 {
-    public static void ShowErrorDialog(this Exception ex, string? message = null)
-    {
-        MessageBox.Show(message == null ? ex.Message : $"{message}{Environment.NewLine}{Environment.NewLine}{ex.Message}",
-            R.Error.Get(), MessageBoxButton.OK, MessageBoxImage.Error);
-    }
+    public static void ShowErrorDialog(this Exception ex, string? message = null) =>
+        ShowErrorDialog(message == null ? ex.Message : $"{message}{Environment.NewLine}{Environment.NewLine}{ex.Message}");
 
     public static void ShowErrorDialog(string message) =>
         MessageBox.Show(message, R.Error.Get(), MessageBoxButton.OK, MessageBoxImage.Error);
