@@ -1,4 +1,3 @@
-using SelreLin.App.Business;
 using SelreLin.Core.Data;
 using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
@@ -10,16 +9,9 @@ public class CombinedComputeTests
 	[Fact]
 	public void GundersenPointsBehindBecomeStartDifferencesAndFinishOrderGivesFinalRanks()
 	{
-		using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
-		f.Class.CombinedPointFactor = 15m;   // 15 points a minute
-		f.Class.CombinedStartTime = new TimeOnly(10, 0);
-		var a = f.AddAthlete("A", 1, combined: true);
-		var b = f.AddAthlete("B", 2, combined: true);
-		var c = f.AddAthlete("C", 3, combined: true);
-		SetJump(a, 0, 95m);     // 70 points
-		SetJump(b, 0, 92.5m);   // 65
-		SetJump(c, 0, 88.5m);   // 57
-		new StartTimeSetter(f.Compute).SetStartTimes();
+		using var f = CompetitionFixture.Combined();   // 15 points a minute
+		var starters = f.AddGundersenStarters(("A", 95m), ("B", 92.5m), ("C", 88.5m));   // 70, 65 and 57 points
+		var (a, b, c) = (starters[0], starters[1], starters[2]);
 
 		Assert.Equal(new TimeOnly?[] { new(10, 0, 0), new(10, 0, 20), new(10, 0, 52) }, new[] { a, b, c }.Select(x => x.CombinedStartTime));
 

@@ -26,6 +26,15 @@ public sealed class CompetitionFixture : IDisposable
 		Compute = new ComputeContext(Competition);
 	}
 
+	/// <summary>A nordic combined competition of one round: 15 points a minute, the cross-country start at 10:00.</summary>
+	public static CompetitionFixture Combined(CombinedFormat format = CombinedFormat.Gundersen)
+	{
+		var f = new CompetitionFixture(CompetitionType.Combined, format, rounds: 1);
+		f.Class.CombinedPointFactor = 15m;
+		f.Class.CombinedStartTime = new TimeOnly(10, 0);
+		return f;
+	}
+
 	public EntityLayer Layer { get; }
 	public Hill Hill { get; }
 	public Competition Competition { get; }
@@ -37,6 +46,16 @@ public sealed class CompetitionFixture : IDisposable
 
 	public Competitor AddAthlete(string name, int? bib, Class cls = null, JumpingTeam team = null, bool combined = false) =>
 		Layer.AddCompetitor(new Competitor(Competition, Layer.AddDataCompetitor(new DataCompetitor(name, "Test", null)), combined, cls: cls ?? Class, jumpingTeam: team, bib: bib));
+
+	/// <summary>Combined athletes with bibs 1, 2, ... and one jump each, then their start times from the points behind.</summary>
+	public Competitor[] AddGundersenStarters(params (string Name, decimal Distance)[] athletes)
+	{
+		var competitors = athletes.Select((x, i) => AddAthlete(x.Name, i + 1, combined: true)).ToArray();
+		for (var i = 0; i < athletes.Length; i++)
+			SetJump(competitors[i], 0, athletes[i].Distance);
+		new StartTimeSetter(Compute).SetStartTimes();
+		return competitors;
+	}
 
 	public static Jump SetJump(Competitor competitor, int round, decimal distance, decimal[] style = null, int? gate = null, decimal? wind = null)
 	{

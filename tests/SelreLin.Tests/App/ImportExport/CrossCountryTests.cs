@@ -1,4 +1,3 @@
-using SelreLin.App.Business;
 using SelreLin.App.ImportExport;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
@@ -13,15 +12,10 @@ public class CrossCountryTests
     [Fact]
     public void FinishTimesFile_FeedsTheComputedResults()
     {
-        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var f = CompetitionFixture.Combined();
         using var files = new Files();
-        f.Class.CombinedPointFactor = 15m;
-        f.Class.CombinedStartTime = new TimeOnly(10, 0);
-        var a = f.AddAthlete("A", 1, combined: true);
-        var b = f.AddAthlete("B", 2, combined: true);
-        SetJump(a, 0, 95m);
-        SetJump(b, 0, 92.5m);
-        new StartTimeSetter(f.Compute).SetStartTimes();
+        var starters = f.AddGundersenStarters(("A", 95m), ("B", 92.5m));
+        var (a, b) = (starters[0], starters[1]);
         (a.CombinedBib, b.CombinedBib) = (1, 2);
         string[] exported;
         using (Files.Repository(f.Layer, f.Compute))
@@ -39,10 +33,8 @@ public class CrossCountryTests
     [Fact]
     public void EwoxxStartList_SetsTheCcEntries_EwoxxResultsHoldTheRanks()
     {
-        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var f = CompetitionFixture.Combined();
         using var files = new Files();
-        f.Class.CombinedPointFactor = 15m;
-        f.Class.CombinedStartTime = new TimeOnly(10, 0);
         var state = ServerStates.Create(f);
         var list = files.Write("ewoxx.csv", "fiscode,lastname,firstname,bd,club,noc,jppoints,bibcc,starttime_wave,lane\n" +
             "6001,GRANERUD,Halvor,29.05.1996,IL Tryving,NOR,120.5,1,00:00,1\n6002,RIIBER,Jarl Magnus,15.10.1997,IL Heming,NOR,110,2,00:40,2\n");
@@ -69,15 +61,10 @@ public class CrossCountryTests
     [Fact]
     public void EtimingAndElittimingFiles_HoldTheStartList()
     {
-        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var f = CompetitionFixture.Combined();
         using var files = new Files();
-        f.Class.CombinedPointFactor = 15m;
-        f.Class.CombinedStartTime = new TimeOnly(10, 0);
-        var a = f.AddAthlete("A", 1, combined: true);
-        var b = f.AddAthlete("B", 2, combined: true);
-        SetJump(a, 0, 95m);
-        SetJump(b, 0, 92.5m);
-        new StartTimeSetter(f.Compute).SetStartTimes();
+        var starters = f.AddGundersenStarters(("A", 95m), ("B", 92.5m));
+        var (a, b) = (starters[0], starters[1]);
         (a.CombinedBib, a.CombinedTag, a.CombinedGate, b.CombinedBib, b.CombinedGate) = (1, "T1", 1, 2, 2);
         var state = ServerStates.Create(f);
         f.Recompute();

@@ -92,15 +92,10 @@ public class FisTests
     [Fact]
     public void FisXml_NordicCombined_RanksByTheCrossCountryFinish()
     {
-        using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
+        using var f = CompetitionFixture.Combined();
         using var files = new Files();
-        f.Class.CombinedPointFactor = 15m;
-        f.Class.CombinedStartTime = new TimeOnly(10, 0);
-        var a = f.AddAthlete("A", 1, combined: true);
-        var b = f.AddAthlete("B", 2, combined: true);
-        SetJump(a, 0, 95m);
-        SetJump(b, 0, 92.5m);
-        new SelreLin.App.Business.StartTimeSetter(f.Compute).SetStartTimes();
+        var starters = f.AddGundersenStarters(("A", 95m), ("B", 92.5m));
+        var (a, b) = (starters[0], starters[1]);
         (a.CombinedFinishTime, b.CombinedFinishTime) = (new TimeOnly(10, 25, 0), new TimeOnly(10, 24, 50));
         var settings = new FisXmlSettings { Sector = FisSector.NK, Season = 2026, Codex = 2001, Nation = "NOR", Category = "COC", Discipline = "GUN" };
 

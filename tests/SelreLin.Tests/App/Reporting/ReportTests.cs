@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using QuestPDF.Fluent;
-using SelreLin.App.Business;
 using SelreLin.App.Data.Entities;
 using SelreLin.App.Reporting;
 using SelreLin.App.ViewModel.Dialogs;
@@ -122,16 +121,9 @@ public class ReportTests
 	[Fact]
 	public void CrossCountryStartAndResultListsFollowStartAndFinishOrder()
 	{
-		using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.Gundersen, rounds: 1);
-		f.Class.CombinedPointFactor = 15m;
-		f.Class.CombinedStartTime = new TimeOnly(10, 0);
-		var a = f.AddAthlete("Alpha", 1, combined: true);
-		var b = f.AddAthlete("Bravo", 2, combined: true);
-		var c = f.AddAthlete("Charlie", 3, combined: true);
-		SetJump(a, 0, 95m);
-		SetJump(b, 0, 92.5m);
-		SetJump(c, 0, 88.5m);
-		new StartTimeSetter(f.Compute).SetStartTimes();
+		using var f = CompetitionFixture.Combined();
+		var starters = f.AddGundersenStarters(("Alpha", 95m), ("Bravo", 92.5m), ("Charlie", 88.5m));
+		var (a, b, c) = (starters[0], starters[1], starters[2]);
 		(a.CombinedFinishTime, b.CombinedFinishTime, c.CombinedFinishTime) = (new TimeOnly(10, 25, 0), new TimeOnly(10, 24, 50), new TimeOnly(10, 24, 55));
 
 		InOrder(Pdf((ReportBase)Build(f, new StartListCombinedReportBuilder())), "Alpha", "10:00:00", "Bravo", "10:00:20", "Charlie", "10:00:52");
@@ -144,9 +136,7 @@ public class ReportTests
 	[Fact]
 	public void MassStartResultsFollowTheFinishWithTheStartPointsForTheJumping()
 	{
-		using var f = new CompetitionFixture(CompetitionType.Combined, CombinedFormat.MassStart, rounds: 1);
-		f.Class.CombinedPointFactor = 15m;
-		f.Class.CombinedStartTime = new TimeOnly(10, 0);
+		using var f = CompetitionFixture.Combined(CombinedFormat.MassStart);
 		var finish = new[] { ("Alpha", new TimeOnly(10, 25, 0)), ("Bravo", new TimeOnly(10, 24, 0)), ("Charlie", new TimeOnly(10, 24, 30)) };
 		foreach (var (name, time) in finish)
 		{
