@@ -27,6 +27,8 @@ public partial class InformationPageVm
         TeamClasses = VmRepo.TeamClasses.WrapView(x => x.Name);
         JumpingTeams = VmRepo.JumpingTeams.WrapView(x => x.Bib);
         MasterClasses = VmRepo.MasterClasses.WrapView(x => x.DisplayName);
+        State.CompetitionTypeChanged += State_CompetitionTypeChanged;
+        State.CombinedFormatChanged += State_CombinedFormatChanged;
     }
 }
 

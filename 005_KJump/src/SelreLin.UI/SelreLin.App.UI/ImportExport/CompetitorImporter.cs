@@ -73,7 +73,7 @@ public class CompetitorImporter : ICsvImporter
                     cag1.AutoResolve(R.CompetitorBib.Get(), () => competitor.Bib, (int?)bib, null, true);
                 cag1.AutoResolve(R.CompetitorClass.Get(), () => competitor.Class, cls, x => x?.DisplayName, true);
 
-                if (reader.HeaderRecord?.Contains("Combined") ?? false)
+                if (reader.HeaderRecord?.Contains("NC") ?? false)
                 {
                     cag1.AutoResolve(R.CompetitorCombined.Get(), () => competitor.Combined, record.Combined, null, true);
                 }

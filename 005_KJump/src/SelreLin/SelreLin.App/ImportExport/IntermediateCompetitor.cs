@@ -20,6 +20,7 @@ public class IntermediateCompetitor
         Bib = competitor.DisplayBib;
         Class = competitor.Class?.Name;
         Hill = competitor.Class?.Hill?.Name;
+        Combined = competitor.Combined;
         FISCode = dataCompetitor?.FISCode;
         Firstname = dataCompetitor?.Firstname ?? "";
         Lastname = dataCompetitor?.Lastname ?? "";

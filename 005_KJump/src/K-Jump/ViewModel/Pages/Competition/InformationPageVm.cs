@@ -292,17 +292,19 @@ namespace SelreLin.App.ViewModel.Pages
       var dialogService = new InputDialogService();
       var ok = dialogService.ShowDialog(R.NewRound.Get(), dialog);
       if (ok.GetValueOrDefault())
-      {
-        var roundType = dialog.Value ?? string.Empty;
-        var s = roundType.ToLower();
-        var ranked = s.Contains(R.NormalRound.Get().ToLower()) || s.Contains(R.MainRound.Get().ToLower()) || s.Contains(R.Prologue.Get().ToLower()) || s.Contains(R.Round.Get().ToLower());
-        var round = new Round(Competition.Model, roundType, ranked);
+        AddRound(dialog.Value ?? string.Empty);
+    }
 
-        EntityLayer.AddRound(round);
+    public void AddRound(string roundType)
+    {
+      var s = roundType.ToLower();
+      var ranked = s.Contains(R.NormalRound.Get().ToLower()) || s.Contains(R.MainRound.Get().ToLower()) || s.Contains(R.Prologue.Get().ToLower()) || s.Contains(R.Round.Get().ToLower());
+      var round = new Round(Competition.Model, roundType, !ranked);
 
-        State.Compute.SetResultRoundLast(Competition.Model.Rounds);
-        VmRepo.SortCompetitorRounds();
-      }
+      EntityLayer.AddRound(round);
+
+      State.Compute.SetResultRoundLast(Competition.Model.Rounds);
+      VmRepo.SortCompetitorRounds();
     }
 
     [RelayCommand]
