@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using SelreLin.App.ViewModel.Dialogs;
 
 namespace SelreLin.App.View.Dialogs;
 
@@ -24,5 +25,10 @@ public partial class JumpTreeView
 
         tvi.IsExpanded = !tvi.IsExpanded;
         e.Handled = true;
+    }
+
+    private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+    {
+        ((JumpTreeDialogVm)DataContext).SelectedItem = (e.NewValue as TreeJumpItemVm)?.Jump;
     }
 }
