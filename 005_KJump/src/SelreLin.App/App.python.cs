@@ -1,6 +1,7 @@
 using SelreLin.App.Business;
 using SelreLin.App.Data;
 using SelreLin.Lib.Extensions;
+using SelreLin.Localization.Properties;
 using SelreLin.Net;
 using Serilog;
 using System.Windows;
@@ -33,6 +34,14 @@ public partial class App
         try
         {
             KModels.DefaultConnectionString = ConnectionString;
+            // an old SQL CE database (K-Jump.sdf) is upgraded once into the SQLite file
+            var sqlitePath = Path.Combine(DataDir, "K-Jump.sqlite");
+            var oldPath = Path.Combine(DataDir, "K-Jump.sdf");
+            if (!File.Exists(sqlitePath) && File.Exists(oldPath))
+            {
+                MessageBox.Show(R.MsgDatabaseUpgrade.Get());
+                File.Copy(new UpgradeHelper().Upgrade(oldPath), sqlitePath);
+            }
 
             EntityLayer.SetInstance(new EntityLayer(false));
 
