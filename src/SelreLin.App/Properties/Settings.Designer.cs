@@ -10,7 +10,7 @@ internal sealed partial class Settings : ApplicationSettingsBase
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableWind { get => (bool)this[nameof(EnableWind)]; set => this[nameof(EnableWind)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableSeeding { get => (bool)this[nameof(EnableSeeding)]; set => this[nameof(EnableSeeding)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableFis { get => (bool)this[nameof(EnableFis)]; set => this[nameof(EnableFis)] = value; }
-    [UserScopedSetting, DefaultSettingValue("False")] public bool EnableStartLights { get => (bool)this[nameof(EnableStartLights)]; set => this[nameof(EnableStartLights)] = value; }
+    [UserScopedSetting, DefaultSettingValue("True")] public bool EnableStartLights { get => (bool)this[nameof(EnableStartLights)]; set => this[nameof(EnableStartLights)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableEwoxx { get => (bool)this[nameof(EnableEwoxx)]; set => this[nameof(EnableEwoxx)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableEquipmentControl { get => (bool)this[nameof(EnableEquipmentControl)]; set => this[nameof(EnableEquipmentControl)] = value; }
     [UserScopedSetting, DefaultSettingValue("False")] public bool EnableNetworkDiscovery { get => (bool)this[nameof(EnableNetworkDiscovery)]; set => this[nameof(EnableNetworkDiscovery)] = value; }

@@ -315,7 +315,7 @@ public partial class ServerManager : PropertyChangedBase, IServerHandler, IAsync
 	{
 		if (State is null) { return; }
 
-		var isCrossCountry = State.Competition.Type == CompetitionType.CrossCountry;
+		var isCrossCountry = State.Competition.Type == CompetitionType.Combined;
 
 		InputDialogService dialogService = new();
 		LiveSettingsDialogVm vm = new(isCrossCountry, State.Competition.EnableTeams, State.LiveDataProvider.ControlInfo.CrossCountryClassIds, Settings.Default.EnableAutoLiveMessages, Settings.Default.AutoLiveMessagesTimeout, ClearLiveMessage2);

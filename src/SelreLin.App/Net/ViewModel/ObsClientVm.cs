@@ -1,6 +1,9 @@
 using CommunityToolkit.Mvvm.Input;
 using SelreLin.App.Properties;
+using SelreLin.App.Services;
 using SelreLin.App.ViewModel;
+using SelreLin.App.ViewModel.Dialogs;
+using SelreLin.Localization.Properties;
 using SelreLin.MVVM;
 using SelreLin.MVVM.Util;
 using Serilog;
@@ -43,6 +46,12 @@ public partial class ObsClientVm : PropertyChangedBase
             Log.Error(ex, "Toggle OBS client");
             DialogUtils.ShowErrorDialog(ex);
         }
+    }
+
+    [RelayCommand]
+    private void Configure()
+    {
+        new ObsConfigDialogService().ShowDialog(R.ObsClient.Get(), new ObsConfigDialogVm(this));
     }
 
     public async Task JumpTriggerAsync()

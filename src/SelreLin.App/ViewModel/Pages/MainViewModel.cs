@@ -206,6 +206,21 @@ public partial class MainViewModel : ViewModelBase
         CoreSettings.Default.Save();
     }
 
+    public bool EnableWind => Settings.Default.EnableWind;
+
+    public bool EnableEquipmentControl => Settings.Default.EnableEquipmentControl;
+
+    public bool EnableSeeding => Settings.Default.EnableSeeding;
+
+    /// <summary>Turns the named bool setting on or off.</summary>
+    [RelayCommand]
+    private void ToggleSetting(string name)
+    {
+        Settings.Default[name] = !(bool)Settings.Default[name];
+        Settings.Default.Save();
+        OnPropertyChanged(name);
+    }
+
     [RelayCommand]
     private void ConfigureStartLights()
     {

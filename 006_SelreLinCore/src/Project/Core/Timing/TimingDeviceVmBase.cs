@@ -196,5 +196,6 @@ public partial class TimingDeviceVmBase : PropertyChangedBase
         Connected = TimingDevice.Running;
         SetPropertyChanged( nameof(Connected) );
         SetPropertyChanged( nameof(StatusString) );
+        SetPropertyChanged( nameof(Actions) );
     }
 }
