@@ -199,10 +199,11 @@ namespace SelreLin.App.Computation
                                     _computer.EntryComputeCompact(mode);
                                     break;
                                 case Core.Data.CombinedFormat.MassStart:
+                                case Core.Data.CombinedFormat.Inverted:
                                     _computer.EntryComputeMassStart(mode);
                                     break;
                                 case Core.Data.CombinedFormat.TeamSprint:
-                                case Core.Data.CombinedFormat.SprintRelays:
+                                case Core.Data.CombinedFormat.Team:
                                     _computer.EntryComputeTeamSprint(mode);
                                     break;
                                 case Core.Data.CombinedFormat.SuperSprint:

@@ -63,23 +63,10 @@ public enum CombinedFormat
     MassStart,
     Team,
     TeamSprint,
-    SprintRelays,
-    SuperSprint,
+    // The numbers between were other versions' spellings of these formats, joined in their callers (README); stored numbers stay.
+    SuperSprint = 6,
     KombiSprint,
-    WcTeam,
-    WcLaps,
-    OWcLaps,
-    CcLaps,
-    Unranked,
-    SingleJumpPrependScores,
-    Boenisch,
-    C19,
-    C21,
-    Inverted,
-    ReducedCC,
-    SeparateDay,
-    CompactMassStart,
-    ClassicSprintFIS,
+    Inverted = 17,
 }
 
 public enum CompetitionType

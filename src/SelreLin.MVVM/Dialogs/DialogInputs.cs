@@ -176,7 +176,7 @@ public class ItemDialogInput : DialogInput
     private readonly Func<object?>? _addAction;
 
     public ItemDialogInput(string propertyName, string? label, Type enumType)
-        : this(propertyName, label, Enum.GetValues(enumType))
+        : this(propertyName, label, Enum.GetValues(enumType).Cast<object>().Distinct())
     {
     }
 

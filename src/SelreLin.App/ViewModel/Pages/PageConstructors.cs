@@ -12,7 +12,7 @@ public partial class InformationPageVm
     public InformationPageVm(CompetitionViewModel competitionContext) : base(competitionContext)
     {
         CompetitionTypes = Enum.GetValues<CompetitionType>();
-        CombinedFormats = Enum.GetValues<CombinedFormat>();
+        CombinedFormats = Enum.GetValues<CombinedFormat>().Distinct().ToArray();
         PrologueTimingModes = Enum.GetValues<TimingMode>();
         LapTimingModes = Enum.GetValues<TimingMode>();
         CcTagModes = Enum.GetValues<CcTagMode>();

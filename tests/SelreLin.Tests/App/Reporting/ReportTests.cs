@@ -29,7 +29,7 @@ public class ReportTests
 		return f;
 	}
 
-	private static string Pdf(ReportBase report, string title = "Report")
+	internal static string Pdf(ReportBase report, string title = "Report")
 	{
 		var file = Path.Combine(Path.GetTempPath(), $"kjump-{Guid.NewGuid():N}.pdf");
 		try
@@ -53,7 +53,7 @@ public class ReportTests
 		return builder.GetReport(new CompetitionReportContext(args, f.Layer));
 	}
 
-	private static void InOrder(string text, params string[] parts)
+	internal static void InOrder(string text, params string[] parts)
 	{
 		var indexes = parts.Select(x => text.IndexOf(x, StringComparison.Ordinal)).ToList();
 		Assert.DoesNotContain(-1, indexes);

@@ -195,14 +195,14 @@ public partial class LiveFisConfigDialogVm : ViewModelBase, IDialogResultVmHelpe
 		case CompetitionType.Combined:
 			switch (competition.CombinedFormat) {
 			case CombinedFormat.Gundersen:
-			case CombinedFormat.ReducedCC:
+			case CombinedFormat.Compact:
 				return LiveFisDiscipline.NCG;
 			case CombinedFormat.MassStart:
-			case CombinedFormat.SeparateDay:
-			case CombinedFormat.CompactMassStart:
+			case CombinedFormat.SuperSprint:
+			case CombinedFormat.KombiSprint:
 				return LiveFisDiscipline.NCM;
 			case CombinedFormat.TeamSprint:
-			case CombinedFormat.ClassicSprintFIS:
+			case CombinedFormat.Team:
 				return LiveFisDiscipline.NCT;
 			default:
 				return null;

@@ -646,16 +646,16 @@ public class Competition : EntityBase
 	}
 
 	[NotMapped]
-	public bool EnableTeams => Type == CompetitionType.Team || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.WcTeam;
+	public bool EnableTeams => Type == CompetitionType.Team || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint;
 
 	[NotMapped]
-	public bool EnableLaps => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.CcLaps or CombinedFormat.WcLaps;
+	public bool EnableLaps => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.SuperSprint or CombinedFormat.KombiSprint;
 
 	[NotMapped]
-	public bool EnableCombinedTeams => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.WcTeam;
+	public bool EnableCombinedTeams => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint;
 
 	[NotMapped]
-	public bool EnablePointFactor => Type == CompetitionType.Combined && CombinedFormat != CombinedFormat.OWcLaps;
+	public bool EnablePointFactor => Type == CompetitionType.Combined && CombinedFormat != CombinedFormat.Compact;
 
 	[NotMapped]
 	public bool EnableCombinedStartFinish => !EnableLaps || PrologueTimingMode == TimingMode.StartFinish;
@@ -676,13 +676,13 @@ public class Competition : EntityBase
 	public bool EnableClass2 => EnableCombinedTeams || ActualUseCcClasses;
 
 	[NotMapped]
-	public bool EnableCombinedSelection => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Gundersen or CombinedFormat.OWcLaps && !ActualUseCcClasses;
+	public bool EnableCombinedSelection => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Gundersen or CombinedFormat.Compact && !ActualUseCcClasses;
 
 	[NotMapped]
 	public bool EnableCombinedTrialRounds => Type == CompetitionType.Combined && !EnableCombinedTeams;
 
 	[NotMapped]
-	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat == CombinedFormat.MassStart || EnableLaps);
+	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat is CombinedFormat.MassStart or CombinedFormat.Inverted || EnableLaps);
 
 	[NotMapped]
 	public bool CrossCountryFinish => Type == CompetitionType.Combined && !CrossCountryStart;
@@ -700,7 +700,7 @@ public class Competition : EntityBase
 	public bool ActualCoachRequest => CoachRequest && CompetitionOptions.Instance.EnableCoachRequest;
 
 	[NotMapped]
-	public bool ActualUseCcClasses => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Gundersen or CombinedFormat.OWcLaps && UseCcClasses;
+	public bool ActualUseCcClasses => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Gundersen or CombinedFormat.Compact && UseCcClasses;
 
 	[NotMapped]
 	public IEnumerable<Competitor> CombinedCompetitors => Competitors.Where(x => x.IsCombinedCompetitor);

@@ -529,7 +529,7 @@ public class CompetitorComputed : ComputedEntity<Competitor>
         Model.Competition.CrossCountryFinish ? CcOrder : SelectedOrder;
 
     public TimeSpan? ConditionalTimeBehind =>
-        Model.Competition.CombinedFormat == CombinedFormat.C19
+        Model.Competition.CombinedFormat == CombinedFormat.KombiSprint
             ? KombiTimeBehind
             : TotalTimeBehind;
 
@@ -597,7 +597,7 @@ public class CompetitorComputed : ComputedEntity<Competitor>
                 return TimeSpan.Zero;
             }
 
-            if (Competition.CombinedFormat == CombinedFormat.C21)
+            if (Competition.CombinedFormat == CombinedFormat.Compact)
             {
                 var compactSeconds = CompetitionOptions.Instance.CompactSeconds.Lookup(rank);
 
