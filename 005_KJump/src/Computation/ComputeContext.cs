@@ -193,6 +193,8 @@ namespace SelreLin.App.Computation
                             switch (Competition.CombinedFormat)
                             {
                                 case Core.Data.CombinedFormat.Gundersen:
+                                case Core.Data.CombinedFormat.ReducedCC:
+                                case Core.Data.CombinedFormat.Unranked:
                                     _computer.EntryComputeGundersen(mode);
                                     break;
                                 case Core.Data.CombinedFormat.Compact:
@@ -200,13 +202,18 @@ namespace SelreLin.App.Computation
                                     break;
                                 case Core.Data.CombinedFormat.MassStart:
                                 case Core.Data.CombinedFormat.Inverted:
+                                case Core.Data.CombinedFormat.SeparateDay:
+                                case Core.Data.CombinedFormat.CompactMassStart:
                                     _computer.EntryComputeMassStart(mode);
                                     break;
                                 case Core.Data.CombinedFormat.TeamSprint:
                                 case Core.Data.CombinedFormat.Team:
+                                case Core.Data.CombinedFormat.ClassicSprintFIS:
                                     _computer.EntryComputeTeamSprint(mode);
                                     break;
                                 case Core.Data.CombinedFormat.SuperSprint:
+                                case Core.Data.CombinedFormat.SingleJumpPrependScores:
+                                case Core.Data.CombinedFormat.Boenisch:
                                     _computer.EntryComputeSuperSprint(mode);
                                     break;
                                 case Core.Data.CombinedFormat.KombiSprint:

@@ -63,10 +63,17 @@ public enum CombinedFormat
     MassStart,
     Team,
     TeamSprint,
-    // The numbers between were other versions' spellings of these formats, joined in their callers (README); stored numbers stay.
+    // The numbers left out were other versions' spellings of these formats, joined in their callers (README); stored numbers stay.
     SuperSprint = 6,
     KombiSprint,
+    Unranked = 12,
+    SingleJumpPrependScores,
+    Boenisch,
     Inverted = 17,
+    ReducedCC,
+    SeparateDay,
+    CompactMassStart,
+    ClassicSprintFIS,
 }
 
 public enum CompetitionType

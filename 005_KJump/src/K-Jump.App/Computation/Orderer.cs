@@ -188,7 +188,7 @@ public class Orderer
         foreach (var @class in Competition.Classes)
         {
             var laps = @class.Competitors.Select(x => x.Laps.FirstOrDefault(l => l.OrderIndex == lapIndex)).WhereNotNull();
-            if (Competition.CombinedFormat == CombinedFormat.SuperSprint)
+            if (Competition.CombinedFormat == CombinedFormat.Boenisch)
                 SetLapGates(laps, 2);
             else
                 SetLapGates(laps, Competition.CombinedGates);

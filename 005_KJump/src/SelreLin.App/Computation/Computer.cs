@@ -1313,7 +1313,7 @@ public class Computer
 
 	private void UpdateFirstHeats(LapInfo lapInfo, List<Lap> laps, int lapCount, bool setHeats)
 	{
-		var ssFormat = Competition.CombinedFormat == CombinedFormat.SuperSprint;
+		var ssFormat = Competition.CombinedFormat is CombinedFormat.SuperSprint or CombinedFormat.SingleJumpPrependScores or CombinedFormat.Boenisch;
 		var kombiFormat = Competition.CombinedFormat == CombinedFormat.KombiSprint;
 
 		int crossSection;

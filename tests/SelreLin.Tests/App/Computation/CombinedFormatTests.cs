@@ -8,7 +8,7 @@ using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
 namespace SelreLin.Tests.App.Computation;
 
-/// <summary>The formats whose checks other versions spelled differently: laps, compact gaps and combined teams compute.</summary>
+/// <summary>The formats whose checks other versions spelled differently: laps, compact gaps, combined teams and the variants compute.</summary>
 [Collection("KModels database")]
 public class CombinedFormatTests
 {
@@ -29,6 +29,19 @@ public class CombinedFormatTests
 		var args = new CompetitionReportArgs(new ReportDetailsInfo(), f.Competition, f.Competition.Classes, null, 0, []);
 		ReportTests.InOrder(ReportTests.Pdf((ReportBase)new StartListLapReportBuilder().GetReport(new CompetitionReportContext(args, f.Layer))), "Bravo", "Charlie", "Alpha", "Delta");
 		Assert.Contains("Delta", ReportTests.Pdf((ReportBase)new ResultListLapReportBuilder().GetReport(new CompetitionReportContext(args, f.Layer))));
+	}
+
+	[Fact]
+	public void InvertedComputesAsAMassStartWithStartPointsOf120LessThePointsBehind()
+	{
+		using var f = CompetitionFixture.Combined(CombinedFormat.Inverted);
+		var athletes = new[] { "Alpha", "Bravo" }.Select((x, i) => f.AddAthlete(x, i + 1, combined: true)).ToArray();
+		for (var i = 0; i < athletes.Length; i++)   // Bravo one minute behind
+			(athletes[i].CombinedStartTime, athletes[i].CombinedFinishTime) = (new TimeOnly(10, 0), new TimeOnly(10, 25 + i));
+
+		f.Recompute();
+
+		Assert.Equal(new decimal?[] { 120, 105 }, athletes.Select(x => f.Compute[x].StartPoints));
 	}
 
 	[Fact]

@@ -410,7 +410,7 @@ namespace SelreLin.App.Reporting
       {
          return context.Args.Competition.CombinedFormat switch
                 {
-                   CombinedFormat.SuperSprint => new SuperLapStartlistReport(context),
+                   CombinedFormat.SuperSprint or CombinedFormat.SingleJumpPrependScores or CombinedFormat.Boenisch => new SuperLapStartlistReport(context),
                    CombinedFormat.KombiSprint => new KombiLapStartlistReport(context),
                    _ => throw new NotImplementedException()
                 };
@@ -436,7 +436,7 @@ namespace SelreLin.App.Reporting
       {
          return context.Args.Competition.CombinedFormat switch
                 {
-                   CombinedFormat.SuperSprint => new SuperLapResultsReport(context),
+                   CombinedFormat.SuperSprint or CombinedFormat.SingleJumpPrependScores or CombinedFormat.Boenisch => new SuperLapResultsReport(context),
                    CombinedFormat.KombiSprint => new KombiLapResultsReport(context),
                    _ => throw new NotImplementedException()
                 };

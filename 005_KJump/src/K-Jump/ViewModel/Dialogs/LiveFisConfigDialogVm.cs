@@ -195,14 +195,14 @@ public partial class LiveFisConfigDialogVm : ViewModelBase, IDialogResultVmHelpe
 		case CompetitionType.Combined:
 			switch (competition.CombinedFormat) {
 			case CombinedFormat.Gundersen:
-			case CombinedFormat.Compact:
+			case CombinedFormat.ReducedCC:
 				return LiveFisDiscipline.NCG;
 			case CombinedFormat.MassStart:
-			case CombinedFormat.SuperSprint:
-			case CombinedFormat.KombiSprint:
+			case CombinedFormat.SeparateDay:
+			case CombinedFormat.CompactMassStart:
 				return LiveFisDiscipline.NCM;
 			case CombinedFormat.TeamSprint:
-			case CombinedFormat.Team:
+			case CombinedFormat.ClassicSprintFIS:
 				return LiveFisDiscipline.NCT;
 			default:
 				return null;

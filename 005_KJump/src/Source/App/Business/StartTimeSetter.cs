@@ -78,14 +78,14 @@ public class StartTimeSetter(ComputeContext compute) {
             return;
         }
 
-        if (!cls.ActualRanked || Competition.CombinedFormat == CombinedFormat.MassStart) {
+        if (!cls.ActualRanked || Competition.CombinedFormat == CombinedFormat.Unranked) {
             c.CombinedStartTime = c.ClassStartTime;
 
             return;
         }
 
         if (Competition.EnableLaps) {
-            var factor = Competition.CombinedFormat == CombinedFormat.SuperSprint ? 2 : 1;
+            var factor = Competition.CombinedFormat == CombinedFormat.SingleJumpPrependScores ? 2 : 1;
 
             var interval = Competition.PrologueInterval ?? 0;
 

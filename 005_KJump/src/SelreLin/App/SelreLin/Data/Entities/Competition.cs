@@ -646,13 +646,13 @@ public class Competition : EntityBase
 	}
 
 	[NotMapped]
-	public bool EnableTeams => Type == CompetitionType.Team || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint;
+	public bool EnableTeams => Type == CompetitionType.Team || Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint or CombinedFormat.ClassicSprintFIS;
 
 	[NotMapped]
-	public bool EnableLaps => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.SuperSprint or CombinedFormat.KombiSprint;
+	public bool EnableLaps => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.SuperSprint or CombinedFormat.KombiSprint or CombinedFormat.SingleJumpPrependScores or CombinedFormat.Boenisch;
 
 	[NotMapped]
-	public bool EnableCombinedTeams => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint;
+	public bool EnableCombinedTeams => Type == CompetitionType.Combined && CombinedFormat is CombinedFormat.Team or CombinedFormat.TeamSprint or CombinedFormat.ClassicSprintFIS;
 
 	[NotMapped]
 	public bool EnablePointFactor => Type == CompetitionType.Combined && CombinedFormat != CombinedFormat.Compact;
@@ -682,7 +682,7 @@ public class Competition : EntityBase
 	public bool EnableCombinedTrialRounds => Type == CompetitionType.Combined && !EnableCombinedTeams;
 
 	[NotMapped]
-	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat is CombinedFormat.MassStart or CombinedFormat.Inverted || EnableLaps);
+	public bool CrossCountryStart => Type == CompetitionType.Combined && (CombinedFormat is CombinedFormat.MassStart or CombinedFormat.Inverted or CombinedFormat.SeparateDay or CombinedFormat.CompactMassStart || EnableLaps);
 
 	[NotMapped]
 	public bool CrossCountryFinish => Type == CompetitionType.Combined && !CrossCountryStart;
