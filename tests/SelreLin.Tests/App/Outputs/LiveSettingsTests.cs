@@ -3,8 +3,8 @@ using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using SelreLin.App.Business;
 using SelreLin.App.Net;
-using SelreLin.App.ViewModel;
 using SelreLin.Tests.App.Computation;
+using SelreLin.Tests.App.ImportExport;
 using SelreLin.Tests.App.Servers;
 
 namespace SelreLin.Tests.App.Outputs;
@@ -23,27 +23,17 @@ public class LiveSettingsTests
         // the start lights' constructor starts the state's WPF timer: the live data only listens to its coach requests
         typeof(CompetitionState).GetField("<StartLightsManager>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!
             .SetValue(state, RuntimeHelpers.GetUninitializedObject(typeof(StartLightsManager)));
-        // the live competitors name their view models
-        var repository = typeof(EntityRepository).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).Single().Invoke([f.Layer, f.Compute, true, false]);
-        var instance = typeof(EntityRepository).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)!;
-        instance.SetValue(null, repository);
-        try
-        {
-            await using var live = new LiveDataProvider(state);
-            var sent = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            live.DataChanged += (_, e) => sent.TrySetResult(e.Data!);
+        using var repository = Files.Repository(f.Layer, f.Compute);   // the live competitors name their view models
+        await using var live = new LiveDataProvider(state);
+        var sent = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        live.DataChanged += (_, e) => sent.TrySetResult(e.Data!);
 
-            // what Servers → Live settings sets from the classes chosen in its (WPF) dialog
-            live.ControlInfo.CrossCountryClassIds = [second.Id];
+        // what Servers → Live settings sets from the classes chosen in its (WPF) dialog
+        live.ControlInfo.CrossCountryClassIds = [second.Id];
 
-            var json = JsonNode.Parse(await sent.Task.WaitAsync(TimeSpan.FromSeconds(10)))!;
-            Assert.Equal("Cross-country", (string?)json["Information"]!["Mode"]);
-            Assert.Equal([second.Id], json["Information"]!["CClassIds"]!.AsArray().Select(x => (int)x!));
-            Assert.Equal([(f.Class.Id, false), (second.Id, true)], json["CClasses"]!.AsArray().Select(x => ((int)x!["ClassId"]!, (bool)x["IsLive"]!)));
-        }
-        finally
-        {
-            instance.SetValue(null, null);
-        }
+        var json = JsonNode.Parse(await sent.Task.WaitAsync(TimeSpan.FromSeconds(10)))!;
+        Assert.Equal("Cross-country", (string?)json["Information"]!["Mode"]);
+        Assert.Equal([second.Id], json["Information"]!["CClassIds"]!.AsArray().Select(x => (int)x!));
+        Assert.Equal([(f.Class.Id, false), (second.Id, true)], json["CClasses"]!.AsArray().Select(x => ((int)x!["ClassId"]!, (bool)x["IsLive"]!)));
     }
 }
