@@ -1,7 +1,4 @@
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
-using SelreLin.App.Business;
 using SelreLin.App.Net;
 using SelreLin.Tests.App.Computation;
 using SelreLin.Tests.App.ImportExport;
@@ -20,9 +17,7 @@ public class LiveSettingsTests
         f.AddGundersenStarters(("Anna", 95m), ("Berit", 90m));
         f.AddAthlete("Carl", 3, second, combined: true);
         var state = ServerStates.Create(f);
-        // the start lights' constructor starts the state's WPF timer: the live data only listens to its coach requests
-        typeof(CompetitionState).GetField("<StartLightsManager>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!
-            .SetValue(state, RuntimeHelpers.GetUninitializedObject(typeof(StartLightsManager)));
+        state.SetIdleStartLights();
         using var repository = Files.Repository(f.Layer, f.Compute);   // the live competitors name their view models
         await using var live = new LiveDataProvider(state);
         var sent = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);

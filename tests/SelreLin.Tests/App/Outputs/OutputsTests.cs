@@ -14,6 +14,7 @@ using SelreLin.Live.Types;
 using SelreLin.Live.Types.StartLights;
 using Message = SelreLin.Live.Types.StartLights.Message;
 using SelreLin.Tests.App.Computation;
+using SelreLin.Tests.App.ImportExport;
 using SelreLin.Tests.App.Servers;
 using static SelreLin.Tests.App.Computation.CompetitionFixture;
 
@@ -106,12 +107,8 @@ public class OutputsTests
     {
         using var f = Competition(out var first, out _);
         var state = ServerStates.Create(f);
-        // the start lights' constructor starts the state's WPF timer: the live data only listens to its coach requests
-        typeof(CompetitionState).GetField("<StartLightsManager>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
-            .SetValue(state, System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(StartLightsManager)));
-        var repository = typeof(EntityRepository).GetConstructors(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Single().Invoke([f.Layer, f.Compute, true, false]);
-        var instance = typeof(EntityRepository).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
-        instance.SetValue(null, repository);
+        state.SetIdleStartLights();
+        using var repository = Files.Repository(f.Layer, f.Compute);   // the live competitors name their view models
         var live = new RecordingLive();
         await using var data = new LiveDataProvider(state);
         var ticker = await LiveTicker.CreateAsync(live, data, state.StartLightsManager, "token");
@@ -127,7 +124,6 @@ public class OutputsTests
         finally
         {
             await ticker.StopAsync();
-            instance.SetValue(null, null);
         }
     }
 

@@ -30,6 +30,11 @@ public static class ServerStates
         return state;
     }
 
+    /// <summary>The start lights' constructor starts the state's WPF timer: the live data only listens to their coach requests,
+    /// so the state gets a manager that was never constructed.</summary>
+    public static void SetIdleStartLights(this CompetitionState state) =>
+        Set(state, nameof(state.StartLightsManager), RuntimeHelpers.GetUninitializedObject(typeof(StartLightsManager)));
+
     /// <summary>What ServerManager.HandleJudgeEvent → ServerHandler.AddJudgeEvent → dispatcher end in.</summary>
     public static void HandleJudgeEvent(this ServerHandler handler, JudgeDataEventArgs e) => Call(handler, "HandleBufferedJudgeEvents", new[] { e });
 
