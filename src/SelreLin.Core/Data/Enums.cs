@@ -81,21 +81,15 @@ public enum CompetitionType
     Individual,
     Team,
     Combined,
-    CrossCountry,
-    SingleQualification,
-    HillTesting,
+    // CrossCountry and HillTesting (Combined) and SingleQualification (Team) were other versions' spellings, joined in their callers (README); stored numbers stay.
 }
 
+// Jumper, StartFinishTimes and Fs (StartFinish), Custom and CustomRunTimes (TimeOnly) were other versions' spellings, joined in their callers (README); stored numbers stay.
 public enum TimingMode
 {
     StartFinish,
     TimeOnly,
-    Jumper,
-    Custom,
-    Ranking,
-    StartFinishTimes,
-    CustomRunTimes,
-    Fs,
+    Ranking = 4,
 }
 
 public enum CcTagMode

@@ -678,7 +678,7 @@ public class ServerHandler : IAsyncDisposable
 
         if (e.Type is TimingType.Finish or TimingType.Split)
         {
-            if (competition.LapTimingMode != TimingMode.StartFinishTimes)
+            if (competition.LapTimingMode != TimingMode.StartFinish)
             {
                 Log.Warning("Lap timing mode not set to start and finish time");
                 e.SetError(R.S_ErrorCCTimingFormatMismatch.Get());
@@ -705,7 +705,7 @@ public class ServerHandler : IAsyncDisposable
         {
             var lapInfo = lap.GetLapInfo();
 
-            if (competition.LapTimingMode == TimingMode.CustomRunTimes)
+            if (competition.LapTimingMode == TimingMode.TimeOnly)
             {
                 if (CanSetTime(lap.ConvertedCustomRunTime?.ToTimeOnly(), e.Time))
                 {
@@ -860,7 +860,7 @@ public class ServerHandler : IAsyncDisposable
 
     private void UpdateData()
     {
-        if (_state.Competition.Type != CompetitionType.CrossCountry)
+        if (_state.Competition.Type != CompetitionType.Combined)
         {
             return;
         }

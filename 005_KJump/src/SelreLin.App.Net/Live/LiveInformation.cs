@@ -65,7 +65,7 @@ class LiveInformation
 
     public CompetitionType Type => _competition.Type;
     public CombinedFormat CFormat => _competition.CombinedFormat;
-    public TimingMode CTiming => _competition.EnableLaps ? _competition.PrologueTimingMode : TimingMode.Fs;
+    public TimingMode CTiming => _competition.EnableLaps ? _competition.PrologueTimingMode : TimingMode.StartFinish;
     public TimingMode CLapTiming => _competition.LapTimingMode;
     public bool Teams => _competition.EnableTeams;
     public string Name => _competition.Name;

@@ -82,7 +82,7 @@ class LiveCompetitionInfo
             Type = "cc"
         };
 
-        if (competition.Type == CompetitionType.HillTesting)
+        if (competition.Type == CompetitionType.Combined)
         {
             if (competition.EnableTeams)
             {

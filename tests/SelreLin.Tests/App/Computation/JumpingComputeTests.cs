@@ -86,4 +86,18 @@ public class JumpingComputeTests
 		Assert.Equal(1, f.Compute[t2, round].TotalRank);
 		Assert.Equal(2, f.Compute[t1, round].TotalRank);
 	}
+
+	[Fact]
+	public void EveryTypeTheNewCompetitionDialogOffersComputesAJump()
+	{
+		foreach (var type in Enum.GetValues<CompetitionType>())   // what the dialog's type drop-down lists
+		{
+			using var f = new CompetitionFixture(type, rounds: 1);
+			var team = type == CompetitionType.Team ? f.Layer.AddJumpingTeam(new JumpingTeam(f.Competition, "One", bib: 1, teamClass: f.Layer.AddTeamClass(new TeamClass(f.Competition, "Teams")))) : null;
+			var jump = SetJump(f.AddAthlete("A", 1, team: team, combined: true), 0, 95m);
+			f.Recompute();
+
+			Assert.Equal((type, 70.0m), (type, f.Compute[jump].PointsDistance));
+		}
+	}
 }

@@ -132,7 +132,7 @@ public sealed class PagesTests : IDisposable
 	[Fact]
 	public void LapsPage_AddsLapsToTheSelectedClass_UpToTheMaximum()
 	{
-		using var f = new CompetitionFixture(CompetitionType.CrossCountry);
+		using var f = new CompetitionFixture(CompetitionType.Combined);
 		var state = ServerStates.Create(f);
 		SetRepository(f.Layer, f.Compute).SetState(state);
 		using var competition = new CompetitionViewModel(_main, state);

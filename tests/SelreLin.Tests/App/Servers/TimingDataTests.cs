@@ -1,3 +1,5 @@
+using SelreLin.App.Business;
+using SelreLin.App.Data.Entities;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
 using SelreLin.Tests.Net;
@@ -44,6 +46,53 @@ public class TimingDataTests
         device.Stop();
 
         Assert.Equal(new TimeOnly(10, 25, 4, 500), b.CombinedFinishTime);
+        await state.ServerHandler.DisposeAsync();
+    }
+
+    /// <summary>A kombi sprint athlete after the prologue, with the tag 4711 and lap 1 starting at 10:10.</summary>
+    private static (Competitor Athlete, Lap Lap) KombiSprintLap(CompetitionFixture f, TimingMode mode)
+    {
+        f.Competition.LapTimingMode = mode;
+        var a = f.AddAthlete("A", 1, combined: true);
+        (a.CombinedTag, a.CombinedStartTime, a.CombinedFinishTime) = ("4711", new TimeOnly(10, 0), new TimeOnly(10, 5));
+        f.Layer.AddLapInfo(new LapInfo(f.Class) { StartTime = new TimeOnly(10, 10), StartInterval = 30 });
+        return (a, a.Laps.Single());
+    }
+
+    private static void Feed(SelreLin.App.Net.ServerHandler handler, TimingType type, TimeSpan time)
+    {
+        handler.TimingLapIndex = 0;
+        handler.HandleTimingEvent(new TimingEventArgs(null, "Test", null, "4711", time, type));
+    }
+
+    [Fact]
+    public async Task StartFinishLap_StartFromTheSetter_FinishFromADevice_GiveTheRunTime()
+    {
+        using var f = CompetitionFixture.Combined(CombinedFormat.KombiSprint);
+        var (_, lap) = KombiSprintLap(f, TimingMode.StartFinish);
+        var state = ServerStates.Create(f);
+
+        Assert.True(f.Competition.EnableLapTimingStartFinish);   // what the cross-country page's SetLapStartTimes checks
+        Assert.True(f.Compute.SetHeatGroups(0));
+        new StartTimeSetter(f.Compute).SetLapStartTimes(f.Competition.Classes, 0);
+        Assert.Equal(new TimeOnly(10, 10), lap.StartTime);
+
+        Feed(state.ServerHandler, TimingType.Finish, new TimeSpan(10, 13, 30));
+        Assert.Equal(new TimeOnly(10, 13, 30), lap.FinishTime);
+        Assert.Equal(TimeSpan.FromSeconds(210), f.Compute[lap].RunTime);
+        await state.ServerHandler.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task TimeOnlyLap_RunTimeFromADeviceIsTheLapsRunTime()
+    {
+        using var f = CompetitionFixture.Combined(CombinedFormat.KombiSprint);
+        var (_, lap) = KombiSprintLap(f, TimingMode.TimeOnly);
+        var state = ServerStates.Create(f);
+
+        Feed(state.ServerHandler, TimingType.RunTime, TimeSpan.FromSeconds(200));
+
+        Assert.Equal(TimeSpan.FromSeconds(200), f.Compute[lap].RunTime);
         await state.ServerHandler.DisposeAsync();
     }
 }

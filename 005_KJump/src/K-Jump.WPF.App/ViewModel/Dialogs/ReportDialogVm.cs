@@ -378,7 +378,7 @@ internal partial class ReportDialogVm : ViewModelBase, IDialogResultVmHelper
                 continue;
             if (option == ReportOption.UnusedBibs && this.Competition.EnableTeams)
                 continue;
-            if (option == ReportOption.ShowK && !(this.Competition is { Type: CompetitionType.CrossCountry, AllCompetitorsCombined: false }))
+            if (option == ReportOption.ShowK && !(this.Competition is { Type: CompetitionType.Combined, AllCompetitorsCombined: false }))
                 continue;
             if (option == ReportOption.ModeCcClasses && !this.Competition.ActualUseCcClasses)
                 continue;

@@ -22,7 +22,7 @@ public partial class InformationPage : UserControl
     {
         if (((ComboBox)sender).SelectedItem is CompetitionType type)
         {
-            if (type == CompetitionType.CrossCountry || type == CompetitionType.Team)
+            if (type == CompetitionType.Combined || type == CompetitionType.Team)
             {
                 tblClasses.SetValue(Grid.RowProperty, 2);
                 tblClasses.SetValue(Grid.ColumnProperty, 0);

@@ -139,13 +139,13 @@ public class CompetitorDialogVm : InputDialogVm
         {
             AddInput(new ItemDialogInput(nameof(ClassObject), R.Class.Get(), classes, nameof(ClassVm.DisplayName), addClass));
             AddInput(new TextDialogInput(nameof(Bib), R.Bib.Get(), null));
-            if (competition.Type == Core.Data.CompetitionType.CrossCountry)
+            if (competition.Type == Core.Data.CompetitionType.Combined)
             {
                 AddInput(new TextDialogInput(nameof(CombinedTag), R.CombinedTag.Get(), null));
             }
         }
 
-        if (competition.Type == Core.Data.CompetitionType.CrossCountry && !competition.Model.AllCompetitorsCombined)
+        if (competition.Type == Core.Data.CompetitionType.Combined && !competition.Model.AllCompetitorsCombined)
         {
             AddInput(new BoolDialogInput(nameof(Combined), R.Combined.Get()));
         }

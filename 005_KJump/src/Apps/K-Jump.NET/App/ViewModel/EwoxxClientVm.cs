@@ -366,7 +366,7 @@ public partial class EwoxxClientVm : ServerVm<EwoxxClient>
         switch (eventData.Discipline)
         {
             case "NCB":
-                state.SetCompetitionType(CompetitionType.CrossCountry);
+                state.SetCompetitionType(CompetitionType.Combined);
                 state.SetCombinedFormat(eventData.Format switch
                 {
                     "IG" => CombinedFormat.Gundersen,

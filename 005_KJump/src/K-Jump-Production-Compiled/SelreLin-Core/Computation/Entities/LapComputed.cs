@@ -118,8 +118,8 @@ public class LapComputed : ComputedEntity<Lap> {
         : IsValidLap;
 
     public void UpdateTimes(CompetitorComputed competitor) {
-        switch (Competition.EnableLaps ? Competition.LapTimingMode : TimingMode.Jumper) {
-            case TimingMode.Jumper:
+        switch (Competition.EnableLaps ? Competition.LapTimingMode : TimingMode.StartFinish) {
+            case TimingMode.StartFinish:
                 StartDiff = Model.StartTime
                     .SubtractNormalized(Model.GetLapInfo()?.StartTime);
 
@@ -130,7 +130,7 @@ public class LapComputed : ComputedEntity<Lap> {
                 RunTime = Model.FinishTime
                     .SubtractNormalized(Model.StartTime);
                 break;
-            case TimingMode.Custom:
+            case TimingMode.TimeOnly:
                 StartDiff = null;
                 TotalTime = null;
                 RunTime = Model.ConvertedCustomRunTime;

@@ -213,7 +213,7 @@ namespace SelreLin.App.ViewModel.Pages
     {
       var dialogService = new InputDialogService();
       var dialogVm = new BibNumberDialogVm(false, State.Competition.TeamClassesOrdered.FindVm<TeamClassVm>(), AssignmentMethod.Random);
-      var showSubgroups = State.Competition.Type == CompetitionType.SingleQualification;
+      var showSubgroups = State.Competition.Type == CompetitionType.Team;
       var ok = dialogService.ShowDialog(showSubgroups ? R.AssignTeamBibs.Get() : R.AssignBibs.Get(), dialogVm);
       if (!ok.GetValueOrDefault())
         return;

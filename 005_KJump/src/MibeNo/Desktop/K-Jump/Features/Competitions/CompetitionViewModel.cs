@@ -93,7 +93,7 @@ namespace SelreLin.App.ViewModel.Pages
         public void SetTab(MainViewModel.Tab tab)
         {
             var value = (int)tab;
-            if (tab == MainViewModel.Tab.CompetitionCrossCountry && Competition.Type != CompetitionType.CrossCountry)
+            if (tab == MainViewModel.Tab.CompetitionCrossCountry && Competition.Type != CompetitionType.Combined)
                 return;
             CompetitionTabIndex = value - 4;
         }
