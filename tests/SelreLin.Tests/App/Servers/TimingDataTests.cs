@@ -50,13 +50,13 @@ public class TimingDataTests
     }
 
     /// <summary>A kombi sprint athlete after the prologue, with the tag 4711 and lap 1 starting at 10:10.</summary>
-    private static (Competitor Athlete, Lap Lap) KombiSprintLap(CompetitionFixture f, TimingMode mode)
+    private static Lap KombiSprintLap(CompetitionFixture f, TimingMode mode)
     {
         f.Competition.LapTimingMode = mode;
         var a = f.AddAthlete("A", 1, combined: true);
         (a.CombinedTag, a.CombinedStartTime, a.CombinedFinishTime) = ("4711", new TimeOnly(10, 0), new TimeOnly(10, 5));
         f.Layer.AddLapInfo(new LapInfo(f.Class) { StartTime = new TimeOnly(10, 10), StartInterval = 30 });
-        return (a, a.Laps.Single());
+        return a.Laps.Single();
     }
 
     private static void Feed(SelreLin.App.Net.ServerHandler handler, TimingType type, TimeSpan time)
@@ -69,7 +69,7 @@ public class TimingDataTests
     public async Task StartFinishLap_StartFromTheSetter_FinishFromADevice_GiveTheRunTime()
     {
         using var f = CompetitionFixture.Combined(CombinedFormat.KombiSprint);
-        var (_, lap) = KombiSprintLap(f, TimingMode.StartFinish);
+        var lap = KombiSprintLap(f, TimingMode.StartFinish);
         var state = ServerStates.Create(f);
 
         Assert.True(f.Competition.EnableLapTimingStartFinish);   // what the cross-country page's SetLapStartTimes checks
@@ -87,7 +87,7 @@ public class TimingDataTests
     public async Task TimeOnlyLap_RunTimeFromADeviceIsTheLapsRunTime()
     {
         using var f = CompetitionFixture.Combined(CombinedFormat.KombiSprint);
-        var (_, lap) = KombiSprintLap(f, TimingMode.TimeOnly);
+        var lap = KombiSprintLap(f, TimingMode.TimeOnly);
         var state = ServerStates.Create(f);
 
         Feed(state.ServerHandler, TimingType.RunTime, TimeSpan.FromSeconds(200));
