@@ -6,11 +6,16 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Windows;
 using Serilog;
+using System.Runtime.InteropServices;
 
 namespace SelreLin.MVVM.Extensions
 {
     public static class ImageExtensions
     {
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static Image? ToImage(this byte[] imageBytes)
         {
             try
@@ -18,7 +23,7 @@ namespace SelreLin.MVVM.Extensions
                 if (imageBytes == null)
                     return null;
 
-                using var ms = new MemoryStream(imageBytes);
+                var ms = new MemoryStream(imageBytes);
                 return Image.FromStream(ms);
             }
             catch (Exception ex)
@@ -61,13 +66,21 @@ namespace SelreLin.MVVM.Extensions
 
                 Bitmap bmp = image as Bitmap ?? new Bitmap(image);
 
-                BitmapSource bmpSrc = Imaging.CreateBitmapSourceFromHBitmap(
-                    bmp.GetHbitmap(System.Drawing.Color.Transparent),
-                    IntPtr.Zero,
-                    new Int32Rect(0, 0, bmp.Width, bmp.Height),
-                    null);
+                IntPtr hBitmap = bmp.GetHbitmap(System.Drawing.Color.Transparent);
+                try
+                {
+                    BitmapSource bmpSrc = Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero,
+                        new Int32Rect(0, 0, bmp.Width, bmp.Height),
+                        null);
 
-                return bmpSrc;
+                    return bmpSrc;
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
             catch (Exception ex)
             {
@@ -86,7 +99,7 @@ namespace SelreLin.MVVM.Extensions
                 {
                     try
                     {
-                        using var ms = new MemoryStream(imageBytes);
+                        var ms = new MemoryStream(imageBytes);
                         img = Image.FromStream(ms);
                     }
                     catch (Exception ex)
