@@ -62,7 +62,10 @@ public static class EnumerableExtensions
 
         for (var i = 0; i < sortableList.Count; i++)
         {
-            collection.Move(collection.IndexOf(sortableList[i]), i);
+            var index = i;
+            while (!EqualityComparer<T>.Default.Equals(collection[index], sortableList[i]))
+                index++;
+            collection.Move(index, i);
         }
     }
 
