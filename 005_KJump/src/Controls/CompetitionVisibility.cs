@@ -11,6 +11,7 @@ namespace SelreLin.App.Controls
     public static class CompetitionVisibility
     {
         private static readonly List<DependencyObject> InitializedObjects = [];
+        private static readonly List<WeakReference<DataGridColumn>> InitializedColumns = [];
         public static readonly DependencyProperty DefaultVisibility = DependencyProperty.RegisterAttached(
             "DefaultVisibility", typeof(Visibility), typeof(CompetitionVisibility), new PropertyMetadata(ValueChanged));
 
@@ -51,6 +52,10 @@ namespace SelreLin.App.Controls
                 var state = CompetitionState.GetCurrentInstance();
                 foreach (var obj in InitializedObjects)
                     UpdateVisibility(obj, state);
+                InitializedColumns.RemoveAll(r => !r.TryGetTarget(out _));
+                foreach (var r in InitializedColumns)
+                    if (r.TryGetTarget(out var column))
+                        UpdateVisibility(column, state);
             }
         }
 
@@ -65,9 +70,10 @@ namespace SelreLin.App.Controls
                         fe.Loaded += Object_Loaded;
                         fe.Unloaded += Object_Unloaded;
                     }
-                    else if (d is DataGridColumn)
+                    else if (d is DataGridColumn column)
                     {
-                        InitializedObjects.Add(d);
+                        if (!InitializedColumns.Exists(r => r.TryGetTarget(out var c) && c == column))
+                            InitializedColumns.Add(new WeakReference<DataGridColumn>(column));
                     }
                     else
                         throw new ArgumentException("Not a FrameworkElement or DataGridColumn");
