@@ -555,7 +555,7 @@ public class CompetitorComputed : ComputedEntity<Competitor>
 
         if (combinedFinishTime != targetFinishTime)
         {
-            var difference = targetFinishTime - combinedFinishTime.Value;
+            var difference = targetFinishTime.ToTimeSpan() - combinedFinishTime.Value.ToTimeSpan();
 
             RunTime = RunTime + difference;
             TotalTime = TotalTime + difference;
