@@ -87,7 +87,7 @@ internal class CompetitionReportContext
         else if (Args.LastRound is not null)
         {
             competitors = competitors
-                .Where(comp => Compute[comp.Jumps.First(j => j.Round == Args.LastRound)].Qualified);
+                .Where(comp => comp.Jumps.FirstOrDefault(j => j.Round == Args.LastRound) is { } jump && Compute[jump].Qualified);
         }
 
         return Compute[competitors];
