@@ -185,7 +185,14 @@ namespace SelreLin.App.Business
                     foreach (var thisClass in startingClasses)
                     {
                         var competitors = thisClass.Competitors.Select(x => x.Model).Where(isPertinentCompetitorFilter).ToList();
+                        var previousCombinedBibs = competitors.ToDictionary(x => x, x => x.CombinedBib);
                         AssignSeeding(bibnum, competitors, true);
+                        foreach (var comp in competitors)
+                        {
+                            var assignedBib = comp.CombinedBib;
+                            comp.CombinedBib = previousCombinedBibs[comp];
+                            prop.SetValue(comp, assignedBib, null);
+                        }
                     }
                     break;
 
