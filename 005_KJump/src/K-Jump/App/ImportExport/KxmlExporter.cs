@@ -149,7 +149,7 @@ namespace SelreLin.App.ImportExport
                     object value = pair.GetValue(item);
                     if (itemType == typeof(TimeOnly))
                     {
-                        value = (value as TimeOnly?)?.ToString(@"hh\:mm\:ss\.fff", System.Globalization.CultureInfo.InvariantCulture);
+                        value = (value as TimeOnly?)?.ToString(@"HH\:mm\:ss\.fff", System.Globalization.CultureInfo.InvariantCulture);
                     }
                     row[pair.Name] = value ?? DBNull.Value;
                 }
