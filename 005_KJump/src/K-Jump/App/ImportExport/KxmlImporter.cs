@@ -313,7 +313,7 @@ namespace SelreLin.App.ImportExport
             }
 
             object expectedId = row[idPropertyName];
-            if (string.IsNullOrEmpty(expectedId as string)) // Foreign key is either null or 0 (like for optional sing-interval competitor)
+            if (string.IsNullOrEmpty(expectedId as string) || (expectedId as string) == "0") // Foreign key is either null or 0 (like for optional sing-interval competitor)
             {
                 return;
             }
