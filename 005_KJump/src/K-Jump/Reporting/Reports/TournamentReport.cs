@@ -115,7 +115,7 @@ internal class TournamentReport(TournamentReportContext context) : TournamentRep
 
     private Dictionary<string, Dictionary<DataCompetitor, CompetitorEntry>> GetEntries(Business.EntityLayer entityLayer)
     {
-        var entries = new Dictionary<string, Dictionary<DataCompetitor, CompetitorEntry>>();
+        var entries = new Dictionary<string, Dictionary<DataCompetitor, CompetitorEntry>>(StringComparer.OrdinalIgnoreCase);
 
         foreach (var competition in Context.Args.Competitions.OrderBy(x => x.StartTime))
         {
