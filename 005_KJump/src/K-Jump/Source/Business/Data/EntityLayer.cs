@@ -313,6 +313,7 @@ public class EntityLayer : EntityLayerBase
 		RemoveRounds(items.SelectMany(x => x.Rounds).ToArray());
 		RemoveJumpingTeams(items.SelectMany(x => x.JumpingTeams).ToArray());
 		RemoveMasterClasses(items.SelectMany(x => x.MasterClasses).ToArray());
+		RemoveTeamClasses(items.SelectMany(x => x.TeamClasses).ToArray());
 		RemoveMissingBibs(items);
 		
 		Competitions.RemoveItems(items);
