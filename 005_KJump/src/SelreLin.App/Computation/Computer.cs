@@ -285,7 +285,7 @@ public class Computer
 			if (Options.EnableJumpingPointsOverride && Competition.CrossCountryFinish && jump.Model.Competitor.JumpingPointsOverride != null)
 			{
 				jump.UpdatePoints(false);
-				jump.Points = jump.Model.Round == SelectedResultRound ? competitor.JumpingPointsOverride : null;
+				jump.Points = jump.Model.Round == Competition.RoundsOrdered.LastOrDefault() ? competitor.JumpingPointsOverride : null;
 			}
 			else
 			{
