@@ -101,7 +101,7 @@ public class LapInfo : EntityBase, IOrderable
         }
     }
     [NotMapped]
-    public string DefaultName => string.Format("{0} {1}", Class.Competition.EnableLaps ? RExtensions.Get(LocR.StageName_Num) : RExtensions.Get(LocR.LapName_Num), OrderIndex + 1);
+    public string DefaultName => string.Format("{0} {1}", Class.Competition.EnableLaps ? RExtensions.Get(LocR.LapName_Num) : RExtensions.Get(LocR.StageName_Num), OrderIndex + 1);
     [NotMapped]
     public string ActualName => string.IsNullOrEmpty(CustomName) ? DefaultName : CustomName;
     [XmlIgnore]
