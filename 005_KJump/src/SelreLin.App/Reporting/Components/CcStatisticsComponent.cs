@@ -66,6 +66,7 @@ internal class CcStatisticsComponent : IComponent {
 			content.DefaultTextStyle(TextStyle.Default.FontSize(8));
 			var (totalStarted, totalNation) = CountNations(_classCompetitors);
 			var runners = _classCompetitors.Where(x => !x.CombinedStatus.IsDnsNps()).ToList();
+			var (dnsCount, dnsNations) = CountNations(_classCompetitors.Where(x => x.CombinedStatus.IsDnsNps()).ToList());
 			var (started, nations) = CountNations(runners);
 			var finishers = _classCompetitors.Where(x => {
 				if (x.HasCombinedFlag()) { return false; }
@@ -84,8 +85,8 @@ internal class CcStatisticsComponent : IComponent {
 			Cell(content.Cell($"{competition.SnowTemp:0.#}").AlignCenter());
 			Cell(content.Cell($"{competition.Humidity:0.#}").AlignCenter());
 			Cell(content.Cell($"{totalStarted}/{totalNation}").AlignCenter()).BorderLeft(0.5f);
-			Cell(content.Cell($"{started}/{nations}").AlignCenter());
 			Cell(content.Cell($"{finished}/{finnationished}").AlignCenter());
+			Cell(content.Cell($"{dnsCount}/{dnsNations}").AlignCenter());
 		});
 		container.Component(table);
 	}
