@@ -79,6 +79,7 @@ namespace SelreLin.App.ViewModel.Dialogs
                 ConnectionMethod = GetConnectionMethodName(typeof(LimetimeConnectionMethod));
                 LimetimeHost = limetime.Host;
                 LimetimeKey = limetime.ApiKey;
+                LimetimeUpdateInterval = limetime.UpdateInterval;
                 return;
             }
         }
