@@ -174,8 +174,8 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
         {
             bib = item.CombinedBib;
             return (bib?.ToString().Contains(lower) ?? false)
-                   || (item.ActualCombinedTag?.Contains(lower) ?? false)
-                   || item.Model.Competition.EnableSecondaryTags && (item.CombinedTagSecondary?.Contains(lower) ??
+                   || (item.ActualCombinedTag?.ToLower().Contains(lower) ?? false)
+                   || item.Model.Competition.EnableSecondaryTags && (item.CombinedTagSecondary?.ToLower().Contains(lower) ??
                        false);
         }
 
