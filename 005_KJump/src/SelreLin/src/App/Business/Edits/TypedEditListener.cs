@@ -13,6 +13,7 @@ public abstract class TypedEditListener<T> : IDisposable
     private readonly ObservableCollection<T> _collection;
     private readonly Dictionary<T, HashSet<PropertyName>> _pendingEdits = new();
     private readonly Dictionary<T, HashSet<PropertyName>> _pendingServerEdits = new();
+    private readonly List<T> _attached = new();
     private bool _isHandlingServer;
     private bool _disposed;
 
@@ -45,10 +46,16 @@ public abstract class TypedEditListener<T> : IDisposable
                 if (e.NewItems is not null) AttachCollection(e.NewItems.Cast<T>());
                 break;
             case NotifyCollectionChangedAction.Remove:
-            case NotifyCollectionChangedAction.Reset:
                 if (e.OldItems is not null) DetachCollection(e.OldItems.Cast<T>());
                 break;
+            case NotifyCollectionChangedAction.Reset:
+                DetachCollection(_attached.ToList());
+                AttachCollection(_collection);
+                break;
             case NotifyCollectionChangedAction.Replace:
+                if (e.OldItems is not null) DetachCollection(e.OldItems.Cast<T>());
+                if (e.NewItems is not null) AttachCollection(e.NewItems.Cast<T>());
+                break;
             case NotifyCollectionChangedAction.Move:
             default:
                 break;
@@ -57,12 +64,20 @@ public abstract class TypedEditListener<T> : IDisposable
 
     private void AttachCollection(IEnumerable<T> items)
     {
-        foreach (var item in items) Attach(item);
+        foreach (var item in items)
+        {
+            Attach(item);
+            _attached.Add(item);
+        }
     }
 
     private void DetachCollection(IEnumerable<T> items)
     {
-        foreach (var item in items) Detach(item);
+        foreach (var item in items)
+        {
+            Detach(item);
+            _attached.Remove(item);
+        }
     }
 
     protected abstract void Attach(T item);
