@@ -51,8 +51,8 @@ internal class TotalResultsReport(CompetitionReportContext context) : Competitio
             header.Cell(R.Bib.Get()).AlignCenter();
             header.Cell(R.Name.Get());
             CellHelpers.DistrictOrNationHeader(Context, header).AlignRight(3);
-            header.Span(5).Cell(R.Jumping.Get()).AlignCenter().BorderVertical(0.5f);
-            header.Span(2).Cell(R.Cross.Get()).AlignCenter().BorderVertical(0.5f);
+            header.Span(5).Cell(R.Cross.Get()).AlignCenter().BorderVertical(0.5f);
+            header.Span(2).Cell(R.Jumping.Get()).AlignCenter().BorderVertical(0.5f);
             header.Span(2).Cell(R.Common.Get()).AlignCenter().BorderVertical(0.5f);
             header.DefaultTextStyle(BottomHeaderStyle);
             header.Span(2).Skip();
