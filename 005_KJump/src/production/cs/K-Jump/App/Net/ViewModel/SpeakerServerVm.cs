@@ -165,11 +165,9 @@ public partial class SpeakerServerVm: ServerVm<SpeakerServer> {
         using (await ServerManager.ReloadLock.ReaderLockAsync()) {
             CompetitionState? state = ServerManager.State;
 
-            if (state is null) {
-                return;
+            if (state is not null) {
+                state.StartLightsManager.Enabled = false;
             }
-
-            state.StartLightsManager.Enabled = false;
         }
         await StopAsync();
     }
