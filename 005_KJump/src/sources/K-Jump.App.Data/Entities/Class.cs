@@ -623,6 +623,7 @@ namespace SelreLin.App.Data.Entities
             ExtraCompetitors = from.ExtraCompetitors;
             GroupBib = from.GroupBib;
             CrotchExtra = from.CrotchExtra;
+            CombinedDistance = from.CombinedDistance;
             CombinedLaps = from.CombinedLaps;
             CombinedPointFactor = from.CombinedPointFactor;
             CombinedStartTime = from.CombinedStartTime;
