@@ -52,6 +52,9 @@ public static class ImportExportDialog
                     var dialogResult = new InputDialogService().ShowDialog(R.Import.Get(), importDialogVm);
                     if (dialogResult != true) return false;
 
+                    configuration = new FileConfiguration(importDialogVm.Delimiter, importDialogVm.Encoding);
+                    importer.Configure(configuration);
+
                     using (FileStream fs = new FileStream(dialog.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     using (StreamReader sr = new StreamReader(fs, configuration.Encoding))
                     using (CsvReader csvReader = new CsvReader(sr, configuration, false))
