@@ -26,7 +26,7 @@ namespace SelreLin.Core.ImportExport.Types
             Group = group;
             Points = points ?? 0; // For custom points
             Flags = flags;
-            if (rank is not null && rank <= PointsLookup.Length)
+            if (rank is > 0 && rank <= PointsLookup.Length)
             {
                 Points = PointsLookup[rank!.Value - 1];
             }
