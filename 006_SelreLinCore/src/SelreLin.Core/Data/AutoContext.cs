@@ -17,10 +17,16 @@ public class AutoContext : IDisposable
     public void Dispose()
     {
         _entityLayer.EnableAutoSave();
-        if (_autoSave)
+        try
         {
-            _entityLayer.SaveChanges();
+            if (_autoSave)
+            {
+                _entityLayer.SaveChanges();
+            }
         }
-        _collectionLock.Dispose();
+        finally
+        {
+            _collectionLock.Dispose();
+        }
     }
 }
