@@ -64,6 +64,7 @@ public class TvServer : ServerBase
                 throw new ArgumentException("Invalid UDP address", nameof(address));
             }
 
+            Running  = true;
             _runTask = new Task(Run, TaskCreationOptions.LongRunning);
             _runTask.Start();
 
@@ -219,8 +220,6 @@ public class TvServer : ServerBase
 
     private void Run()
     {
-        Running = true;
-
         while (Running)
         {
             try
