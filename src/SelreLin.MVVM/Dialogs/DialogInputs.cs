@@ -25,7 +25,8 @@ public class TextDialogInput(string propertyPath, string? label, string? hint = 
             return box;
 
         // The hint shows while the box is empty.
-        var hintBlock = new TextBlock { Text = hint, Foreground = Brushes.Gray, Margin = new Thickness(4, 2, 0, 0), IsHitTestVisible = false };
+        var hintBlock = new TextBlock { Text = hint, Foreground = Brushes.Gray, Margin = new Thickness(4, 2, 0, 0), IsHitTestVisible = false,
+            Visibility = box.Text.Length == 0 ? Visibility.Visible : Visibility.Collapsed };
         box.TextChanged += (_, _) => hintBlock.Visibility = box.Text.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
         return new Grid { Children = { box, hintBlock } };
     }
