@@ -191,11 +191,22 @@ internal static class ObservableCollectionSync
             if (i < collection.Count && EqualityComparer<T>.Default.Equals(collection[i], items[i]))
                 continue;
 
-            var index = collection.IndexOf(items[i]);
+            var index = -1;
+            for (var j = i; j < collection.Count; j++)
+            {
+                if (EqualityComparer<T>.Default.Equals(collection[j], items[i]))
+                {
+                    index = j;
+                    break;
+                }
+            }
             if (index < 0)
                 collection.Insert(i, items[i]);
             else
                 collection.Move(index, i);
         }
+
+        while (collection.Count > items.Count)
+            collection.RemoveAt(collection.Count - 1);
     }
 }
