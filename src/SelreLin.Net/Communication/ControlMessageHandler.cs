@@ -5,7 +5,7 @@ namespace SelreLin.Net.Communication;
 /// <summary>
 /// Frames the text of a client into messages. Without <paramref name="end"/> every control character but TAB ends a message;
 /// with it only that one does and other control characters are dropped. With <paramref name="start"/> a message is all that
-/// stands between start and end.
+/// stands between start and end, control characters kept.
 /// </summary>
 public class ControlMessageHandler
 {
@@ -41,7 +41,7 @@ public class ControlMessageHandler
                 _buffer.Clear();
                 _inside = true;
             }
-            else if (c == _end)
+            else if (c == _end || (_end == null && IsSeparator(c)))
             {
                 if (_inside)
                     Flush();
