@@ -25,6 +25,7 @@ public class TimePicker : ValueUpDown<TimeOnly>
     protected override TimeOnly? FromText(string text)
     {
         if (TimeOnly.TryParseExact(text, FormatString, CultureInfo.CurrentCulture, DateTimeStyles.None, out var time)
+            || TimeOnly.TryParseExact(text, FormatString?.Replace("mm", "m"), CultureInfo.CurrentCulture, DateTimeStyles.None, out time)
             || TimeOnly.TryParse(text, CultureInfo.CurrentCulture, out time))
             return time;
         return null;
