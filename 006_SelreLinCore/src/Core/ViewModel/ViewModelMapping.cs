@@ -124,6 +124,16 @@ public class ViewModelMapping<TModel, TVm> : ObservableCollection<TVm>, IViewMod
                             }
                         }
                         break;
+                    case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+                        foreach (TModel model in e.OldItems!)
+                        {
+                            InternalRemove(model);
+                        }
+                        foreach (var model in e.NewItems!)
+                        {
+                            GetModel(model);
+                        }
+                        break;
                     case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
                         InternalClear();
                         break;
