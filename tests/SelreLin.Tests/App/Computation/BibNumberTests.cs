@@ -36,4 +36,20 @@ public class BibNumberTests
 
 		Assert.Equal((1, 1, 2), (x.Bib.Value, xJunior.Bib.Value, y.Bib.Value));
 	}
+
+	[Fact]
+	public void SeedingTheLapsBibsKeepsTheCombinedBibs()
+	{
+		using var f = CompetitionFixture.Combined(CombinedFormat.SuperSprint);
+		var athletes = new[] { "Alpha", "Bravo" }.Select((x, i) => f.AddAthlete(x, i + 1, combined: true)).ToArray();
+		f.Layer.AddLapInfo(new LapInfo(f.Class));
+		for (var i = 0; i < athletes.Length; i++)
+			(athletes[i].CombinedBib, athletes[i].CombinedStartTime, athletes[i].CombinedFinishTime) = (i + 1, new TimeOnly(10, 0), new TimeOnly(10, 5, 10 * i));
+		Assert.True(f.Compute.SetHeatGroups(0));
+
+		new BibNumberAssigner(f.Compute).AssignLapsBibCc([f.Class], 101, AssignmentMethod.Seeding);
+
+		Assert.Equal(new int?[] { 1, 2 }, athletes.Select(x => x.CombinedBib));
+		Assert.Equal(new int?[] { 101, 102 }, athletes.Select(x => x.LapsBib).Order());
+	}
 }

@@ -1,4 +1,5 @@
 using SelreLin.App.ImportExport;
+using SelreLin.App.Properties;
 using SelreLin.Core.Data;
 using SelreLin.Tests.App.Computation;
 using SelreLin.Tests.App.Servers;
@@ -28,6 +29,34 @@ public class CrossCountryTests
         Assert.Equal((new TimeOnly(10, 25), new TimeOnly(10, 24, 50)), (a.CombinedFinishTime, b.CombinedFinishTime));
         Assert.Equal(new int?[] { 2, 1 }, new[] { a, b }.Select(x => f.Compute[x].CcTotalTimeRank));
         Assert.Equal(["1,,,,A Test,A,Test,,Men K90,,00:00:00,10:00:00,10:25:00.0,00:25:00.0", "2,,,,B Test,B,Test,,Men K90,,00:00:20,10:00:20,10:24:50.0,00:24:30.0"], exported[1..]);
+    }
+
+    [Fact]
+    public void PhotoFinishDeadHeat_GivesTheLaterAthleteTheEarlierFinish()
+    {
+        using var f = CompetitionFixture.Combined();
+        Settings.Default.EnablePhotoFinish = true;
+        var starters = f.AddGundersenStarters(("A", 95m), ("B", 92.5m));
+        var (a, b) = (starters[0], starters[1]);
+        (a.CombinedFinishTime, b.CombinedFinishTime) = (new TimeOnly(10, 25, 0, 0), new TimeOnly(10, 25, 0, 100));
+        (a.PhotoFinishOrder, b.PhotoFinishOrder) = (1, 1);
+        f.Recompute();
+
+        Assert.Equal(f.Compute[a].TotalTime, f.Compute[b].TotalTime);
+        Assert.Equal(TimeSpan.FromMinutes(25) - TimeSpan.FromSeconds(20), f.Compute[b].RunTime);
+    }
+
+    [Fact]
+    public void JumpingPointsOverride_CountsInTheTotalView()
+    {
+        using var f = CompetitionFixture.Combined();
+        Settings.Default.EnableJumpingPointsOverride = true;
+        var a = f.AddAthlete("A", 1, combined: true);
+        a.JumpingPointsOverride = 120.5m;
+        SetJump(a, 0, 95m);
+        f.Recompute();
+
+        Assert.Equal(120.5m, f.Compute[a.Jumps.Single()].TotalPoints);
     }
 
     [Fact]
