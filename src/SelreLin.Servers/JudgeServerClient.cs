@@ -229,8 +229,8 @@ public sealed class JudgeServerClient
     {
         var type = GetJudgeType(args[1]);
 
-        var referee = args[2];
-        var round = args[3];
+        var round = args[2];
+        var bib = args[3];
 
         var cmdArgs = args.Skip(4).ToArray();
 
@@ -248,28 +248,28 @@ public sealed class JudgeServerClient
                     var tInrun = ParseDecimal(cmdArgs[1]);
                     var tJump = ParseDecimal(cmdArgs[2]);
                     var tTotal = ParseDecimal(cmdArgs[3]);
-                    OnReceived(new StyleDataEventArgs(type, styleTime, tInrun, tJump, tTotal, referee, round));
+                    OnReceived(new StyleDataEventArgs(type, styleTime, tInrun, tJump, tTotal, round, bib));
                     break;
                 }
                 else
                 {
                     var style = ParseDecimal(cmdArgs[0]);
-                    OnReceived(new StyleDataEventArgs(type, style, null, null, null, referee, round));
+                    OnReceived(new StyleDataEventArgs(type, style, null, null, null, round, bib));
                 }
 
                 break;
             case JudgeType.Distance:
                 var distance = ParseDecimal(cmdArgs[0]);
                 var timestamp = cmdArgs.Length >= 2 ? ParseTimestamp(cmdArgs[1]) : null;
-                OnReceived(new DistanceDataEventArgs(distance, timestamp, false, referee, round));
+                OnReceived(new DistanceDataEventArgs(distance, timestamp, false, round, bib));
                 break;
             case JudgeType.Speed:
                 var speed = ParseDecimal(cmdArgs[0]);
-                OnReceived(new SpeedDataEventArgs(false, speed, null, referee, round));
+                OnReceived(new SpeedDataEventArgs(false, speed, null, round, bib));
                 break;
             case JudgeType.Landing:
                 var marks = int.Parse(cmdArgs[0]);
-                OnReceived(new LandingDataEventArgs(marks, referee, round));
+                OnReceived(new LandingDataEventArgs(marks, round, bib));
                 break;
             case JudgeType.EquipmentControl:
             {
@@ -277,7 +277,7 @@ public sealed class JudgeServerClient
                 var flags = (EquipmentFlag)Enum.Parse(typeof(EquipmentFlag), cmdArgs[1]);
                 var comments = cmdArgs[2];
                 if (ValidatePassword(password))
-                    OnReceived(new EquipmentControlDataEventArgs(flags, comments, referee, round));
+                    OnReceived(new EquipmentControlDataEventArgs(flags, comments, round, bib));
                 else
                     throw new AuthFailedException();
                 break;
@@ -285,18 +285,18 @@ public sealed class JudgeServerClient
             case JudgeType.Measurements:
             {
                 var password = cmdArgs[0];
-                var sporty = cmdArgs[1];
-                var sportyNum = cmdArgs[2];
-                var wSpeed1 = TryParseDecimal(cmdArgs[3]);
-                var wSpeed2 = TryParseDecimal(cmdArgs[4]);
-                var wSpeedBefore = TryParseDecimal(cmdArgs[5]);
-                var wSpeedAfter = TryParseDecimal(cmdArgs[6]);
-                var windCoefficient = TryParseDecimal(cmdArgs[7]);
+                var comment = cmdArgs[1];
+                var measuredBy = cmdArgs[2];
+                var height = TryParseDecimal(cmdArgs[3]);
+                var crotch = TryParseDecimal(cmdArgs[4]);
+                var arm = TryParseDecimal(cmdArgs[5]);
+                var neck = TryParseDecimal(cmdArgs[6]);
+                var foot = TryParseDecimal(cmdArgs[7]);
 
-                var startDelay = TryParseDecimal(cmdArgs[8]);
+                var skis = TryParseDecimal(cmdArgs[8]);
                 if (ValidatePassword(password))
-                    OnReceived(new MeasurementsDataEventArgs(round, sporty, sportyNum, wSpeed1, wSpeed2,
-                                                             wSpeedBefore, wSpeedAfter, windCoefficient, startDelay));
+                    OnReceived(new MeasurementsDataEventArgs(bib, comment, measuredBy, height, crotch,
+                                                             arm, neck, foot, skis));
                 else
                     throw new AuthFailedException();
 
