@@ -9,5 +9,3 @@ public static class RExtensions
     public static string Instance_Message_LicenseTrialDaysLeft => Text(nameof(Instance_Message_LicenseTrialDaysLeft));
     public static string Person_Text_Email => Text(nameof(Person_Text_Email));
 }
-
-public static class Source { }

@@ -9,7 +9,6 @@ using SelreLin.MVVM;
 using SelreLin.MVVM.Util;
 using SelreLin.Servers;
 using Serilog;
-using SourceProperty = global::SelreLin.Localization.Properties.Source;
 
 namespace SelreLin.App.Net.ViewModel;
 

@@ -21,7 +21,6 @@ using SelreLin.MVVM.View.Dialogs;
 using SelreLin.Servers.Types.Tv;
 using Serilog;
 using Message = SelreLin.Servers.Types.Tv.Message;
-using SourceProperty = global::SelreLin.Localization.Properties.Source;
 using R = global::SelreLin.Localization.Properties.R;
 using RExtensions = global::SelreLin.Localization.Properties.RExtensions;
 
