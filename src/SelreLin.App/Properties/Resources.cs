@@ -2,7 +2,7 @@ using SelreLin.Localization.Properties;
 
 namespace SelreLin.App.Properties;
 
-// The app's resx strings (Resources/Titles designer classes, not in the first commit): the translated text where a key has it.
+// The app's resx strings (Resources/Titles designer classes): the translated text where a key has it.
 internal static class Resources
 {
     public static string SpeedMinimum => "min";

@@ -164,7 +164,7 @@ namespace SelreLin.App.Data.Entities
         [NotMapped]
         public Competition Competition { get { return Round.Competition; } }
         [NotMapped]
-        public IEnumerable<Jump> Jumps { get { return Round.Jumps.Where(x => (object)x.Competitor.Class == (object)Class); } }
+        public IEnumerable<Jump> Jumps { get { return Round.Jumps.Where(x => x.Competitor.Class == Class); } }
 
         public bool Equivalent(Class cls, Round round)
         {

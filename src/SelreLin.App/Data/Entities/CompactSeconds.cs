@@ -24,8 +24,7 @@ public class CompactSeconds
 
         try
         {
-            var nums = serialized.Split(',');
-            List = nums.Select(int.Parse).ToArray();
+            List = serialized.Split(',').Select(int.Parse).ToArray();
         }
         catch (Exception e)
         {

@@ -266,15 +266,15 @@ public class Hill : EntityBase
     private Dictionary<int, int> PrecomputeGatesDict()
     {
         var dict = new Dictionary<int, int>();
-        var width = 0;
+        var distance = 0;
         foreach (var item in GatesList)
         {
-            dict.Add(dict.Count + 1, width);
-            width += item;
+            dict.Add(dict.Count + 1, distance);
+            distance += item;
         }
 
         // Extend dictionary to calucate start-of-landing
-        dict.Add(dict.Count + 1, width);
+        dict.Add(dict.Count + 1, distance);
         return dict;
     }
 }

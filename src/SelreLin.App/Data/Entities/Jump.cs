@@ -783,14 +783,14 @@ public class Jump : EntityBase
 
 	public bool HasFinished(bool requireWind)
 	{
-		var jumpTypeInfo = HillInfo;
-		if (jumpTypeInfo == null)
+		var hillInfo = HillInfo;
+		if (hillInfo == null)
 			return false;
 
-		var judgeCount = jumpTypeInfo.NumJudges;
+		var judgeCount = hillInfo.NumJudges;
 		var noStyle = !Round.ActualStyleEnabled;
 
-		var result =
+		return
 			HasFlag() ||
 			HasJumped() &&
 			Distance != null &&
@@ -801,7 +801,6 @@ public class Jump : EntityBase
 			(noStyle || StyleB != null || judgeCount < 2) &&
 			(noStyle || StyleA != null || judgeCount < 1) &&
 			(noStyle || LandingValue > 0 || judgeCount != -1);
-		return result;
 	}
 
 	public void UpdateWindFlags()
@@ -859,7 +858,7 @@ public class Jump : EntityBase
 		StyleC = jump?.StyleC;
 		StyleD = jump?.StyleD;
 		StyleE = jump?.StyleE;
-		Status = jump?.Status ?? 0;
+		Status = jump?.Status ?? StatusFlag.None;
 		Reason = jump?.Reason;
 		Fall = jump?.Fall ?? false;
 		OverrideQualified = jump?.OverrideQualified ?? false;

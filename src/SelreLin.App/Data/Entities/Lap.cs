@@ -139,12 +139,7 @@ public class Lap : EntityBase, IOrderable
         {
             if (Nullable.Equals(ConvertedCustomRunTime, value)) return;
 
-            int? ms = value?.TotalMilliseconds switch
-            {
-                { } d => (int?)d,
-                  null => null,
-            };
-            CustomRunTime = ms;
+            CustomRunTime = (int?)value?.TotalMilliseconds;
             OnPropertyChanged(nameof(ConvertedCustomRunTime));
         }
     }

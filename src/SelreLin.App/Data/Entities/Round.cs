@@ -216,7 +216,7 @@ namespace SelreLin.App.Data.Entities
             }
         }
 
-        public decimal? WindAvg => WindCount == 0 ? (decimal?)null : (WindSum / WindCount);
+        public decimal? WindAvg => WindCount == 0 ? null : (WindSum / WindCount);
 
         public decimal WindSum
         {
