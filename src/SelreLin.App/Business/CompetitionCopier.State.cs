@@ -2,7 +2,6 @@ using SelreLin.App.Data.Entities;
 
 namespace SelreLin.App.Business;
 
-// built together with CompetitionState (see Parts/Computation.props)
 public partial class CompetitionCopier
 {
 	public CompetitionCopier(CompetitionCopyOptions options, CompetitionState target, Competition source)

@@ -207,8 +207,7 @@ public class EntityLayer : EntityLayerBase
 		// add
 		foreach (var bib in bibs.Distinct())
 		{
-			var item = new MissingBib(competition, bib, combined);
-			MissingBibs.AddItem(item);
+			MissingBibs.AddItem(new MissingBib(competition, bib, combined));
 		}
 	}
 	private void RemoveMissingBibs(
@@ -331,8 +330,7 @@ public class EntityLayer : EntityLayerBase
 		
 		if (newHill != null && competition.HillsInfo.All(x => x.Hill != newHill))
 		{
-			var hillInfo = new HillInfo(competition, newHill, 5);
-			AddHillInfo(hillInfo);
+			AddHillInfo(new HillInfo(competition, newHill, 5));
 		}
 		cls.Hill = newHill;
 		RefreshHillsInfo(competition);
@@ -407,8 +405,7 @@ public class EntityLayer : EntityLayerBase
 		for (int i = 0; i < hillsAdd.Length; i++)
 		{
 			var hill = hillsAdd[i];
-			var hillInfo = new HillInfo(competition, hill, 5);
-			AddHillInfo(hillInfo);
+			AddHillInfo(new HillInfo(competition, hill, 5));
 		}
 	}
 	
@@ -424,8 +421,7 @@ public class EntityLayer : EntityLayerBase
 		
 		foreach (var round in cls.Competition.Rounds)
 		{
-			var cr = new ClassRound(cls, round);
-			AddClassRound(cr);
+			AddClassRound(new ClassRound(cls, round));
 		}
 		
 		RefreshHillsInfo(cls.Competition);
@@ -539,9 +535,9 @@ public class EntityLayer : EntityLayerBase
 		using var _ = new AutoContext(this);
 		
 		// set class order
-		foreach (var row in round.Competition.Rounds.Where(x => x != round))
+		foreach (var otherRound in round.Competition.Rounds.Where(x => x != round))
 		{
-			foreach (var classRound in row.ClassRounds)
+			foreach (var classRound in otherRound.ClassRounds)
 			{
 				var otherClassRound = round.ClassRounds.SingleOrDefault(x => x.Class == classRound.Class);
 				if (otherClassRound != null)
@@ -550,7 +546,7 @@ public class EntityLayer : EntityLayerBase
 				}
 			}
 			
-			row.ClassRounds.RefreshOrder();
+			otherRound.ClassRounds.RefreshOrder();
 		}
 	}
 	
@@ -570,14 +566,12 @@ public class EntityLayer : EntityLayerBase
 
 		foreach (var cls in round.Competition.Classes.OrderBy(x => x.FirstCountingClassRound?.OrderIndex))
 		{
-			var cr = new ClassRound(cls, round);
-			AddClassRound(cr);
+			AddClassRound(new ClassRound(cls, round));
 		}
 		
 		foreach (var competitor in round.Competition.Competitors)
 		{
-			var jump = new Jump(round, competitor);
-			AddJump(jump);
+			AddJump(new Jump(round, competitor));
 		}
 		
 		round.Competition.Rounds.RefreshOrder();
@@ -646,8 +640,7 @@ public class EntityLayer : EntityLayerBase
 		
 		foreach (var round in competitor.Competition.Rounds)
 		{
-			var jump = new Jump(round, competitor);
-			AddJump(jump);
+			AddJump(new Jump(round, competitor));
 		}
 		if (competitor.CcClass != null)
 		{

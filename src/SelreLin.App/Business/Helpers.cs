@@ -50,9 +50,7 @@ public static class Helpers {
             return null;
         }
 
-        var c = entityLayer.Courses.FirstOrDefault(x => x.Equivalent(name)) ?? entityLayer.AddCourse(new Course(name, distance, heightDiff, maximumClimb, totalClimb));
-
-        return c;
+        return entityLayer.Courses.FirstOrDefault(x => x.Equivalent(name)) ?? entityLayer.AddCourse(new Course(name, distance, heightDiff, maximumClimb, totalClimb));
     }
 
     /// <summary>

@@ -15,8 +15,8 @@ public class StartTimeSetter(ComputeContext compute) {
         Recompute();
 
         if (_compute.Competition.EnableCombinedTeams) {
-            foreach (var team in Competition.JumpingTeams.GroupBy(x => x.TeamClass)) {
-                SetTeamStartTimes(team);
+            foreach (var teams in Competition.JumpingTeams.GroupBy(x => x.TeamClass)) {
+                SetTeamStartTimes(teams);
             }
 
             return;
@@ -45,14 +45,14 @@ public class StartTimeSetter(ComputeContext compute) {
 
             var i = 0;
 
-            foreach (var prangGroup in Orderer.OrderLapsCommon(_compute, laps).GroupBy(x => x.Model.HeatGroup)) {
+            foreach (var heatGroup in Orderer.OrderLapsCommon(_compute, laps).GroupBy(x => x.Model.HeatGroup)) {
                 var add = TimeSpan.FromSeconds((lapInfo.StartInterval ?? 0) * i);
 
                 var target = lapInfo.StartTime?.Add(add);
 
                 i++;
 
-                foreach (var l in prangGroup) {
+                foreach (var l in heatGroup) {
                     l.Model.StartTime = l.IsValid ? target : null;
                 }
             }
@@ -107,9 +107,9 @@ public class StartTimeSetter(ComputeContext compute) {
 
     private void SetTeamStartTimes(IEnumerable<JumpingTeam> teams) {
         foreach (var team in teams) {
-            var mins = team.Competitors.MinBy(x => x.CombinedGroupBib);
+            var firstCompetitor = team.Competitors.MinBy(x => x.CombinedGroupBib);
 
-            if (mins == null) {
+            if (firstCompetitor == null) {
                 continue;
             }
 
@@ -119,7 +119,7 @@ public class StartTimeSetter(ComputeContext compute) {
                                              cls?.CombinedWaveTime1,
                                              cls?.CombinedWaveTime2);
 
-            mins.CombinedStartTime = cls?.CombinedStartTime?.AddNull(waveBased);
+            firstCompetitor.CombinedStartTime = cls?.CombinedStartTime?.AddNull(waveBased);
         }
     }
 

@@ -154,12 +154,12 @@ public class Computer
 
 	private void UpdateSelectedResultsJumping()
 	{
-		var compiled = _context[Competition.Competitors];
+		var computedCompetitors = _context[Competition.Competitors];
 
 		if (SelectedResultRound == null)
 		{
 			// Total
-			compiled
+			computedCompetitors
 				.SetDefault(x => x.SelectedRank)
 				.SetDefault(x => x.SelectedPoints)
 				.SetDefault(x => x.SelectedPointsBehind)
@@ -169,7 +169,7 @@ public class Computer
 		}
 
 		// Round
-		foreach (var item in compiled)
+		foreach (var item in computedCompetitors)
 		{
 			var lastJump = _context[item.Model.Jumps].First(x => x.Model.Round == SelectedResultRound);
 			item.SelectedRank = SelectedResultUseCc ? lastJump.CcTotalPointsRank : lastJump.TotalRank;
@@ -480,7 +480,7 @@ public class Computer
 	{
 		// Team management
 		var teams = teamClass.Teams;
-		var competitors = Competition.Classes;
+		var classes = Competition.Classes;
 		var teamCompetitors = teams.SelectMany(x => x.Competitors).ToList();
 
 		// Utilities
@@ -518,7 +518,7 @@ public class Computer
 			UpdateTeamJumpPointsBefore(computedTeamJumps, roundTotalTeamPoints, roundTotalTeamRanks);
 
 			// Process each class in order
-			foreach (var group in competitors.OrderBy(x => x.GroupBib))
+			foreach (var group in classes.OrderBy(x => x.GroupBib))
 			{
 				var classRound = group.ClassRounds.First(x => x.Round == round);
 				var computedIndividualGroupJumps = computedIndividualJumps.Where(x => x.Model.Competitor.Class == group).ToList();
@@ -960,9 +960,9 @@ public class Computer
 		if (Competition.CrossCountryStart)
 		{
 			// Update ranks
-			foreach (var start in competitors)
+			foreach (var competitor in competitors)
 			{
-				start.UpdateStartPoints();
+				competitor.UpdateStartPoints();
 			}
 
 			if (cls.ActualRanked)
@@ -982,9 +982,9 @@ public class Computer
 
 	private void ResetStartPoints(List<CompetitorComputed> competitors)
 	{
-		foreach (var start in competitors)
+		foreach (var competitor in competitors)
 		{
-			start.ResetStartPoints();
+			competitor.ResetStartPoints();
 		}
 
 		// Defaults
@@ -1012,8 +1012,7 @@ public class Computer
 		// Calc times first
 		foreach (var competitor in Competition.CombinedCompetitors)
 		{
-			var computed = _context[competitor];
-			computed.UpdateKombiSprint();
+			_context[competitor].UpdateKombiSprint();
 		}
 
 		foreach (var group in Competition.CombinedCompetitors.GroupBy(x => x.CcClass))
@@ -1115,11 +1114,11 @@ public class Computer
 			else
 			{
 				// By total time
-				var notStarted = competitors.Where(x => x.CcTotalTimeRank != null).ToList();
-				var didNotStarted = competitors.Except(notStarted).ToList();
-				var lastLaps = didNotStarted.ToDictionary(x => x, x => _context[x.Model.Laps].Where(l => l.Rank != null).MaxBy(l => l.Model.OrderIndex));
-				var nextRank = notStarted.SetRankBy(x => x.CcTotalTimeRank, x => x.CcLatestRank);
-				didNotStarted.SetRankByPrioritized(x => -lastLaps[x]?.Model.OrderIndex, x => lastLaps[x]?.Rank, x => x.CcLatestRank, start: nextRank);
+				var finished = competitors.Where(x => x.CcTotalTimeRank != null).ToList();
+				var notFinished = competitors.Except(finished).ToList();
+				var lastLaps = notFinished.ToDictionary(x => x, x => _context[x.Model.Laps].Where(l => l.Rank != null).MaxBy(l => l.Model.OrderIndex));
+				var nextRank = finished.SetRankBy(x => x.CcTotalTimeRank, x => x.CcLatestRank);
+				notFinished.SetRankByPrioritized(x => -lastLaps[x]?.Model.OrderIndex, x => lastLaps[x]?.Rank, x => x.CcLatestRank, start: nextRank);
 			}
 		}
 		else
@@ -1260,10 +1259,10 @@ public class Computer
 					else
 					{
 						// Calculate rank by manual
-						foreach (var jump in groupOrderLaps)
+						foreach (var lap in groupOrderLaps)
 						{
-							jump.Rank = jump.Model.CustomRank;
-							jump.TimeBehind = null;
+							lap.Rank = lap.Model.CustomRank;
+							lap.TimeBehind = null;
 						}
 					}
 				}
@@ -1316,20 +1315,20 @@ public class Computer
 		var ssFormat = Competition.CombinedFormat is CombinedFormat.SuperSprint or CombinedFormat.SingleJumpPrependScores or CombinedFormat.Boenisch;
 		var kombiFormat = Competition.CombinedFormat == CombinedFormat.KombiSprint;
 
-		int crossSection;
+		int heatSize;
 		int qualifiedCount;
 		int[] matrix;
 
 		if (ssFormat)
 		{
-			crossSection = 2;
+			heatSize = 2;
 			matrix = GenerateHeatRanks(lapCount);
 			qualifiedCount = matrix.Length;
 		}
 		else if (kombiFormat)
 		{
 			var mode = lapInfo.Class.KombiMode;
-			matrix = Options.KombiMatrix.GetMatrix(mode, lapCount, out crossSection, out qualifiedCount);
+			matrix = Options.KombiMatrix.GetMatrix(mode, lapCount, out heatSize, out qualifiedCount);
 		}
 		else
 		{
@@ -1350,7 +1349,7 @@ public class Computer
 			if (lap is null) continue;
 			_context[lap].Qualified = true;
 			if (setHeats)
-				lap.HeatGroup = i / crossSection + 1;
+				lap.HeatGroup = i / heatSize + 1;
 		}
 
 		foreach (var lap in _context[laps.Except(qualified)])

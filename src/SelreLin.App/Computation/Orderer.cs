@@ -29,13 +29,13 @@ public class Orderer
     {
         if (SelectedOrderRound is null)
         {
-            var computedCompetitor = _context[Competition.Competitors];
+            var computedCompetitors = _context[Competition.Competitors];
             if (Competition.EnableTeams)
-                computedCompetitor.OrderBy(x => x.Model.GroupBib)
+                computedCompetitors.OrderBy(x => x.Model.GroupBib)
                     .ThenBy(x => x.Model.JumpingTeam?.Bib)
                     .SetOrder(x => x.SelectedOrder, 1);
             else
-                computedCompetitor.OrderBy(x => x.Model.Bib)
+                computedCompetitors.OrderBy(x => x.Model.Bib)
                     .SetOrder(x => x.SelectedOrder, 1);
         }
         else
@@ -169,12 +169,12 @@ public class Orderer
         {
             var jumpingTeams = Competition.JumpingTeams;
             var allCompetitors = _context[jumpingTeams.SelectMany(x => x.Competitors)];
-            var startingForOtherTeams = jumpingTeams.Select(x => _context[x.Competitors].MinBy(c => c.Model.CombinedGroupBib)).WhereNotNull().ToList();
+            var teamStarters = jumpingTeams.Select(x => _context[x.Competitors].MinBy(c => c.Model.CombinedGroupBib)).WhereNotNull().ToList();
 
-            foreach (var startingTeamClass in startingForOtherTeams.GroupBy(x => x.Model.JumpingTeam?.TeamClass))
+            foreach (var startingTeamClass in teamStarters.GroupBy(x => x.Model.JumpingTeam?.TeamClass))
                 SetCcGates(startingTeamClass, Competition.CombinedGates);
 
-            allCompetitors.Except(startingForOtherTeams).Select(x => x.Model).SetDefault(x => x.CombinedGate);
+            allCompetitors.Except(teamStarters).Select(x => x.Model).SetDefault(x => x.CombinedGate);
         }
         else
         {

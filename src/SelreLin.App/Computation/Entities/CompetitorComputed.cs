@@ -628,16 +628,15 @@ public class CompetitorComputed : ComputedEntity<Competitor>
 
     private decimal? GetStartPoints()
     {
-        const int ct = 60;
+        const int secondsPerMinute = 60;
         
-        var timeBehind = ConditionalTimeBehind?.TotalSeconds;
-        var timeValue = (decimal?) timeBehind;
+        var timeValue = (decimal?)ConditionalTimeBehind?.TotalSeconds;
         
         var factor = Model.CcClass?.ActualPointFactor;
         
         var timeByFactor = timeValue * factor;
 
-        var pointsBehind = timeByFactor / ct;
+        var pointsBehind = timeByFactor / secondsPerMinute;
 
         decimal? points = pointsBehind is {} pb
             ? Math.Round(pb, 1, MidpointRounding.AwayFromZero)

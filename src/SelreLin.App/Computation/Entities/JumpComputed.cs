@@ -626,7 +626,7 @@ public class JumpComputed : ComputedEntity<Jump>
 
         var points = DataHelpers.GetKpointPoints(kPoint);
 
-        var dist = (((decimal)kPoint - Model.Distance) * meterValue);
+        var dist = (kPoint - Model.Distance) * meterValue;
 
         return points - dist;
     }
@@ -647,10 +647,9 @@ public class JumpComputed : ComputedEntity<Jump>
         if (PointsGate is not null && !forceFailJuryDistance)
             return PointsGate;
 
-        var calcGate = GetCalcGate(forceFailJuryDistance, out var failedJuryDistance);
+        var calcGate = GetCalcGate(forceFailJuryDistance, out _);
         var finalGate = calcGate ?? PendingGate;
-        var points = GetGatePoints(finalGate, out _);
-        return points;
+        return GetGatePoints(finalGate, out _);
     }
 
     public decimal? GetGatePoints(int? calcGate, out bool hasGateError) => GetGatePoints(Model.ClassRound?.BaseGate, calcGate, out hasGateError);
@@ -689,7 +688,7 @@ public class JumpComputed : ComputedEntity<Jump>
         {
             var gateFactor = hill.GateFactor;
             var gateDiff = baseGate - calcGate;
-            delta = gateFactor * (decimal)gateDiff;
+            delta = gateFactor * gateDiff;
         }
         else
         {
@@ -707,14 +706,13 @@ public class JumpComputed : ComputedEntity<Jump>
 
     private int? GetCalcGate(bool forceFailJuryDistance, out bool failedJuryDistance)
     {
-        var maxGate = Model.Gate;
+        var gate = Model.Gate;
         var juryGate = Model.BaseOrJuryGate;
 
-        failedJuryDistance = maxGate < juryGate && maxGate is not null && juryGate is not null &&
+        failedJuryDistance = gate < juryGate && gate is not null && juryGate is not null &&
                              (forceFailJuryDistance || IsAboveJuryDistance(Model.Distance) == false);
 
-        juryGate = Model.OverrideGate;
-        if (juryGate is not null)
+        if (Model.OverrideGate is not null)
             return Model.OverrideGate;
 
         return failedJuryDistance ? Model.BaseOrJuryGate : Model.Gate;
@@ -742,16 +740,14 @@ public class JumpComputed : ComputedEntity<Jump>
         }
 
         var windToCount = wind is null ? null : wind * -1;
-        var points = wind is > decimal.Zero
-            ? windToCount * (decimal)hill.HeadFactor
-            : windToCount * (decimal)hill.TailFactor;
-
-        return points;
+        return wind is > decimal.Zero
+            ? windToCount * hill.HeadFactor
+            : windToCount * hill.TailFactor;
     }
 
     private decimal? GetStylePoints()
     {
-        const int marksAudi = 3;
+        const int singleJudgeFactor = 3;
 
         if (!Model.Round.ActualStyleEnabled)
             return null;
@@ -766,7 +762,7 @@ public class JumpComputed : ComputedEntity<Jump>
             switch (Model.HillInfo.NumJudges)
             {
                 case 1:
-                    return judgeA * marksAudi;
+                    return judgeA * singleJudgeFactor;
 
                 case 3 when judgeA is not null && judgeB is not null && judgeC is not null:
                     return judgeA + judgeB + judgeC;
@@ -876,7 +872,7 @@ public class JumpComputed : ComputedEntity<Jump>
 
     private decimal? ToBeatFunction(decimal? leaderPoints, decimal ownPoints)
     {
-        decimal? gate;
+        decimal? distance;
         if (leaderPoints is null or 0 ||
             Model.Competitor.Class?.Hill is not { } hill ||
             !Model.Competitor.Class.ActualRanked)
@@ -884,23 +880,23 @@ public class JumpComputed : ComputedEntity<Jump>
             return null;
         }
 
-        gate = ToBeatFunctionInner(leaderPoints, ownPoints, false);
+        distance = ToBeatFunctionInner(leaderPoints, ownPoints, false);
 
         var calcGate = Model.Gate;
         var juryGate = Model.BaseOrJuryGate;
 
         var failedJuryDistance = calcGate < juryGate && calcGate is not null && juryGate is not null &&
-                                 IsAboveJuryDistance(gate) == false;
+                                 IsAboveJuryDistance(distance) == false;
 
         if (!failedJuryDistance)
-            return gate;
+            return distance;
 
-        gate = ToBeatFunctionInner(leaderPoints, ownPoints, true);
+        distance = ToBeatFunctionInner(leaderPoints, ownPoints, true);
 
-        if (IsAboveJuryDistance(gate) != false)
+        if (IsAboveJuryDistance(distance) != false)
             return Model.Competitor.Class.Hill.JuryDistance;
 
-        return gate;
+        return distance;
     }
 
     private decimal? ToBeatFunctionInner(decimal? leaderPoints, decimal ownPoints, bool forceFailJuryDistance)
@@ -921,14 +917,14 @@ public class JumpComputed : ComputedEntity<Jump>
         if (meterValue == decimal.Zero)
             return null;
 
-        var calcPoints = GetStandardStyle();
+        var stylePoints = GetStandardStyle();
         var gatePoints = GetGatePointsOrPending(forceFailJuryDistance) ?? decimal.Zero;
 
         var windPoints = GetWindPoints(wind, out _) ?? decimal.Zero;
 
         var kPointPoints = DataHelpers.GetKpointPoints(kPoint);
 
-        var minDist = kPoint + ((leaderPoints.Value - ownPoints - calcPoints - gatePoints - windPoints - kPointPoints) /
+        var minDist = kPoint + ((leaderPoints.Value - ownPoints - stylePoints - gatePoints - windPoints - kPointPoints) /
                               meterValue);
 
         if (minDist <= decimal.Zero)
@@ -952,11 +948,11 @@ public class JumpComputed : ComputedEntity<Jump>
     private decimal GetStandardStyle()
     {
         if (!Model.Round.ActualStyleEnabled)
-            return (decimal)0;
+            return 0;
 
         var hill = Model.Competitor.Class?.Hill;
         var numJudges = Model.Competitor.Competition.HillsInfo.FirstOrDefault(x => x.Hill == hill)?.NumJudges ?? 5;
 
-        return numJudges == 0 ? 0 : ((decimal)54);
+        return numJudges == 0 ? 0 : 54;
     }
 }
