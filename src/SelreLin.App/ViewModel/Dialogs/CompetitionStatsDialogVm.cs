@@ -7,7 +7,7 @@ namespace SelreLin.App.ViewModel.Dialogs;
 
 public class CompetitionStatsDialogVm : InputDialogVm
 {
-    public CompetitionStatsDialogVm(Competition competitions)
+    public CompetitionStatsDialogVm(Competition competition)
     {
         const int maxHumidity = 100;
 
@@ -21,11 +21,11 @@ public class CompetitionStatsDialogVm : InputDialogVm
             new DecimalDialogInput(nameof(Humidity), R.Humidity.Get() + " (%)", 0, maxHumidity)
         }));
 
-        Weather = competitions.Weather;
-        SnowConditions = competitions.SnowConditions;
-        AirTemp = competitions.AirTemp;
-        SnowTemp = competitions.SnowTemp;
-        Humidity = competitions.Humidity;
+        Weather = competition.Weather;
+        SnowConditions = competition.SnowConditions;
+        AirTemp = competition.AirTemp;
+        SnowTemp = competition.SnowTemp;
+        Humidity = competition.Humidity;
     }
 
     public string? Weather

@@ -98,7 +98,7 @@ public class HillDialogVm : InputDialogVm
 				OnPropertyChanged(nameof(HillSize));
 				if (value.HasValue)
 				{
-					JuryDistance = Math.Floor((decimal)value.Value * 0.95m * 2m) / 2m;
+					JuryDistance = Math.Floor(value.Value * 0.95m * 2m) / 2m;
 				}
 			}
 		}

@@ -62,8 +62,7 @@ internal partial class HillGatesDialogVm : PropertyChangedBase, IDialogResultVmH
 
 	private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 	{
-		NotifyCollectionChangedAction action = e.Action;
-		switch (action)
+		switch (e.Action)
 		{
 		case NotifyCollectionChangedAction.Add:
 			if (e.NewItems != null)
@@ -86,9 +85,9 @@ internal partial class HillGatesDialogVm : PropertyChangedBase, IDialogResultVmH
 		case NotifyCollectionChangedAction.Remove:
 			if (e.OldItems != null)
 			{
-				foreach (HillGateVm item2 in e.OldItems.Cast<HillGateVm>())
+				foreach (HillGateVm item in e.OldItems.Cast<HillGateVm>())
 				{
-					item2.Edited -= Item_Edited;
+					item.Edited -= Item_Edited;
 				}
 
 				UpdateCanSubmit();
@@ -109,14 +108,14 @@ internal partial class HillGatesDialogVm : PropertyChangedBase, IDialogResultVmH
 
 		if (hillGateVm == Items.LastOrDefault())
 		{
-			for (int num = Items.Count - 1; num >= 0; num--)
+			for (int index = Items.Count - 1; index >= 0; index--)
 			{
-				if (Items[num].Distance.HasValue)
+				if (Items[index].Distance.HasValue)
 				{
 					break;
 				}
 
-				Items.RemoveAt(num);
+				Items.RemoveAt(index);
 			}
 		}
 
@@ -227,7 +226,7 @@ internal class HillGateVm : PropertyChangedBase, IEditableObject
 		{
 			if (!Nullable.Equals(_distance, value))
 			{
-				_distance = ((!value.HasValue) ? ((int?)null) : new int?(Math.Max(0, value.GetValueOrDefault())));
+				_distance = value.HasValue ? Math.Max(0, value.Value) : null;
 				OnPropertyChanged(nameof(Distance));
 			}
 		}

@@ -73,8 +73,7 @@ public class LiveSettingsDialogVm : InputDialogVm
 			}
 			else
 			{
-				IEnumerable<ClassVm> SelectedClasses = CompetitorClasses.Where((ClassVm x) => selectedClassIds.Contains(x.Id));
-				_input = new LiveSettingsDialogInput(CompetitorClasses, SelectedClasses, AnyClassesSelected, false);
+				_input = new LiveSettingsDialogInput(CompetitorClasses, CompetitorClasses.Where((ClassVm x) => selectedClassIds.Contains(x.Id)), AnyClassesSelected, false);
 			}
 		}
 		UpdateInputs();
@@ -96,12 +95,12 @@ public class LiveSettingsDialogVm : InputDialogVm
 	{
 		List<DialogInput> MessageInputs = new List<DialogInput>
 		{
-			new BoolDialogInput("AutoMessages", ((R)711).Get(), 10)
+			new BoolDialogInput("AutoMessages", R.AutomaticMessages.Get(), 10)
 		};
 		if (AutoMessages)
 		{
-			MessageInputs.Add(new NumberDialogInput("AutoTimeout", ((R)712).Get() + " (s)", 0L));
-			MessageInputs.Add(new ButtonDialogInput(((R)44).Get(), new CommunityToolkit.Mvvm.Input.RelayCommand(_clearMessageAction), new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(byte.MaxValue, 81, 81))));
+			MessageInputs.Add(new NumberDialogInput("AutoTimeout", R.DisplayTime.Get() + " (s)", 0L));
+			MessageInputs.Add(new ButtonDialogInput(R.Clear.Get(), new CommunityToolkit.Mvvm.Input.RelayCommand(_clearMessageAction), new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(byte.MaxValue, 81, 81))));
 		}
 		AddInput(new DialogInputGroup(MessageInputs.ToArray()));
 		if (_input != null)

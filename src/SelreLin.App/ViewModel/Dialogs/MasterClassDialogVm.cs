@@ -116,12 +116,12 @@ public class MasterClassDialogVm : InputDialogVm
 	{
 		get
 		{
-			double? num = WaveStartTime1?.ToTimeSpan().TotalSeconds;
-			if (!num.HasValue)
+			double? seconds = WaveStartTime1?.ToTimeSpan().TotalSeconds;
+			if (!seconds.HasValue)
 			{
 				return null;
 			}
-			return (int)num.GetValueOrDefault();
+			return (int)seconds.GetValueOrDefault();
 		}
 	}
 
@@ -129,12 +129,12 @@ public class MasterClassDialogVm : InputDialogVm
 	{
 		get
 		{
-			double? num = WaveStartTime2?.ToTimeSpan().TotalSeconds;
-			if (!num.HasValue)
+			double? seconds = WaveStartTime2?.ToTimeSpan().TotalSeconds;
+			if (!seconds.HasValue)
 			{
 				return null;
 			}
-			return (int)num.GetValueOrDefault();
+			return (int)seconds.GetValueOrDefault();
 		}
 	}
 
@@ -159,18 +159,18 @@ public class MasterClassDialogVm : InputDialogVm
 
 	public MasterClassDialogVm(CompetitionVm competition, Func<CourseVm?> addCourse)
 	{
-		IEnumerable<object?> source = EntityRepository.Instance.Courses.OrderBy((CourseVm x) => x.Name).InsertNullModel();
-		AddInput(new TextDialogInput("Name", ((R)340).Get()));
+		IEnumerable<object?> courses = EntityRepository.Instance.Courses.OrderBy((CourseVm x) => x.Name).InsertNullModel();
+		AddInput(new TextDialogInput("Name", R.Name.Get()));
 		if (competition.Model.EnablePointFactor)
 		{
-			AddInput(new TextDialogInput("PointFactor", ((R)380).Get()));
+			AddInput(new TextDialogInput("PointFactor", R.PointsPerMinute.Get()));
 		}
-		AddInput(new TimeDialogInput("StartTime", ((R)492).Get(), "HH:mm:ss"));
+		AddInput(new TimeDialogInput("StartTime", R.StartTime.Get(), "HH:mm:ss"));
 		if (competition.Model.CrossCountryFinish)
 		{
-			AddInput(new DialogInputGroup(new TimeDialogInput("WaveStartTime1", ((R)572).Get() + " 1", TimeSpan.FromMinutes(1.0), TimeSpan.FromMinutes(15.0).ToTimeOnly(), "mm:ss"), new TimeDialogInput("WaveStartTime2", ((R)572).Get() + " 2", TimeSpan.FromMinutes(1.0), TimeSpan.FromMinutes(15.0).ToTimeOnly(), "mm:ss")));
+			AddInput(new DialogInputGroup(new TimeDialogInput("WaveStartTime1", R.WaveStart.Get() + " 1", TimeSpan.FromMinutes(1.0), TimeSpan.FromMinutes(15.0).ToTimeOnly(), "mm:ss"), new TimeDialogInput("WaveStartTime2", R.WaveStart.Get() + " 2", TimeSpan.FromMinutes(1.0), TimeSpan.FromMinutes(15.0).ToTimeOnly(), "mm:ss")));
 		}
 		PointFactor = CompetitionDataHelpers.GetPointFactor(competition.CombinedFormat);
-		AddInput(new ItemDialogInput("CourseObject", ((R)678).Get(), source, "Name", addCourse));
+		AddInput(new ItemDialogInput("CourseObject", R.Course.Get(), courses, "Name", addCourse));
 	}
 }

@@ -39,8 +39,7 @@ public class MissingBibsDialogVm : InputDialogVm
 			try
 			{
 				List<int> bibs = new List<int>();
-				string[] array = BibListString.Split(new char[2] { ' ', ',' });
-				foreach (string bibString in array)
+				foreach (string bibString in BibListString.Split(' ', ','))
 				{
 					if (int.TryParse(bibString, out var bib))
 					{
@@ -60,6 +59,6 @@ public class MissingBibsDialogVm : InputDialogVm
 	{
 		Array.Sort(missingBibs);
 		BibListString = string.Join(", ", missingBibs);
-		AddInput(new TextDialogInput("BibListString", ((R)160).Get()));
+		AddInput(new TextDialogInput("BibListString", R.EnterBibsSeparatedBy.Get()));
 	}
 }

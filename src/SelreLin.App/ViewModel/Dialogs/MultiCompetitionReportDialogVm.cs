@@ -107,10 +107,10 @@ internal class MultiCompetitionReportDialogVm : InputDialogVm
 	{
 		_builder = builder;
 		_competitions = competitions.ToList();
-		AddInput(new TextDialogInput("Title", ((R)525).Get()));
-		AddInput(new TextDialogInput("Heading", ((R)206).Get()));
-		AddInput(new ItemDialogInput("LogoCompetitionObject", ((R)564).Get(), _competitions.InsertNullModel(), "DateDisplayName"));
-		AddInput(new BoolDialogInput("IncludeTrial", ((R)233).Get()));
+		AddInput(new TextDialogInput("Title", R.Title.Get()));
+		AddInput(new TextDialogInput("Heading", R.Heading.Get()));
+		AddInput(new ItemDialogInput("LogoCompetitionObject", R.UseLogosFrom.Get(), _competitions.InsertNullModel(), "DateDisplayName"));
+		AddInput(new BoolDialogInput("IncludeTrial", R.IncludeTrialRounds.Get()));
 		Title = _competitions.FirstOrDefault()?.Name;
 		Heading = _builder.GetDefaultTitle();
 		IncludeTrial = _defaultIncludeTrial;

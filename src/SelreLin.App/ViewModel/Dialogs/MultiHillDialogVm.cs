@@ -58,15 +58,15 @@ public class MultiHillDialogVm : InputDialogVm
 
 	protected void AddHillInputs()
 	{
-		DataFormatMessage<string> FormatMessage = new DataFormatMessage<string>(((R)20).Get());
-		List<object> selects = EntityRepository.Instance.Classes.Select((ClassVm x) => x.Hill).DistinctNotNull().OrderBy((HillVm x) => x.KPoint)
+		DataFormatMessage<string> allHillsItem = new DataFormatMessage<string>(R.All.Get());
+		List<object> hillItems = EntityRepository.Instance.Classes.Select((ClassVm x) => x.Hill).DistinctNotNull().OrderBy((HillVm x) => x.KPoint)
 			.ThenBy((HillVm x) => x.Name)
-			.InsertObject(FormatMessage)
+			.InsertObject(allHillsItem)
 			.ToList();
-		AddInput(new ItemDialogInput("HillObject1", ((R)210).Get() + " 1", selects, "KPointString"));
-		AddInput(new ItemDialogInput("HillObject2", ((R)210).Get() + " 2", selects, "KPointString"));
-		HillObject1 = selects.FirstOrDefault((object x) => (x as HillVm)?.Id == _hillId1) ?? FormatMessage;
-		HillObject2 = selects.FirstOrDefault((object x) => (x as HillVm)?.Id == _hillId2) ?? FormatMessage;
+		AddInput(new ItemDialogInput("HillObject1", R.Hill.Get() + " 1", hillItems, "KPointString"));
+		AddInput(new ItemDialogInput("HillObject2", R.Hill.Get() + " 2", hillItems, "KPointString"));
+		HillObject1 = hillItems.FirstOrDefault((object x) => (x as HillVm)?.Id == _hillId1) ?? allHillsItem;
+		HillObject2 = hillItems.FirstOrDefault((object x) => (x as HillVm)?.Id == _hillId2) ?? allHillsItem;
 	}
 
 	protected override void Closing()

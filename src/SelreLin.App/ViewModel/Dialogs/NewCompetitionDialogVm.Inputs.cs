@@ -3,7 +3,7 @@ using SelreLin.Localization.Properties;
 
 namespace SelreLin.App.ViewModel.Dialogs;
 
-// The inputs of the new competition dialog (the first commit's half calls AddInputs, which it lacks).
+// The inputs of the new competition dialog.
 public partial class NewCompetitionDialogVm
 {
 	private void AddInputs()

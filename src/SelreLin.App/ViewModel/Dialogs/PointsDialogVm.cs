@@ -21,17 +21,17 @@ public partial class PointsDialogVm : ViewModelBase, IDialogResultVmHelper
     public PointsDialogVm(KombiFinalMatrix kombiMatrix)
     {
         _kombiFinalMatrix = kombiMatrix;
-        var kombiDefault = Properties.Settings.Default;
-        LandingPoints1 = kombiDefault.LandingPoints1;
-        LandingPoints2 = kombiDefault.LandingPoints2;
-        LandingPoints3 = kombiDefault.LandingPoints3;
-        LandingPoints4 = kombiDefault.LandingPoints4;
-        LandingPoints5 = kombiDefault.LandingPoints5;
-        LandingPoints6 = kombiDefault.LandingPoints6;
-        KombiFactor = kombiDefault.KombiFactor;
-        ReloadBonusItems(kombiDefault.Kombi11, kombiDefault.Kombi12, kombiDefault.Kombi13, kombiDefault.Kombi14,
-            kombiDefault.Kombi23, kombiDefault.Kombi24, kombiDefault.Kombi25,
-            kombiDefault.Kombi33, kombiDefault.Kombi34, kombiDefault.Kombi35);
+        var settings = Properties.Settings.Default;
+        LandingPoints1 = settings.LandingPoints1;
+        LandingPoints2 = settings.LandingPoints2;
+        LandingPoints3 = settings.LandingPoints3;
+        LandingPoints4 = settings.LandingPoints4;
+        LandingPoints5 = settings.LandingPoints5;
+        LandingPoints6 = settings.LandingPoints6;
+        KombiFactor = settings.KombiFactor;
+        ReloadBonusItems(settings.Kombi11, settings.Kombi12, settings.Kombi13, settings.Kombi14,
+            settings.Kombi23, settings.Kombi24, settings.Kombi25,
+            settings.Kombi33, settings.Kombi34, settings.Kombi35);
         ReloadQuarterFinals25Items(_kombiFinalMatrix.GetQuarter25Matrix());
         ReloadQuarterFinals20Items(_kombiFinalMatrix.GetQuarter20Matrix());
         ReloadSemiFinalsItems(_kombiFinalMatrix.GetSemiMatrix());

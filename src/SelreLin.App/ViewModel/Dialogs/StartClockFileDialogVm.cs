@@ -19,9 +19,8 @@ namespace SelreLin.App.ViewModel.Dialogs
         {
             var competition = compute.Competition;
             
-            var classesList = compute.Helpers.GroupCcStarting(compute);
-            var vm = compute.Helpers
-                .SortByStartTimes(classesList)
+            var classDescriptors = compute.Helpers
+                .SortByStartTimes(compute.Helpers.GroupCcStarting(compute))
                 .Select(x => new ClassDescriptorVm(x)).ToList();
             
             Inputs.Add(new BoolDialogInput(nameof(SplitByLane), Resources.SplitByLane_2));
@@ -45,9 +44,9 @@ namespace SelreLin.App.ViewModel.Dialogs
             }
             
             Inputs.Add(new MultiListDialogInput(nameof(SelectedItems), Resources.Class_9, 
-                vm, "Class.DisplayName"));
+                classDescriptors, "Class.DisplayName"));
 
-            SelectedItems = vm.ToList();
+            SelectedItems = classDescriptors.ToList();
 
             SplitByLane = _defaultSplitByLane;
         }
