@@ -120,8 +120,8 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
         if (item.Model.Competition != _state.Competition)
             return false;
 
-        var competitor = _combined ? item.Model.CcClass : item.Model.Class;
-        if (_classTeamRequired && (competitor == null || item.Model.JumpingTeam == null && _state.Competition.EnableTeams))
+        var cls = _combined ? item.Model.CcClass : item.Model.Class;
+        if (_classTeamRequired && (cls == null || item.Model.JumpingTeam == null && _state.Competition.EnableTeams))
             return false;
 
         if (_customFilter != null && !_customFilter(item))
@@ -141,8 +141,8 @@ public class FilteredCompetitorView : SearchableViewWrapper<CompetitorVm>
                 switch (tObj)
                 {
                     case HillVm hill when item.Model.Class?.Hill != hill.Model:
-                    case ClassVm @class when competitor != @class.Model:
-                    case MasterClassVm mClass when competitor?.MasterClass != mClass.Model:
+                    case ClassVm @class when cls != @class.Model:
+                    case MasterClassVm mClass when cls?.MasterClass != mClass.Model:
                     case JumpingTeam team when item.Model.JumpingTeam != team:
                         return false;
                 }

@@ -7,7 +7,7 @@ internal class TimeStringHelper
 {
     private string? _timeString = null;
     private bool _timeInvalid;
-    private readonly string[] _dateFormats = ["HH:mm:ss", "HH:mm:ss.f"];
+    private readonly string[] _timeFormats = ["HH:mm:ss", "HH:mm:ss.f"];
 
     public string? TrySetValue(TimeSpan? value, string format = "hh\\:mm\\:ss\\.f")
     {
@@ -45,7 +45,7 @@ internal class TimeStringHelper
                 return true;
             }
 
-            var res = TimeOnly.TryParseExact(input, _dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out TimeOnly val);
+            var res = TimeOnly.TryParseExact(input, _timeFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out TimeOnly val);
             _timeInvalid = !res;
             if (res) time = val;
             return res;

@@ -348,9 +348,9 @@ public class CompetitorVm : StateEntityViewModel<Competitor, CompetitorComputed>
         get => _startTimeHelper.TrySetValue(CombinedStartTime, "HH:mm:ss");
         set
         {
-            if (_startTimeHelper.SetInput(value, out TimeOnly? timeSpan))
+            if (_startTimeHelper.SetInput(value, out TimeOnly? time))
             {
-                CombinedStartTime = timeSpan;
+                CombinedStartTime = time;
                 CalculateCombined();
             }
         }
@@ -363,9 +363,9 @@ public class CompetitorVm : StateEntityViewModel<Competitor, CompetitorComputed>
         get => _finishTimeHelper.TrySetValue(CombinedFinishTime, "HH:mm:ss.f");
         set
         {
-            if (_finishTimeHelper.SetInput(value, out TimeOnly? timeSpan))
+            if (_finishTimeHelper.SetInput(value, out TimeOnly? time))
             {
-                CombinedFinishTime = timeSpan;
+                CombinedFinishTime = time;
                 if (CombinedFinishTime == null)
                     RunTimeString = null;
 

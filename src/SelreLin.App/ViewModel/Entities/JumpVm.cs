@@ -405,9 +405,9 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
 
     private bool PromptDnsUpdateAll()
     {
-        var competitionJumps = Model.Competitor.Jumps;
+        var competitorJumps = Model.Competitor.Jumps;
         var newStatus = DNS ? StatusFlag.None : StatusFlag.DNS;
-        if (!competitionJumps.Any(x => x != Model && x.Status != newStatus))
+        if (!competitorJumps.Any(x => x != Model && x.Status != newStatus))
         {
             // Skip dialog because other jumps are the same or there aren't any
             return false;
@@ -419,7 +419,7 @@ public class JumpVm : StateEntityViewModel<Jump, JumpComputed>
             return false;
         }
 
-        foreach (Jump jump in competitionJumps)
+        foreach (Jump jump in competitorJumps)
         {
             jump.Status = newStatus;
         }

@@ -73,7 +73,7 @@ namespace SelreLin.App.ViewModel.Pages
                 if (_competitionTabIndex == value)
                     return;
                 _entityLayer.SaveChanges();
-                if (value + 4 == 9 &&
+                if (value + (int)MainViewModel.Tab.CompetitionInfo == (int)MainViewModel.Tab.CompetitionJumping &&
                     !_state.Competition.RoundsOrdered.Any())
                 {
                     // Needs to be delayed so the UI has time to update before displaying the modal
@@ -92,17 +92,16 @@ namespace SelreLin.App.ViewModel.Pages
 
         public void SetTab(MainViewModel.Tab tab)
         {
-            var value = (int)tab;
             if (tab == MainViewModel.Tab.CompetitionCrossCountry && Competition.Type != CompetitionType.Combined)
                 return;
-            CompetitionTabIndex = value - 4;
+            CompetitionTabIndex = (int)tab - (int)MainViewModel.Tab.CompetitionInfo;
         }
 
         public void Focused() => FocusCurrentTab();
 
         private void FocusCurrentTab()
         {
-            switch ((MainViewModel.Tab)(CompetitionTabIndex + 4))
+            switch ((MainViewModel.Tab)(CompetitionTabIndex + (int)MainViewModel.Tab.CompetitionInfo))
             {
                 case MainViewModel.Tab.CompetitionClasses:
                     ClassesPageContext.Focused();
@@ -354,26 +353,26 @@ namespace SelreLin.App.ViewModel.Pages
                 _state.Compute.Recompute(ComputeMode.All);
                 if (dialog.LapIndex == -1)
                 {
-                    var competitorsWithIncompleteTimingData = dialog.SelectedClasses
+                    var competitors = dialog.SelectedClasses
                         .SelectMany(x => x.Competitors)
                         .ToList();
-                    if (competitorsWithIncompleteTimingData.Any(x => x.Model is not { CombinedBib: not null, CombinedStartTime: not null, CombinedGate: not null }) &&
+                    if (competitors.Any(x => x.Model is not { CombinedBib: not null, CombinedStartTime: not null, CombinedGate: not null }) &&
                         Show(R.CcJumpStartClockMissing.Get(), R.ErrorTitleWarning.Get(), MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
                         return;
                     ImportExportDialog.ShowExportDialog(
-                        new StartClockExporter(competitorsWithIncompleteTimingData, dialog.SplitByLane));
+                        new StartClockExporter(competitors, dialog.SplitByLane));
                 }
                 else
                 {
-                    var lapsWithIncompleteTimingData = _state.Competition.CombinedCompetitors
+                    var laps = _state.Competition.CombinedCompetitors
                         .Select(x => x.Laps.FirstOrDefault(l => l.OrderIndex == dialog.LapIndex))
                         .WhereNotNull()
                         .Where(x => _state.Compute[x].IsValid)
                         .ToList();
-                    if (lapsWithIncompleteTimingData.Any(x => x is not { Bib: not null, StartTime: not null, Gate: not null }) &&
+                    if (laps.Any(x => x is not { Bib: not null, StartTime: not null, Gate: not null }) &&
                         Show(R.CcJumpStartClockMissing.Get(), R.ErrorTitleWarning.Get(), MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
                         return;
-                    ImportExportDialog.ShowExportDialog(new StartClockExporter(_state.Compute, lapsWithIncompleteTimingData,
+                    ImportExportDialog.ShowExportDialog(new StartClockExporter(_state.Compute, laps,
                         dialog.SplitByLane));
                 }
             }

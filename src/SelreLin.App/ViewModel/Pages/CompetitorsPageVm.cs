@@ -103,18 +103,18 @@ public partial class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBas
         bool includeReference = State.Competition.Classes.SelectMany(x => x.Competitors).Select(x => x.DataCompetitor).ContainsDuplicates();
         var classes = VmRepo.Classes.OrderBy(x => x.DisplayName);
 
-        BibNumberDialogVm bibAssigner = Competition.Model.CrossCountryStart switch
+        BibNumberDialogVm dialogVm = Competition.Model.CrossCountryStart switch
         {
             true => new(includeReference, false, classes, AssignmentMethod.StartPoints),
             false => new(includeReference, Settings.Default.EnableSeeding, classes, AssignmentMethod.Random, AssignmentMethod.Name),
         };
 
         // Show bib assignment dialog and verify result
-        if (new InputDialogService().ShowDialog(R.AssignBibs, bibAssigner) != true)
+        if (new InputDialogService().ShowDialog(R.AssignBibs, dialogVm) != true)
         {
             return;
         }
-        var selectedClasses = bibAssigner.GetSelectedClasses();
+        var selectedClasses = dialogVm.GetSelectedClasses();
         if (!VerifyBibNumberAssignment(selectedClasses))
         {
             return;
@@ -122,8 +122,8 @@ public partial class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBas
 
         // Do the assignment
         var classesModel = selectedClasses.Select(x => x.Model);
-        BibNumberAssigner bibs = new(State.Compute);
-        bibs.Assign(classesModel, bibAssigner.Bib ?? 1, bibAssigner.Method, bibAssigner.ReuseMode);
+        BibNumberAssigner bibAssigner = new(State.Compute);
+        bibAssigner.Assign(classesModel, dialogVm.Bib ?? 1, dialogVm.Method, dialogVm.ReuseMode);
         FilteredCompetitors.Refresh();
     }
 
@@ -153,13 +153,13 @@ public partial class CompetitorsPageVm : CompetitionViewModel.CompetitionPageBas
         {
             return;
         }
-        DataCompetitorVm? current = competitor.DataCompetitor is not null
+        DataCompetitorVm? replacement = competitor.DataCompetitor is not null
                                         ? DialogHelpers.SelectCompetitor(R.SelectSportsman.Get(), competitor.DataCompetitor)
                                         : DialogHelpers.SelectCompetitor(R.SelectSportsman.Get());
 
-        if (current is not null)
+        if (replacement is not null)
         {
-            competitor.Model.DataCompetitor = current.Model;
+            competitor.Model.DataCompetitor = replacement.Model;
             EntityLayer.SaveChanges();
         }
     }

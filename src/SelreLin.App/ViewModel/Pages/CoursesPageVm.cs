@@ -17,9 +17,7 @@ public partial class CoursesPageVm : MainViewModel.PageBase
     public CoursesPageVm(MainViewModel mainContext)
         : base(mainContext)
     {
-        var col = EntityRepository.Courses;
-        var colId = col!.WrapViewSearchable(x => x.Name, x => x.Name);
-        FilteredCourses = colId;
+        FilteredCourses = EntityRepository.Courses.WrapViewSearchable(x => x.Name, x => x.Name);
     }
 
     public void Focused()

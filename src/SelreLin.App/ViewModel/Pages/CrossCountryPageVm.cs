@@ -346,11 +346,11 @@ namespace SelreLin.App.ViewModel.Pages {
             SetPropertyChanged(nameof(LapIndexSynced));
         }
 
-        private void ServerManager_ReceivedAnyTiming(object sender, TimingEventArgs[] events) {
+        private void ServerHandler_ReceivedAnyTiming(object sender, TimingEventArgs[] events) {
             // Limit the number of log events
-            IEnumerable<TimingEventArgs> skipped = events.Skip(Math.Max(0, events.Length - MaxLogEvents));
+            IEnumerable<TimingEventArgs> latestEvents = events.Skip(Math.Max(0, events.Length - MaxLogEvents));
             List<TimingEventVm> entries = new();
-            foreach (TimingEventArgs e in skipped) {
+            foreach (TimingEventArgs e in latestEvents) {
                 if (e.HasWarning && e.SuppressWarnings) {
                     continue;
                 }
@@ -458,7 +458,7 @@ namespace SelreLin.App.ViewModel.Pages {
             State.CompetitionTypeChanged -= State_CompetitionTypeChanged;
             State.CombinedFormatChanged -= State_CombinedFormatChanged;
             State.CurrentLapChanged -= State_CurrentLapChanged;
-            State.ServerHandler.ReceivedAnyTiming -= ServerManager_ReceivedAnyTiming;
+            State.ServerHandler.ReceivedAnyTiming -= ServerHandler_ReceivedAnyTiming;
 
             DefaultCompetitors.Detach();
             SplitCompetitors.Detach();

@@ -241,8 +241,8 @@ namespace SelreLin.App.ViewModel.Pages
         ? new[] { dialogVm.SelectedTeamClass.Model }
         : State.Competition.TeamClasses;
 
-      var compute = new BibNumberAssigner(State.Compute);
-      compute.AssignTeamCc(teamClasses, dialogVm.Bib ?? 1, dialogVm.Method);
+      var bibAssigner = new BibNumberAssigner(State.Compute);
+      bibAssigner.AssignTeamCc(teamClasses, dialogVm.Bib ?? 1, dialogVm.Method);
 
       WarnOnMissingGroupBibs();
     }

@@ -382,7 +382,7 @@ public partial class JumpingPageVm : CompetitionViewModel.CompetitionPageBase
 
     private void SetStyle(JumpVm? jump, int index)
     {
-        int maxHillPoints = 20;
+        const int maxStylePoints = 20;
 
         if (jump == null)
         {
@@ -406,7 +406,7 @@ public partial class JumpingPageVm : CompetitionViewModel.CompetitionPageBase
             total = vm.Flight.GetValueOrDefault() + vm.Landing.GetValueOrDefault() + vm.Outrun.GetValueOrDefault();
         }
 
-        jump.Model.SetStyle(index, maxHillPoints - total, vm.Flight, vm.Landing, vm.Outrun);
+        jump.Model.SetStyle(index, maxStylePoints - total, vm.Flight, vm.Landing, vm.Outrun);
         State.Compute.RecomputeByJump(jump.Model);
     }
 

@@ -25,7 +25,7 @@ public partial class MainViewModel
     private void About() => new AboutDialogService().ShowDialog(R.AboutSelreLin.Get(), new AboutDialogVm());
 }
 
-// the report menu of the open competition, made by the first commit's ReportManager
+// the report menu of the open competition, made by ReportManager
 public partial class CompetitionViewModel
 {
     public IEnumerable<object> ReportItems => new ReportManager(_state).GenerateItems().ToList();

@@ -27,7 +27,7 @@ public partial class OfficialsPageVm : CompetitionViewModel.CompetitionPageBase
     public OfficialsPageVm(CompetitionViewModel competitionContext) :
         base(competitionContext)
     {
-        this.HillsInfo = VmRepo.HillsInfo.WrapView(x => (x.Hill.KPoint as IComparable));
+        this.HillsInfo = VmRepo.HillsInfo.WrapView(x => x.Hill.KPoint);
     }
 
     public ViewWrapper<HillInfoVm> HillsInfo { get; }
@@ -138,19 +138,15 @@ public partial class OfficialsPageVm : CompetitionViewModel.CompetitionPageBase
         if (SelectedHill == null)
             return;
         var hillInfo = SelectedHill.Model;
-        string desigNum = hillInfo.GetDesignation(a),
+        string designation = hillInfo.GetDesignation(a),
             person = hillInfo.GetPerson(a);
-        string designation, person1;
         bool jury = hillInfo.GetJury(a);
-
-        person1 = person;
-        designation = desigNum;
 
         hillInfo.SetDesignation(a, hillInfo.GetDesignation(b));
         hillInfo.SetPerson(a, hillInfo.GetPerson(b));
         hillInfo.SetJury(a, hillInfo.GetJury(b));
         hillInfo.SetDesignation(b, designation);
-        hillInfo.SetPerson(b, person1);
+        hillInfo.SetPerson(b, person);
         hillInfo.SetJury(b, jury);
     }
 

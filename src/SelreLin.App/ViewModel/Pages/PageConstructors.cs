@@ -6,7 +6,7 @@ using SelreLin.MVVM;
 
 namespace SelreLin.App.ViewModel.Pages;
 
-// The constructors CompetitionViewModel calls; the first commit's page files have none.
+// The page view models' constructors that CompetitionViewModel calls.
 public partial class InformationPageVm
 {
     public InformationPageVm(CompetitionViewModel competitionContext) : base(competitionContext)
@@ -61,7 +61,7 @@ public partial class CrossCountryPageVm
         State.CompetitionTypeChanged += State_CompetitionTypeChanged;
         State.CombinedFormatChanged += State_CombinedFormatChanged;
         State.CurrentLapChanged += State_CurrentLapChanged;
-        State.ServerHandler.ReceivedAnyTiming += ServerManager_ReceivedAnyTiming;
+        State.ServerHandler.ReceivedAnyTiming += ServerHandler_ReceivedAnyTiming;
         UpdateLapFilter();
     }
 }
