@@ -70,7 +70,7 @@ public class CompetitorImporter : ICsvImporter
 
                 ConflictsResolver.ConflictGroup<Competitor> cag1 = _conflictsResolver.Add(competitor, dataCompetitor.Fullname);
                 if (!_competition.EnableTeams && int.TryParse(record.Bib, out int bib))
-                    cag1.AutoResolve(R.CompetitorBib.Get(), () => competitor.Bib, (int?)bib, null, true);
+                    cag1.AutoResolve(R.CompetitorBib.Get(), () => competitor.Bib, bib, null, true);
                 cag1.AutoResolve(R.CompetitorClass.Get(), () => competitor.Class, cls, x => x?.DisplayName, true);
 
                 if (reader.HeaderRecord?.Contains("NC") ?? false)

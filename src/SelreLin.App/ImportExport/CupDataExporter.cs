@@ -63,7 +63,7 @@ public class CupDataExporter : ICsvExporter
 			if (c.DataCompetitor is not DataCompetitor d)
 				continue;
 			var compute = Compute[c];
-			var pointScale = exportUsingClasses ? compute.JumpingOnlyRank : compute.ConditionalRank;
+			var rank = exportUsingClasses ? compute.JumpingOnlyRank : compute.ConditionalRank;
 			data.Add(new IntermediateCupData
 			(
 				d.FISCode,
@@ -76,9 +76,9 @@ public class CupDataExporter : ICsvExporter
 				d.Team,
 				d.Nation,
 				GetClass(c)?.CupGroup ?? default,
-				IntermediateCupData.LookupPoints(pointScale, cupTypeRc),
+				IntermediateCupData.LookupPoints(rank, cupTypeRc),
 				GetFlags(c),
-				pointScale
+				rank
 			));
 		}
 		IntermediateCupData.Export(writer, iComp, data.OrderBy(x => x.Group).ThenByDescending(x => x.Points));

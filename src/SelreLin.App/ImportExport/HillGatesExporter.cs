@@ -29,14 +29,12 @@ namespace SelreLin.App.ImportExport
         /// <inheritdoc />
         public void Export(CsvWriter writer)
         {
-            var enumerable = distances
+            writer.WriteRecords(distances
                 .Select((x, i) => new IntermediateHillGate()
                 {
                     Gates = $"{i + 1}-{i + 2}",
                     Distance = x,
-                });
-
-            writer.WriteRecords(enumerable);
+                }));
         }
     }
 

@@ -81,8 +81,7 @@ namespace SelreLin.App.ImportExport
             ds.WriteXml(memStream);
             memStream.Seek(0, SeekOrigin.Begin);
             var tempXml = XDocument.Load(memStream);
-            var version = Application.ProductVersion;
-            tempXml.Root.SetAttributeValue("version", version);
+            tempXml.Root.SetAttributeValue("version", Application.ProductVersion);
             tempXml.Save(fileName);
         }
 
@@ -96,7 +95,7 @@ namespace SelreLin.App.ImportExport
         private DataTable ToDataTable<T>(IEnumerable<T> data, string tableName = null)
         {
             PropertyInfo[] props = typeof(T).GetProperties();
-            var propPairs = new List<PropertyInfo>();
+            var columnProps = new List<PropertyInfo>();
 
             if (tableName == null)
             {
@@ -125,13 +124,13 @@ namespace SelreLin.App.ImportExport
                         columnType = typeof(string);
                     }
                     table.Columns.Add(prop.Name, columnType);
-                    propPairs.Add(prop);
+                    columnProps.Add(prop);
                 }
                 else if (prop.PropertyType.IsEnum)
                 {
                     var columnType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
                     table.Columns.Add(prop.Name, columnType);
-                    propPairs.Add(prop);
+                    columnProps.Add(prop);
                 }
             }
 
@@ -143,15 +142,15 @@ namespace SelreLin.App.ImportExport
                 }
                 DataRow row = table.NewRow();
 
-                foreach (var pair in propPairs)
+                foreach (var prop in columnProps)
                 {
-                    Type itemType = Nullable.GetUnderlyingType(pair.PropertyType) ?? pair.PropertyType;
-                    object value = pair.GetValue(item);
+                    Type itemType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                    object value = prop.GetValue(item);
                     if (itemType == typeof(TimeOnly))
                     {
                         value = (value as TimeOnly?)?.ToString(@"HH\:mm\:ss\.fff", System.Globalization.CultureInfo.InvariantCulture);
                     }
-                    row[pair.Name] = value ?? DBNull.Value;
+                    row[prop.Name] = value ?? DBNull.Value;
                 }
                 table.Rows.Add(row);
             }

@@ -106,8 +106,7 @@ namespace SelreLin.App.ImportExport
                     _idEntityMaps.Add(tableName, new Dictionary<object, object>());
                 }
 
-                object property = row[columnName];
-                _idEntityMaps[tableName].Add(row["Id"], property);
+                _idEntityMaps[tableName].Add(row["Id"], row[columnName]);
             }
         }
 

@@ -269,18 +269,18 @@ public static class SportsAdmin
                 }
                 else
                 {
-                    var compClass = competition.Competitors
+                    var existingCompetitor = competition.Competitors
                         .OrderBy(x => x.Class == null)
                         .FirstOrDefault(x => x.DataCompetitor == competitor && (x.Class == cls || x.Class == null));
-                    if (compClass == null)
+                    if (existingCompetitor == null)
                     {
                         AddCompetitor(saCompetitor, competitor, cls, jumpingTeam, competition);
                     }
                     else
                     {
-                        compClass.HasLicense = saCompetitor.HasLicense;
-                        compClass.Class ??= cls;
-                        compClass.JumpingTeam ??= jumpingTeam;
+                        existingCompetitor.HasLicense = saCompetitor.HasLicense;
+                        existingCompetitor.Class ??= cls;
+                        existingCompetitor.JumpingTeam ??= jumpingTeam;
                     }
                 }
             }

@@ -78,8 +78,7 @@ public class StartClockExporter : IFileExporter
         var bib = entry.Bib.ToString().PadLeft(4);
         var clockTime = entry.StartTime.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         var gate = entry.Gate.ToString();
-        var line = string.Join(";", bib, clockTime, gate, "");
-        writer.Write(line + "\r\n");
+        writer.Write(string.Join(";", bib, clockTime, gate, "") + "\r\n");
     }
 
     private class Entry

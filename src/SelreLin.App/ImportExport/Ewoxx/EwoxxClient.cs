@@ -119,7 +119,7 @@ public class EwoxxClient : ServerBase
         {
             bool isCurrent = jump == CurrentJump;
             bool isNext = jump == NextJump;
-            bool isCurrentOnly = !isCurrent;
+            bool isCorrection = !isCurrent;
 
             // This edit affects the current athlete
             if (!hasCurrent && (isCurrent || isNext) && edit.Has(PropertyName.ComputedGateOrPending, PropertyName.ComputedJuryGateOrPending))
@@ -131,11 +131,11 @@ public class EwoxxClient : ServerBase
 
             if (edit.Has(PropertyName.Speed))
             {
-                SendSpeed(jump, isCurrentOnly);
+                SendSpeed(jump, isCorrection);
             }
             if (edit.Has(PropertyName.Distance))
             {
-                SendDistance(jump, isCurrentOnly);
+                SendDistance(jump, isCorrection);
             }
 
             // The following do not apply to FoJu
@@ -143,35 +143,35 @@ public class EwoxxClient : ServerBase
             {
                 if (edit.Has(PropertyName.Wind))
                 {
-                    SendWind(jump, isCurrentOnly);
+                    SendWind(jump, isCorrection);
                 }
                 if (edit.Has(PropertyName.StyleA))
                 {
-                    SendJudgePoints(jump, 0, isCurrentOnly);
+                    SendJudgePoints(jump, 0, isCorrection);
                 }
                 if (edit.Has(PropertyName.StyleB))
                 {
-                    SendJudgePoints(jump, 1, isCurrentOnly);
+                    SendJudgePoints(jump, 1, isCorrection);
                 }
                 if (edit.Has(PropertyName.StyleC))
                 {
-                    SendJudgePoints(jump, 2, isCurrentOnly);
+                    SendJudgePoints(jump, 2, isCorrection);
                 }
                 if (edit.Has(PropertyName.StyleD))
                 {
-                    SendJudgePoints(jump, 3, isCurrentOnly);
+                    SendJudgePoints(jump, 3, isCorrection);
                 }
                 if (edit.Has(PropertyName.StyleE))
                 {
-                    SendJudgePoints(jump, 4, isCurrentOnly);
+                    SendJudgePoints(jump, 4, isCorrection);
                 }
                 if (edit.Has(PropertyName.Status, PropertyName.Reason))
                 {
-                    SendIrm(jump, isCurrentOnly);
+                    SendIrm(jump, isCorrection);
                 }
                 if (edit.Has(PropertyName.Fall))
                 {
-                    SendFall(jump, isCurrentOnly);
+                    SendFall(jump, isCorrection);
                 }
             }
         }
@@ -368,8 +368,8 @@ public class EwoxxClient : ServerBase
     private void SendBaseInfo()
     {
         var slm = _state.StartLightsManager;
-        var round = _state.CurrentClassRound;
-        if (round is null)
+        var classRound = _state.CurrentClassRound;
+        if (classRound is null)
         {
             return;
         }
@@ -389,7 +389,7 @@ public class EwoxxClient : ServerBase
             ? slm.ShortStart ? config.Short1 : config.Time1
             : slm.DisplayStageTime;
 
-        var message = CreateMessage(ExmMessageType.Base_info, round.Round);
+        var message = CreateMessage(ExmMessageType.Base_info, classRound.Round);
         message.BaseInfo = new()
         {
             Startlight = new()
@@ -410,7 +410,7 @@ public class EwoxxClient : ServerBase
             {
                 TanWind3 = _state.CurrentWind?.Tws ?? 0m,
             },
-            BaseGate = round.BaseGate ?? 0,
+            BaseGate = classRound.BaseGate ?? 0,
         };
         PostMessage(message);
     }

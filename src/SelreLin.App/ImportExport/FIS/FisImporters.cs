@@ -88,9 +88,9 @@ public class FisAthletesImporter : ICsvImporter
     
     private DataCompetitor ImportDataCompetitor(FisCompetitionAthleteData entry)
     {
-        var split = entry.Lastname?.ToTitleCase();
+        var lastname = entry.Lastname?.ToTitleCase();
         
-        var dataCompetitor = _entityLayer.FindOrAddDataCompetitor(entry.Firstname ?? "", split ?? "", entry.Fiscode);
+        var dataCompetitor = _entityLayer.FindOrAddDataCompetitor(entry.Firstname ?? "", lastname ?? "", entry.Fiscode);
         var group = _conflictsResolver.Add(dataCompetitor, dataCompetitor.Fullname);
 
         group.AutoResolve(
@@ -284,30 +284,30 @@ public class FisNamesImporter : ICsvImporter
 
     private void HandleEntry(int? fisCode, string? firstname, string? lastname, string? nation)
     {
-        var entry = _entityLayer.DataCompetitors.FirstOrDefault(x => x.FISCode == fisCode);
+        var dataCompetitor = _entityLayer.DataCompetitors.FirstOrDefault(x => x.FISCode == fisCode);
         
-        if (entry is null)
+        if (dataCompetitor is null)
         {
             return;
         }
         
-        var group = _conflictsResolver.Add(entry, entry.Fullname);
+        var group = _conflictsResolver.Add(dataCompetitor, dataCompetitor.Fullname);
 
         group.AutoResolve(
             R.Firstname.Get(),
-            () => entry.FisFirstname,
+            () => dataCompetitor.FisFirstname,
             firstname
         );
         
         group.AutoResolve(
             R.Lastname.Get(),
-            () => entry.FisLastname,
+            () => dataCompetitor.FisLastname,
             lastname
         );
         
         group.AutoResolve(
             R.Nation.Get(),
-            () => entry.Nation,
+            () => dataCompetitor.Nation,
             nation
         );
     }

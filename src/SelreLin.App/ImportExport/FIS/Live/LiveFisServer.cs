@@ -226,9 +226,9 @@ public class LiveFisServer : ServerBase
 
     public Task SendRawAsync(string xml)
     {
-        var trail = $"<?xml version=\"1.0\" encoding=\"utf-8\"?><livetiming codex=\"{_settings.Codex}\" passwd=\"{_settings.Password}\" sequence=\"{0}\" timestamp=\"{DateTime.UtcNow:HH:mm:ss}\">";
+        var header = $"<?xml version=\"1.0\" encoding=\"utf-8\"?><livetiming codex=\"{_settings.Codex}\" passwd=\"{_settings.Password}\" sequence=\"{0}\" timestamp=\"{DateTime.UtcNow:HH:mm:ss}\">";
         var end = "</livetiming>";
-        xml = trail + xml + end;
+        xml = header + xml + end;
         return _sender.SendRawAsync(xml);
     }
 
@@ -378,8 +378,7 @@ public class LiveFisServer : ServerBase
                 var laps = _compute[competitor.Model.LapsOrdered];
                 for (int i = 0; i < laps.Count; ++i)
                 {
-                    var lap = laps[i];
-                    FillCcInter(raceEvent, lap, i + 1, null);
+                    FillCcInter(raceEvent, laps[i], i + 1, null);
                 }
             }
         }
@@ -394,8 +393,7 @@ public class LiveFisServer : ServerBase
         var raceEvent = new Raceevent();
         foreach (var edit in edits)
         {
-            var competitor = edit.Item;
-            anyRealResults |= FillCcStatus(raceEvent, _compute[competitor], edit);
+            anyRealResults |= FillCcStatus(raceEvent, _compute[edit.Item], edit);
         }
 
         if (!anyRealResults)
@@ -423,8 +421,8 @@ public class LiveFisServer : ServerBase
         var total = ConvertTime(competitor.TotalTime);
         if (rank != null && total != null)
         {
-            var time = ConvertTime(competitor.TotalTimeBehind);
-            var finish = new Raceevent.Finish { bib = bib.Value, time = total, diff = time, rank = rank.Value };
+            var diff = ConvertTime(competitor.TotalTimeBehind);
+            var finish = new Raceevent.Finish { bib = bib.Value, time = total, diff = diff, rank = rank.Value };
             raceEvent.FinishList.Add(finish);
 
             if (competitor.PhotoFinish)
@@ -554,7 +552,7 @@ public class LiveFisServer : ServerBase
 
     private Raceinfo CreateCcRaceInfo(Class cls, int runno, FisRunDiscipline runDiscipline)
     {
-        const int meterValue = 1000;
+        const int metersPerKilometer = 1000;
 
         var result = new Raceinfo(
             _competition.Name,
@@ -577,14 +575,14 @@ public class LiveFisServer : ServerBase
                 racedef.InterList.Add(new Raceinfo.Run.Racedef.RacedefInter
                 {
                     i = lap.OrderIndex + 1,
-                    distance = lap.Distance * meterValue ?? 0,
+                    distance = lap.Distance * metersPerKilometer ?? 0,
                 });
             }
         }
 
         racedef.finish = new Raceinfo.Run.Racedef.RacedefFinish
         {
-            distance = cls.ActualDistance * meterValue ?? 0
+            distance = cls.ActualDistance * metersPerKilometer ?? 0
         };
 
         var course = cls.ActualCourse;
@@ -810,8 +808,6 @@ public class LiveFisServer : ServerBase
 
     private bool FillJudgeEvents(Raceevent raceEvent, JumpComputed jumpComputed, int bib)
     {
-        int minimumJudgeOrder = 1;
-
         var jump = jumpComputed.Model;
         int minIndex = -1;
         int maxIndex = -1;
@@ -831,7 +827,7 @@ public class LiveFisServer : ServerBase
             var max = values.Max();
 
             minIndex = Array.LastIndexOf(values, min);
-            values[minIndex] = max + minimumJudgeOrder;
+            values[minIndex] = max + 1;
 
             maxIndex = Array.LastIndexOf(values, max);
 
