@@ -4,7 +4,7 @@ using SelreLin.Core.Data;
 using SelreLin.Live.Types;
 using SelreLin.Live.Types.StartLights;
 using SelreLin.Lib;
-using Nito.AsyncEx;
+
 using static SelreLin.App.Net.ServerHandler;
 using System;
 using System.Linq;
@@ -39,7 +39,7 @@ namespace SelreLin.App.Net
             _state.ServerHandler.CcCompetitorFinished += Handler_CcCompetitorFinished;
             _state.StartLightsManager.CoachRequestAccepted += StartLightsManager_CoachRequestAccepted;
 
-            _runner = new CancelableRunner(CheckForChanges, _updateInterval, (AsyncAutoResetEvent)null);
+            _runner = new CancelableRunner(CheckForChanges, _updateInterval);
         }
 
         public event EventHandler<LiveDataChangedEventArgs> DataChanged;

@@ -176,8 +176,7 @@ public class ServerHandler : IAsyncDisposable
                 }
             }
 
-            var classCollection = dirtyClasses.Select(x => x.Key);
-            _state.Compute.RecomputeByClasses(classCollection, ComputeMode.Jumping);
+            _state.Compute.RecomputeByClasses(dirtyClasses.Select(x => x.Key), ComputeMode.Jumping);
         }
         catch (Exception ex)
         {
@@ -212,8 +211,8 @@ public class ServerHandler : IAsyncDisposable
 
         if (matchingJumps.Count > 1)
         {
-            var competition = _state.CurrentClass;
-            var jump = matchingJumps.FirstOrDefault(x => x.Competitor.Class == competition);
+            var currentClass = _state.CurrentClass;
+            var jump = matchingJumps.FirstOrDefault(x => x.Competitor.Class == currentClass);
             if (jump != null)
             {
                 return jump;
@@ -579,9 +578,9 @@ public class ServerHandler : IAsyncDisposable
                 var time = e.Time?.ToTimeOnly();
                 if (e.Type is TimingType.RunTime or TimingType.FinishOffset or TimingType.SplitRunTime)
                 {
-                    var startTimeDiff = e.ReferenceTime ?? competitor.ClassStartTime;
-                    time = startTimeDiff != null
-                        ? startTimeDiff.Value.AddNull(e.Time)
+                    var startTime = e.ReferenceTime ?? competitor.ClassStartTime;
+                    time = startTime != null
+                        ? startTime.Value.AddNull(e.Time)
                         : null;
                 }
 
@@ -610,9 +609,9 @@ public class ServerHandler : IAsyncDisposable
                 var time = e.Time?.ToTimeOnly();
                 if (e.Type == TimingType.SplitRunTime)
                 {
-                    var startTimeDiff = e.ReferenceTime ?? competitor.ClassStartTime;
-                    time = startTimeDiff != null
-                        ? startTimeDiff.Value.AddNull(e.Time)
+                    var startTime = e.ReferenceTime ?? competitor.ClassStartTime;
+                    time = startTime != null
+                        ? startTime.Value.AddNull(e.Time)
                         : null;
                 }
 
@@ -715,8 +714,8 @@ public class ServerHandler : IAsyncDisposable
             }
             else
             {
-                var startTimeDiff = e.ReferenceTime ?? lapInfo?.StartTime;
-                var time = startTimeDiff != null ? startTimeDiff.Value.AddNull(e.Time) : null;
+                var startTime = e.ReferenceTime ?? lapInfo?.StartTime;
+                var time = startTime != null ? startTime.Value.AddNull(e.Time) : null;
 
                 if (time == null)
                 {
@@ -804,10 +803,7 @@ public class ServerHandler : IAsyncDisposable
             return false;
         }
 
-        var startTimeOnly = startTime.Value;
-        var finishTimeOnly = finishTime;
-
-        return finishTimeOnly < startTimeOnly;
+        return finishTime < startTime.Value;
     }
 
     private bool CanSetTime(TimeOnly? time, TimeSpan? newTime, bool checkBeforeOnly = true)

@@ -806,15 +806,15 @@ public class StartLightsManager : PropertyChangedBase, IStartLightsManager, IDis
 
         try
         {
-            var res = _state.CurrentJump != null &&
+            var forejumpMismatch = _state.CurrentJump != null &&
                 NextJump != null &&
                 _state.CurrentJump.IsForejump != NextJump.IsForejump;
 
             if (AutoDataReady)
                 DataReady = _state.CurrentJump == NextJump
-                    || res;
+                    || forejumpMismatch;
 
-            if (DataReady || res)
+            if (DataReady || forejumpMismatch)
                 AutoSetNextJump(msg);
 
             UpdateControl(msg);

@@ -218,8 +218,8 @@ public static class TvDataHelpers
 	private static StyleType[] GetStyle(Jump jump, HillInfo? hillInfo, bool hasFinished, bool resultsValid)
 	{
 		const int delta = 1;
-		var highest = -1;
-		var lowest = -1;
+		var lowestIndex = -1;
+		var highestIndex = -1;
 
 		if (!resultsValid)
 		{
@@ -235,18 +235,18 @@ public static class TvDataHelpers
 			var min = styles.Min();
 			var max = styles.Max();
 
-			highest = Array.LastIndexOf(styles, min);
-			styles[highest] = max + delta;
-			lowest = Array.LastIndexOf(styles, max);
+			lowestIndex = Array.LastIndexOf(styles, min);
+			styles[lowestIndex] = max + delta;
+			highestIndex = Array.LastIndexOf(styles, max);
 		}
 
 		return
 		[
-			new(jump.StyleA, !hasFinished || highest != 0 && lowest != 0),
-			new(jump.StyleB, !hasFinished || highest != 1 && lowest != 1),
-			new(jump.StyleC, !hasFinished || highest != 2 && lowest != 2),
-			new(jump.StyleD, !hasFinished || highest != 3 && lowest != 3),
-			new(jump.StyleE, !hasFinished || highest != 4 && lowest != 4),
+			new(jump.StyleA, !hasFinished || lowestIndex != 0 && highestIndex != 0),
+			new(jump.StyleB, !hasFinished || lowestIndex != 1 && highestIndex != 1),
+			new(jump.StyleC, !hasFinished || lowestIndex != 2 && highestIndex != 2),
+			new(jump.StyleD, !hasFinished || lowestIndex != 3 && highestIndex != 3),
+			new(jump.StyleE, !hasFinished || lowestIndex != 4 && highestIndex != 4),
 		];
 	}
 

@@ -372,25 +372,25 @@ public class TvDataProvider : ITvDataProvider
 
     private Class FindClass(int? id)
     {
-        Class round = (id is null
+        Class cls = (id is null
                     ? _state.CurrentClass
                     : _state.Competition.Classes.FirstOrDefault(x => x.Id == id))
                     ?? throw new Exception("Class not found");
-        return round;
+        return cls;
     }
 
     private Class FindGroup(int? id)
     {
-        Class round = (id is null
+        Class group = (id is null
                     ? _state.CurrentClass
                     : _state.Competition.Classes.FirstOrDefault(x => x.Id == id))
                     ?? throw new Exception("Group not found");
-        return round;
+        return group;
     }
 
     private Class? FindGroupOpt(int? id)
     {
-        if (id == -1)
+        if (id == ITvDataProvider.IdAll)
             return null;
 
         return FindGroup(id);
@@ -398,20 +398,20 @@ public class TvDataProvider : ITvDataProvider
 
     private TeamClass FindTeamClass(int? id)
     {
-        TeamClass round = (id is null
+        TeamClass teamClass = (id is null
                     ? _state.CurrentTeamClass
                     : _state.Competition.TeamClasses.FirstOrDefault(x => x.Id == id))
                     ?? throw new Exception("Team class not found");
-        return round;
+        return teamClass;
     }
 
     private Competitor FindCompetitor(int? id)
     {
-        Competitor round = (id is null
+        Competitor competitor = (id is null
                     ? _state.CurrentCompetitor
                     : _state.Competition.Competitors.FirstOrDefault(x => x.Id == id))
                     ?? throw new Exception("Athlete not found");
-        return round;
+        return competitor;
     }
 
     private IEnumerable<Jump> FindValidJumpsTeam(TeamClass teamClass, Round round, Class? group)

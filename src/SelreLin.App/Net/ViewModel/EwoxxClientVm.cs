@@ -391,11 +391,11 @@ public partial class EwoxxClientVm : ServerVm<EwoxxClient>
             "X" => "Mixed",
             _ => "Mixed"
         };
-        Class? cid = state.Competition.Classes.FirstOrDefault(x => x.Name == className);
-        if (cid is null)
-            cid = state.EntityLayer.AddClass(new Class(comp, null, null, null, className));
+        Class? cls = state.Competition.Classes.FirstOrDefault(x => x.Name == className);
+        if (cls is null)
+            cls = state.EntityLayer.AddClass(new Class(comp, null, null, null, className));
         
-        return cid;
+        return cls;
     }
 
     private static DateTime? GetHeatStartTime(ExmSchedule schedule)
@@ -544,11 +544,11 @@ public partial class EwoxxClientVm : ServerVm<EwoxxClient>
             };
             group.AutoResolve(R.FieldGender.Get(), () => dataCompetitor.Gender, gender, x => x == Gender.None, x => x.GetDescription(), forceNew: false);
                 
-            Competitor? cid = comp.Competitors.FirstOrDefault(x => x.DataCompetitor == dataCompetitor);
-            if (cid is null)
-                cid = state.EntityLayer.AddCompetitor(new Competitor(comp, dataCompetitor, false));
-            cid.Class = cls;
-            cid.Bib = entry.Bib;
+            Competitor? competitor = comp.Competitors.FirstOrDefault(x => x.DataCompetitor == dataCompetitor);
+            if (competitor is null)
+                competitor = state.EntityLayer.AddCompetitor(new Competitor(comp, dataCompetitor, false));
+            competitor.Class = cls;
+            competitor.Bib = entry.Bib;
         }
         resolver.Resolve();
     }

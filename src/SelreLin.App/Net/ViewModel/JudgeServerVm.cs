@@ -250,16 +250,16 @@ namespace SelreLin.App.Net.ViewModel
             if (status.Hill.Mode == WindHillMode.Hillsize)
             {
                 WindString = $"HS{status.Hill.HillSize:0.#}";
-                var a = currentHill?.HillSize is { } b1 ? (decimal)b1 : null as decimal?;
-                var b = status.Hill.HillSize;
-                HillMismatch = !(a.GetValueOrDefault() == b.GetValueOrDefault() && a.HasValue == b.HasValue);
+                var currentHillSize = currentHill?.HillSize is { } hillSize ? (decimal)hillSize : null as decimal?;
+                var windHillSize = status.Hill.HillSize;
+                HillMismatch = !(currentHillSize.GetValueOrDefault() == windHillSize.GetValueOrDefault() && currentHillSize.HasValue == windHillSize.HasValue);
             }
             else
             {
                 WindString = $"K{status.Hill.Kpoint:0.#}";
-                var a = currentHill?.KPoint is { } b1 ? (decimal)b1 : null as decimal?;
-                var b = status.Hill.Kpoint;
-                HillMismatch = !(a.GetValueOrDefault() == b.GetValueOrDefault() && a.HasValue == b.HasValue);
+                var currentKPoint = currentHill?.KPoint is { } kPoint ? (decimal)kPoint : null as decimal?;
+                var windKPoint = status.Hill.Kpoint;
+                HillMismatch = !(currentKPoint.GetValueOrDefault() == windKPoint.GetValueOrDefault() && currentKPoint.HasValue == windKPoint.HasValue);
             }
         }
 

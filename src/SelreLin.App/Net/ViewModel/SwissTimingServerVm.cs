@@ -27,7 +27,7 @@ public class SwissTimingServerVm(ServerManager serverManager) : ServerVm<SwissTi
 
             switch (dialog.Mode) {
                 case SwissTimingServerDialogVm.ServerMode.TcpClient:
-                    Start(SwissTimingServer.CreateTcp(ServerManager, dialog.TcpAddress, (int) dialog.TcpPort));
+                    Start(SwissTimingServer.CreateTcp(ServerManager, dialog.TcpAddress, dialog.TcpPort));
                     break;
                 case SwissTimingServerDialogVm.ServerMode.Serial:
                     Start(SwissTimingServer.CreateSerial(ServerManager, dialog.SerialPort ?? string.Empty, dialog.SerialBaudRate));
