@@ -43,7 +43,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.ShowNames, ReportOption.IncludeDns);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionJudgeListReportTitle.Get();
       }
@@ -63,7 +63,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.ShowNation, ReportOption.Vertical);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionJudgeReportTitle.Get();
       }
@@ -83,7 +83,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.License, ReportOption.LicenseAge, ReportOption.ShowNation);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionClubList.Get();
       }
@@ -101,7 +101,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.License, ReportOption.LicenseAge, ReportOption.ShowNation);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionTeamList.Get();
       }
@@ -114,7 +114,7 @@ namespace SelreLin.App.Reporting
 
    class NationListReportBuilder : CompetitionReportBuilder
    {
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionNationList.Get();
       }
@@ -134,12 +134,12 @@ namespace SelreLin.App.Reporting
                     ReportOption.ShowK, ReportOption.ShowNation, ReportOption.ShowFis);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionStartListReportTitle.Get();
       }
 
-      public override string GetDefaultHeader(Competition a)
+      public override string GetDefaultHeader(Competition competition)
       {
          return R.ReportTemplateStartListComment.Get();
       }
@@ -158,7 +158,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.IncludeDns, ReportOption.StartTime, ReportOption.ShowNation);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionStartListReportTitle.Get();
       }
@@ -177,7 +177,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.IncludeDns, ReportOption.StartTime, ReportOption.EquipmentStatus);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionStartListReportTitle.Get();
       }
@@ -199,12 +199,12 @@ namespace SelreLin.App.Reporting
                     ReportOption.Weather, ReportOption.ModeCcClasses);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionResultListReportTitle.Get();
       }
 
-      public override string GetDefaultHeader(Competition a)
+      public override string GetDefaultHeader(Competition competition)
       {
          return R.ReportTemplateResultListComment.Get();
       }
@@ -223,12 +223,12 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.IncludeDns, ReportOption.StartTime, ReportOption.ShowNation, ReportOption.ShowFis);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionStartListReportTitle.Get();
       }
 
-      public override string GetDefaultHeader(Competition a)
+      public override string GetDefaultHeader(Competition competition)
       {
          return R.ReportTemplateStartListComment.Get();
       }
@@ -250,12 +250,12 @@ namespace SelreLin.App.Reporting
                     ReportOption.Weather);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionResultListReportTitle.Get();
       }
 
-      public override string GetDefaultHeader(Competition a)
+      public override string GetDefaultHeader(Competition competition)
       {
          return R.ReportTemplateResultListComment.Get();
       }
@@ -274,7 +274,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.Big, ReportOption.ShowNation);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionLaneList.Get();
       }
@@ -327,7 +327,7 @@ namespace SelreLin.App.Reporting
                     ReportOption.ShowNation, ReportOption.Statistics);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionCcResultListReportTitle.Get();
       }
@@ -427,7 +427,7 @@ namespace SelreLin.App.Reporting
          AddOptions(ReportOption.ShowNation);
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionLapResultListReportTitle.Get();
       }

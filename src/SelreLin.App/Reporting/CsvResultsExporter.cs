@@ -26,13 +26,13 @@ public class CsvResultsExporter : CsvResultsExporterBase
                     .Where(x => !x.Jumps.First(j => j.Round == firstRound).Status.IsDns())
                     .ToList();
 
-            int? minRank = options.GetMaxRank(competitors.Count);
+            int? maxRank = options.GetMaxRank(competitors.Count);
             string className = options.ClassNameMap[cls.Name ?? ""];
 
             foreach (var competitor in competitors)
             {
                 int? rank = compute[competitor].ConditionalRank;
-                TryAddCompetitor(options, minRank, rank, className, competitor);
+                TryAddCompetitor(options, maxRank, rank, className, competitor);
             }
         }
     }

@@ -87,9 +87,9 @@ public abstract class CsvResultsExporterBase : ICsvExporter
         OnBuild(options, compute, classes, round);
     }
 
-    protected void TryAddCompetitor(CsvResultsOptions options, int? minRank, int? rank, string className, Competitor competitor)
+    protected void TryAddCompetitor(CsvResultsOptions options, int? maxRank, int? rank, string className, Competitor competitor)
     {
-        if (rank is null || minRank is not null && rank > minRank)
+        if (rank is null || maxRank is not null && rank > maxRank)
             return;
         _csvCompetitors.Add(new CsvCompetitor(options, competitor, rank.Value, className));
     }

@@ -16,7 +16,7 @@ namespace SelreLin.App.Reporting
          RoundSelection = MVVM.ListSelectionMode.Multiple;
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionTextResultList.Get();
       }
@@ -35,12 +35,12 @@ namespace SelreLin.App.Reporting
                                                              .OrderByNullLast(x => x.SelectedRank)
                                                              .Where(x => x.SelectedPoints != null))
             {
-               var speeds = new List<string>();
+               var distances = new List<string>();
                foreach (Jump jump in context.GetCompetitorJumps(competitor.Model).Where(x => x.Distance != null))
                {
                   if (jump.Distance != null)
                   {
-                     speeds.Add(jump.Distance.Value.ToString("0.0", CultureInfo.InvariantCulture));
+                     distances.Add(jump.Distance.Value.ToString("0.0", CultureInfo.InvariantCulture));
                   }
                }
 
@@ -50,7 +50,7 @@ namespace SelreLin.App.Reporting
                                        competitor.Model.DataCompetitor?.Fullname ?? "",
                                        competitor.Model.DataCompetitor?.Club ?? "",
                                        competitor.SelectedPoints,
-                                       string.Join(@" ", speeds)).Trim());
+                                       string.Join(@" ", distances)).Trim());
             }
 
             parts.Add(string.Format(CultureInfo.InvariantCulture,

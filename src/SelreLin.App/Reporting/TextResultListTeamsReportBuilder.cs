@@ -17,7 +17,7 @@ namespace SelreLin.App.Reporting
          ClassSelection = MVVM.ListSelectionMode.None;
       }
 
-      public override string GetDefaultTitle(Competition a)
+      public override string GetDefaultTitle(Competition competition)
       {
          return R.CaptionTextResultList.Get();
       }

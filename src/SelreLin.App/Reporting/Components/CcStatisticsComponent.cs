@@ -28,11 +28,11 @@ internal class CcStatisticsComponent : IComponent {
 		var showAir = competition.AirTemp != null;
 		var showSnow = competition.SnowTemp != null;
 		var showHumidity = competition.Humidity != null;
-		var table = TableHelpers.CreateTableBuilder("#d8e7ee", false);
-		table.HeaderBackground = "#f0f0f0";
+		var table = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor, false);
+		table.HeaderBackground = TableHelpers.DetailsBackgroundColor;
 		var title = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(R.StatisticsTitle.Get());
 		table.Title(c => {
-			c.Text(title).Style(TextStyle.Default.FontSize(9).FontColor("#696969").SemiBold());
+			c.Text(title).Style(TextStyle.Default.FontSize(9).FontColor(TableHelpers.DetailsHeaderColor).SemiBold());
 		});
 		table.Columns(columns => {
 			columns.Relative(1);
@@ -75,7 +75,7 @@ internal class CcStatisticsComponent : IComponent {
 				var computeTeam = _context.Compute.GetNull(x.JumpingTeam);
 				return computeTeam?.FinishTime != null;
 			}).ToList();
-			var (finished, finnationished) = CountNations(finishers);
+			var (finished, finishedNations) = CountNations(finishers);
 
 			static CellBuilder Cell(CellBuilder c) => c.MinHeight(13).BorderTop(0.5f);
 
@@ -85,7 +85,7 @@ internal class CcStatisticsComponent : IComponent {
 			Cell(content.Cell($"{competition.SnowTemp:0.#}").AlignCenter());
 			Cell(content.Cell($"{competition.Humidity:0.#}").AlignCenter());
 			Cell(content.Cell($"{totalStarted}/{totalNation}").AlignCenter()).BorderLeft(0.5f);
-			Cell(content.Cell($"{finished}/{finnationished}").AlignCenter());
+			Cell(content.Cell($"{finished}/{finishedNations}").AlignCenter());
 			Cell(content.Cell($"{dnsCount}/{dnsNations}").AlignCenter());
 		});
 		container.Component(table);

@@ -32,11 +32,11 @@ public class DetailsComponent(HillInfo hillInfo) : IComponent
     public void Compose(IContainer container)
     {
         var tableStyle = TextStyle.Default.FontSize(8);
-        var headerStyle = TextStyle.Default.FontSize(9).SemiBold().FontColor("#696969");
+        var headerStyle = TextStyle.Default.FontSize(9).SemiBold().FontColor(TableHelpers.DetailsHeaderColor);
 
         Func<IContainer, IContainer> listFormatter = c =>
         {
-            return c.Background("#f0f0f0").Border(.5f).PaddingHorizontal(4).PaddingBottom(2);
+            return c.Background(TableHelpers.DetailsBackgroundColor).Border(.5f).PaddingHorizontal(4).PaddingBottom(2);
         };
         Func<IContainer, IContainer> leftFormatter = c => c;
         Func<IContainer, IContainer> rightFormatter = c => c.AlignRight();

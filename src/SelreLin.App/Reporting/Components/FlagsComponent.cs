@@ -26,11 +26,11 @@ internal abstract class FlagsComponent : IComponent
 
     public void Compose(IContainer container)
     {
-        var tableBuilder = TableHelpers.CreateTableBuilder("#d8e7ee", false);
+        var tableBuilder = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor, false);
         tableBuilder.Columns(columns =>
         {
             columns.Const(25);
-            columns.Const(30);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative(5);
             columns.Relative(8);
         });

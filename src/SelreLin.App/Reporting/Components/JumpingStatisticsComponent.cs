@@ -38,10 +38,10 @@ internal class JumpingStatisticsComponent : IComponent
     {
         Round[] rounds = _context.Args.Rounds ?? throw new InvalidOperationException();
 
-        var b = TableHelpers.CreateTableBuilder("#d8e7ee");
-        b.HeaderBackground = "#f0f0f0";
+        var b = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor);
+        b.HeaderBackground = TableHelpers.DetailsBackgroundColor;
 
-        b.Title(c => c.Text(R.Statistics.Get()).SemiBold().FontSize(9).FontColor("#696969"));
+        b.Title(c => c.Text(R.Statistics.Get()).SemiBold().FontSize(9).FontColor(TableHelpers.DetailsHeaderColor));
 
         b.Columns(columns =>
         {
@@ -105,11 +105,11 @@ internal class JumpingStatisticsComponent : IComponent
         {
             content.DefaultTextStyle(TextStyle.Default.FontSize(8));
 
-            foreach (var c in rounds)
+            foreach (var round in rounds)
             {
                 bool isFirst = true;
 
-                var jumps = _context.Compute.Helpers.ValidJumps(c, _classCompetitors)
+                var jumps = _context.Compute.Helpers.ValidJumps(round, _classCompetitors)
                     .ToList();
 
                 // Competitors statistics
@@ -136,8 +136,8 @@ internal class JumpingStatisticsComponent : IComponent
 
                     if (isFirst)
                     { 
-                        stylizeCell(content.Cell(c.Name).AlignLeft(3), ref isFirst);
-                        stylizeCell(content.Cell(DataHelpers.FormatRoundStartEndTime(c)), ref isFirst).AlignRight(3);
+                        stylizeCell(content.Cell(round.Name).AlignLeft(3), ref isFirst);
+                        stylizeCell(content.Cell(DataHelpers.FormatRoundStartEndTime(round)), ref isFirst).AlignRight(3);
                     }
                     else
                     {

@@ -30,11 +30,11 @@ internal class JumpingWeatherComponent : IComponent
         bool showHumidity = rounds.Any(x => x.Humidity != null);
         bool showWind = Settings.Default.EnableWind && rounds.Any(RoundHasWind);
 
-        var b = TableHelpers.CreateTableBuilder("#d8e7ee");
-        b.HeaderBackground = "#f0f0f0";
+        var b = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor);
+        b.HeaderBackground = TableHelpers.DetailsBackgroundColor;
 
         var title = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(R.Conditions.Get());
-        b.Title(c => c.Text(title).SemiBold().FontSize(9).FontColor("#696969"));
+        b.Title(c => c.Text(title).SemiBold().FontSize(9).FontColor(TableHelpers.DetailsHeaderColor));
 
         b.Columns(columns =>
         {
@@ -84,19 +84,19 @@ internal class JumpingWeatherComponent : IComponent
         {
             content.DefaultTextStyle(TextStyle.Default.FontSize(8));
 
-            foreach (var c in rounds)
+            foreach (var round in rounds)
             {
-                stylizeCell(content.Cell(c.Name).AlignLeft(3));
-                stylizeCell(content.Cell(DataHelpers.FormatRoundStartEndTime(c)).AlignRight(3).BorderRight(0.5f));
-                stylizeCell(content.Cell(c.Weather).AlignLeft(6).BorderRight(0.5f));
+                stylizeCell(content.Cell(round.Name).AlignLeft(3));
+                stylizeCell(content.Cell(DataHelpers.FormatRoundStartEndTime(round)).AlignRight(3).BorderRight(0.5f));
+                stylizeCell(content.Cell(round.Weather).AlignLeft(6).BorderRight(0.5f));
 
-                stylizeCell(content.Cell($"{c.AirTemp:0.#}").AlignCenter());
-                stylizeCell(content.Cell($"{c.SnowTemp:0.#}").AlignCenter());
-                stylizeCell(content.Cell($"{c.Humidity:0.#}").AlignCenter());
+                stylizeCell(content.Cell($"{round.AirTemp:0.#}").AlignCenter());
+                stylizeCell(content.Cell($"{round.SnowTemp:0.#}").AlignCenter());
+                stylizeCell(content.Cell($"{round.Humidity:0.#}").AlignCenter());
 
-                stylizeCell(content.Cell(showWind ? $"{c.WindMin:F2}" : "").AlignCenter().BorderLeft(0.5f)); // min
-                stylizeCell(content.Cell(showWind ? $"{c.WindMax:F2}" : "").AlignCenter()); // max
-                stylizeCell(content.Cell(showWind ? $"{c.WindAvg:F2}" : "").AlignCenter()); // avg
+                stylizeCell(content.Cell(showWind ? $"{round.WindMin:F2}" : "").AlignCenter().BorderLeft(0.5f)); // min
+                stylizeCell(content.Cell(showWind ? $"{round.WindMax:F2}" : "").AlignCenter()); // max
+                stylizeCell(content.Cell(showWind ? $"{round.WindAvg:F2}" : "").AlignCenter()); // avg
             }
         });
 

@@ -61,20 +61,20 @@ internal static class CellHelpers
         var tag1 = competitor.ActualCombinedTag;
         var tag2 = competitor.CombinedTagSecondary;
 
-        var b = !string.IsNullOrEmpty(tag1);
-        var c = !string.IsNullOrEmpty(tag2) && competitor.Competition.EnableSecondaryTags;
+        var hasTag = !string.IsNullOrEmpty(tag1);
+        var hasSecondaryTag = !string.IsNullOrEmpty(tag2) && competitor.Competition.EnableSecondaryTags;
 
-        if (b && c)
+        if (hasTag && hasSecondaryTag)
         {
             return TableHelpers.VerticalList(entryBuilder,
                 _ => _.AlignCenter().Text(tag1).FontSize(7),
                 _ => _.AlignCenter().Text(tag2).FontSize(7));
         }
 
-        if (b)
+        if (hasTag)
             return entryBuilder.Cell(tag1).AlignCenter().FontSize(7);
 
-        if (c)
+        if (hasSecondaryTag)
             return entryBuilder.Cell(tag2).AlignCenter().FontSize(7);
 
         return entryBuilder.Cell();
@@ -225,19 +225,19 @@ internal static class CellHelpers
         var classRounds = classes.SelectMany(x => x.ClassRounds).Where(x => rounds.Contains(x.Round));
         var hills = classes.Select(x => x.HillInfo).DistinctNotNull().ToList();
 
-        var roundResultsVisible = rounds.Any(x => x.ActualStyleEnabled);
+        var styleEnabled = rounds.Any(x => x.ActualStyleEnabled);
 
         var speed = context.Args.GetOption(ReportOption.Speed).GetValueOrDefault();
         var wind = context.Args.GetOption(ReportOption.Wind).GetValueOrDefault();
-        var judges5 = roundResultsVisible && hills.Any(x => x.NumJudges == -1);
-        var judges0 = roundResultsVisible && hills.Any(x => x.NumJudges >= 1);
-        var judges1 = roundResultsVisible && hills.Any(x => x.NumJudges >= 2);
-        var judges2 = roundResultsVisible && hills.Any(x => x.NumJudges >= 3);
-        var judges3 = roundResultsVisible && hills.Any(x => x.NumJudges >= 4);
-        var judges4 = roundResultsVisible && hills.Any(x => x.NumJudges >= 5);
-        var judges = roundResultsVisible && (judges0 || judges1 || judges2 || judges3 || judges4);
+        var landingJudging = styleEnabled && hills.Any(x => x.NumJudges == -1);
+        var judges0 = styleEnabled && hills.Any(x => x.NumJudges >= 1);
+        var judges1 = styleEnabled && hills.Any(x => x.NumJudges >= 2);
+        var judges2 = styleEnabled && hills.Any(x => x.NumJudges >= 3);
+        var judges3 = styleEnabled && hills.Any(x => x.NumJudges >= 4);
+        var judges4 = styleEnabled && hills.Any(x => x.NumJudges >= 5);
+        var judges = styleEnabled && (judges0 || judges1 || judges2 || judges3 || judges4);
 
-        var districtColumn = rounds.Length > 1 || round?.Trial == round?.PreviousRound()?.Trial;
+        var jumpTotalRankColumns = rounds.Length > 1 || round?.Trial == round?.PreviousRound()?.Trial;
         var baseGate = classRounds.Any(x => x.BaseGate != null);
 
         columns.Const(24).EnableIf(speed);                                             // S (Speed)
@@ -249,14 +249,14 @@ internal static class CellHelpers
         columns.Const(17).EnableIf(judges3);                                             // D (Style D)
         columns.Const(17).EnableIf(judges4);                                             // E (Style E)
         columns.Const(20).EnableIf(judges);                                             // Points (Style)
-        columns.Const(50).EnableIf(judges5);                                             // LandingValue
-        columns.Const(20).EnableIf(judges5);                                             // LandingPoints
+        columns.Const(50).EnableIf(landingJudging);                                             // LandingValue
+        columns.Const(20).EnableIf(landingJudging);                                             // LandingPoints
         columns.Const(25).EnableIf(baseGate);                                             // C (Gate)
         columns.Const(20).EnableIf(baseGate);                                             // Points (Gate)
         columns.Const(20).EnableIf(wind);                                             // Wind
         columns.Const(20).EnableIf(wind);                                             // Points (Wind)
-        columns.Const(20).EnableIf(districtColumn);
-        columns.Const(20).EnableIf(districtColumn);
+        columns.Const(20).EnableIf(jumpTotalRankColumns);
+        columns.Const(20).EnableIf(jumpTotalRankColumns);
         columns.Const(30); // P (Pts)
     }
 

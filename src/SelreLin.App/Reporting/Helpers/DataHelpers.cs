@@ -39,7 +39,7 @@ internal static class DataHelpers
     /// <returns>The formatted class and heat as a string.</returns>
     public static string ConvertToTitle(Class cls, int heat)
     {
-        return $"{DataHelpers.ConvertToTitle((object)cls)} - {heat}";
+        return $"{ConvertToTitle(cls)} - {heat}";
     }
 
     /// <summary>
@@ -175,21 +175,21 @@ internal static class DataHelpers
 
         TableHelpers.StandardColumn(container, column =>
         {
-            foreach (IGrouping<TeamClass?, CompetitorComputed> teamClass in competitors.Where(x => x.Model.JumpingTeam != null).GroupBy(x => x.Model.JumpingTeam?.TeamClass))
+            foreach (IGrouping<TeamClass?, CompetitorComputed> teamClassCompetitors in competitors.Where(x => x.Model.JumpingTeam != null).GroupBy(x => x.Model.JumpingTeam?.TeamClass))
             {
-                TeamClass? key = teamClass.Key;
+                TeamClass? key = teamClassCompetitors.Key;
                 column.PageBreak();
 
-                foreach (HillInfo hillInfo in teamClass.Select(x => x.Model.Class?.HillInfo).DistinctNotNull().WhereNotNull())
+                foreach (HillInfo hillInfo in teamClassCompetitors.Select(x => x.Model.Class?.HillInfo).DistinctNotNull().WhereNotNull())
                 {
                     column.Item().Component(combined
                         ? new DetailsComponent(hillInfo, new CourseInfo(key?.Course, key?.CombinedLaps, key?.CombinedPointFactor, key?.ActualDistance, hillInfo))
                         : new DetailsComponent(hillInfo));
                 }
 
-                if (teamClass.Key != null)
+                if (teamClassCompetitors.Key != null)
                 {
-                    handler(column, teamClass.Key, teamClass);
+                    handler(column, teamClassCompetitors.Key, teamClassCompetitors);
                 }
             }
         });
@@ -251,12 +251,12 @@ internal static class DataHelpers
 
         TableHelpers.StandardColumn(container, column =>
         {
-            foreach (IGrouping<int?, CompetitorComputed> classCompetitors in competitors.GroupBy(x => x.Model.CombinedGate).OrderBy(x => x.Key))
+            foreach (IGrouping<int?, CompetitorComputed> laneCompetitors in competitors.GroupBy(x => x.Model.CombinedGate).OrderBy(x => x.Key))
             {
-                if (classCompetitors.Key.HasValue)
+                if (laneCompetitors.Key.HasValue)
                 {
                     column.PageBreak();
-                    handler(column, classCompetitors.Key!.Value, classCompetitors);
+                    handler(column, laneCompetitors.Key!.Value, laneCompetitors);
                 }
             }
         });

@@ -22,11 +22,11 @@ internal class CcTeamResultsReport(CompetitionReportContext context) : Competiti
             {
                 var competitors = classCompetitors.ToList();
 
-                foreach (var teams in competitors.GroupBy(x => x.Model.JumpingTeam)
+                foreach (var team in competitors.GroupBy(x => x.Model.JumpingTeam)
                                                  .OrderByNullLast(x => Compute.GetNull(x.Key)?.CcRank))
                 {
-                    if (teams.Key is null) continue;
-                    column.Item().Component(CreateTable(teams.Key, teams));
+                    if (team.Key is null) continue;
+                    column.Item().Component(CreateTable(team.Key, team));
                 }
 
                 DataHelpers.AddFlagsComponent(column, new CcFlagsComponent(competitors));
@@ -51,18 +51,18 @@ internal class CcTeamResultsReport(CompetitionReportContext context) : Competiti
 
         t.Columns(columns =>
         {
-            columns.Const(25);
-            columns.Const(30);
+            columns.Const(TableHelpers.RankWidth);
+            columns.Const(TableHelpers.CcTeamBibWidth);
             columns.Relative(4).MinWidth(150);
             columns.Relative(3).MinWidth(100).Priority(1).EnableIf(showTeam);
 
-            columns.Const(35);
-            columns.Const(25);
-            columns.Const(40);
+            columns.Const(TableHelpers.PointsWidth);
+            columns.Const(TableHelpers.RankWidth);
+            columns.Const(TableHelpers.CcTimeWidth);
 
-            columns.Const(40);
-            columns.Const(25);
-            columns.Const(40);
+            columns.Const(TableHelpers.CcTimeWidth);
+            columns.Const(TableHelpers.RankWidth);
+            columns.Const(TableHelpers.CcTimeWidth);
         });
 
         t.HeaderTable(header =>
@@ -90,7 +90,7 @@ internal class CcTeamResultsReport(CompetitionReportContext context) : Competiti
 
         t.ContentTable(content =>
         {
-            content.Cell(computed.CcRank).AlignCenter().BorderRight(0.5f).SemiBold().Height(18);
+            content.Cell(computed.CcRank).AlignCenter().BorderRight(0.5f).SemiBold().Height(TableHelpers.TeamRowHeight);
             content.Cell(team.CombinedBib).AlignCenter();
             content.Cell(team.Name).SemiBold();
             content.Skip();

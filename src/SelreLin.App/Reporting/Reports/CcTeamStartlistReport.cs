@@ -33,10 +33,10 @@ internal class CcTeamStartlistReport(CompetitionReportContext context)
                     x => x.Model.CombinedGate == 1 && x.ActualStartDiffString != null);
 
 
-                foreach (var teams in competitors.GroupBy(x => x.Model.JumpingTeam))
+                foreach (var team in competitors.GroupBy(x => x.Model.JumpingTeam))
                 {
-                    if (teams.Key is null) continue;
-                    column.Item().Component(CreateTable(teams.Key, teams.ToList(), starts1, starts2, starts3));
+                    if (team.Key is null) continue;
+                    column.Item().Component(CreateTable(team.Key, team.ToList(), starts1, starts2, starts3));
                 }
             });
     }
@@ -58,17 +58,17 @@ internal class CcTeamStartlistReport(CompetitionReportContext context)
 
         t.Columns(columns =>
         {
-            columns.Const(30);
-            columns.Const(32).EnableIf(tagsOption);
+            columns.Const(TableHelpers.CcTeamBibWidth);
+            columns.Const(TableHelpers.CcTagWidth).EnableIf(tagsOption);
             columns.Relative(4).MinWidth(150);
             columns.Relative(3).MinWidth(100).Priority(1).EnableIf(showTeam);
 
-            columns.Const(35);
+            columns.Const(TableHelpers.PointsWidth);
             columns.Const(40);
-            columns.Const(48);
-            columns.Const(35).EnableIf(lane1);
-            columns.Const(35).EnableIf(lane2);
-            columns.Const(35).EnableIf(lane3);
+            columns.Const(TableHelpers.CcStartTimeWidth);
+            columns.Const(TableHelpers.LaneWidth).EnableIf(lane1);
+            columns.Const(TableHelpers.LaneWidth).EnableIf(lane2);
+            columns.Const(TableHelpers.LaneWidth).EnableIf(lane3);
         });
 
         t.HeaderTable(header =>
@@ -101,17 +101,17 @@ internal class CcTeamStartlistReport(CompetitionReportContext context)
         t.ContentTable(content =>
         {
             var gate = computed.CcGate;
-            var startTime = computed.ActualStartDiff?.ToShortString();
+            var startDiff = computed.ActualStartDiff?.ToShortString();
 
-            content.Cell(team.CombinedBib).AlignCenter().SemiBold().Height(18);
+            content.Cell(team.CombinedBib).AlignCenter().SemiBold().Height(TableHelpers.TeamRowHeight);
             content.Skip();
             content.Span(2).Cell(team.Name).SemiBold();
             content.Cell($"{computed.SelectedPoints:F1}").AlignCenter().BorderLeft(0.5f);
             content.Cell($"{computed.SelectedPointsBehind:F1}").AlignCenter();
             content.Cell($"{computed.StartTime:HH:mm:ss}").AlignCenter();
-            content.Cell(gate == 1 ? startTime : null).AlignCenter().BorderVertical(0.5f);
-            content.Cell(gate == 2 ? startTime : null).AlignCenter().BorderVertical(0.5f);
-            content.Cell(gate == 3 ? startTime : null).AlignCenter().BorderVertical(0.5f);
+            content.Cell(gate == 1 ? startDiff : null).AlignCenter().BorderVertical(0.5f);
+            content.Cell(gate == 2 ? startDiff : null).AlignCenter().BorderVertical(0.5f);
+            content.Cell(gate == 3 ? startDiff : null).AlignCenter().BorderVertical(0.5f);
         });
 
         foreach (var competitor in competitors.OrderBy(x => x.Model.CombinedGroupBib))

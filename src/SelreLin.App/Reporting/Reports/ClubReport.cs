@@ -22,11 +22,11 @@ internal class ClubReport(CompetitionReportContext context) : CompetitionReportB
             var competitors = Context.GetCompetitorsJumping().OrderByNullLast(x => x.DataCompetitor?.Club)
                                      .ThenByNullLast(x => Compute[x].SelectedOrder);
 
-            foreach (var category in competitors.GroupBy(x => x.DataCompetitor?.Club))
+            foreach (var club in competitors.GroupBy(x => x.DataCompetitor?.Club))
             {
                 column.PageBreak();
 
-                column.Item().Component(CreateTable(category.Key, category.ToList()));
+                column.Item().Component(CreateTable(club.Key, club.ToList()));
             }
         });
     }
@@ -50,10 +50,10 @@ internal class ClubReport(CompetitionReportContext context) : CompetitionReportB
 
         t.Columns(columns =>
         {
-            columns.Const(30);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative(1);
             columns.Relative(1);
-            columns.Const(85);
+            columns.Const(TableHelpers.LicenseWidth);
         });
 
         t.HeaderTable(header =>

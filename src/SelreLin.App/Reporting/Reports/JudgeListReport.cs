@@ -36,12 +36,12 @@ internal class JudgeListReport : CompetitionReportBase
 
     private TableBuilder CreateTable(Class cls, List<CompetitorComputed> competitors)
     {
-        bool value = Context.Args.GetOption(ReportOption.ShowNames) ?? false;
+        bool showNames = Context.Args.GetOption(ReportOption.ShowNames) ?? false;
         TableBuilder tableBuilder = TableHelpers.CreateTableBuilder(Colors.Transparent, drawRows: false);
         tableBuilder.Title(c => c.Text(DataHelpers.ConvertToTitle(cls)));
         tableBuilder.Columns(columns =>
        {
-           columns.Const(30f);
+           columns.Const(TableHelpers.BibWidth);
            columns.Relative(1f);
            columns.Const(55f);
            columns.Const(55f);
@@ -68,7 +68,7 @@ internal class JudgeListReport : CompetitionReportBase
         });
         foreach (CompetitorComputed competitor in competitors)
         {
-            string name = (value ? competitor.Model.DataCompetitor?.Fullname : "");
+            string name = (showNames ? competitor.Model.DataCompetitor?.Fullname : "");
             tableBuilder.ContentTable(delegate (TableEntryBuilder content)
             {
                 content.DefaultTextStyle(TextStyle.Default.FontSize(10f));

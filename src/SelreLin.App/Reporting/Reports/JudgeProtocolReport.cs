@@ -25,11 +25,11 @@ internal class JudgeProtocolReport : CompetitionReportBase
 
     private TableBuilder CreateTable(Class cls, List<CompetitorComputed> competitors)
     {
-        TableBuilder tableBuilder = TableHelpers.CreateTableBuilder("#d8e7ee", drawRows: false);
+        TableBuilder tableBuilder = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor, drawRows: false);
         tableBuilder.Title(c => c.Text(DataHelpers.ConvertToTitle(cls)));
         tableBuilder.Columns(columns =>
        {
-           columns.Const(30f);
+           columns.Const(TableHelpers.BibWidth);
            columns.Const(33f);
            for (int i = 0; i < 20; i++)
            {

@@ -25,7 +25,7 @@ internal class JudgeProtocolVerticalReport : CompetitionReportBase
 
     private TableBuilder CreateTable(Class cls, List<CompetitorComputed> competitors)
     {
-        var table = TableHelpers.CreateTableBuilder(rowEvenColor: "#d8e7ee");
+        var table = TableHelpers.CreateTableBuilder(rowEvenColor: TableHelpers.HeaderColor);
 
         table.Title(container =>
         {
@@ -34,7 +34,7 @@ internal class JudgeProtocolVerticalReport : CompetitionReportBase
 
         table.Columns(columns =>
         {
-            columns.Const(30f);
+            columns.Const(TableHelpers.BibWidth);
             columns.Const(15f);
 
             for (int i = 0; i < 4; i++)
@@ -91,24 +91,23 @@ internal class JudgeProtocolVerticalReport : CompetitionReportBase
                 content.Cell()
                     .BorderLeft(0.5f)
                     .BorderTop(0.5f)
-                    .Background("#d8e7ee");
+                    .Background(TableHelpers.HeaderColor);
 
                 for (int i = 0; i < 4; i++)
                 {
                     content.Cell()
                         .BorderHorizontal(0.5f)
-                        .Background("#d8e7ee");
+                        .Background(TableHelpers.HeaderColor);
 
                     content.Span(4).Cell(R.JUMP.Get())
                         .AlignCenter()
                         .BorderHorizontal(0.5f).BorderRight(0.5f)
                         .SemiBold()
-                        .Background("#d8e7ee");
+                        .Background(TableHelpers.HeaderColor);
                 }
 
                 var jumps = Context.GetCompetitorJumps(competitor.Model)
                     .Take(4)
-                    .Select(x => x as Jump)
                     .ToList();
 
                 while (jumps.Count < 4)
@@ -126,7 +125,7 @@ internal class JudgeProtocolVerticalReport : CompetitionReportBase
                         .AlignCenter()
                         .BorderVertical(0.5f)
                         .SemiBold()
-                        .Background("#d8e7ee");
+                        .Background(TableHelpers.HeaderColor);
 
                     if (i == 4)
                     {

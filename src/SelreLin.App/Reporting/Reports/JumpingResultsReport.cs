@@ -50,7 +50,7 @@ internal class JumpingResultsReport : CompetitionReportBase
 
     private TableBuilder CreateTable(Class cls, List<CompetitorComputed> competitors)
     {
-        var table = TableHelpers.CreateTableBuilder(rowEvenColor: "#d8e7ee");
+        var table = TableHelpers.CreateTableBuilder(rowEvenColor: TableHelpers.HeaderColor);
 
         table.Title(container =>
         {
@@ -62,7 +62,7 @@ internal class JumpingResultsReport : CompetitionReportBase
 
         table.Columns(columns =>
         {
-            columns.Const(25f)
+            columns.Const(TableHelpers.RankWidth)
                 .EnableIf(cls.ActualRanked);
 
             columns.Const(20f);
@@ -74,7 +74,7 @@ internal class JumpingResultsReport : CompetitionReportBase
                 .Priority(1)
                 .EnableIf(showTeam);
 
-            columns.Const(50f)
+            columns.Const(TableHelpers.DistrictBirthdateRightWidth)
                 .Priority(2);
 
             CellHelpers.JumpColumns(Context, columns, competitors);

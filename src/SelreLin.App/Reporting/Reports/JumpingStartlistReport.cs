@@ -41,10 +41,10 @@ internal class JumpingStartlistReport(CompetitionReportContext context) : Compet
         t.Columns(columns =>
         {
             columns.Const(25);
-            columns.Const(30);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative(1).MinWidth(120);
             columns.Relative(1).EnableIf(teams);
-            columns.Const(50);
+            columns.Const(TableHelpers.DistrictBirthdateRightWidth);
             columns.Const(TableHelpers.SeedWidth).EnableIf(seeding);
             columns.Const(TableHelpers.FisWidth).EnableIf(fis);
             foreach (var _ in extra)

@@ -36,10 +36,10 @@ internal class JumpingTeamResultsReport(CompetitionReportContext context) : Comp
         CellHelpers.TeamTitle(t, team);
         t.Columns(columns =>
         {
-            columns.Const(25);
-            columns.Const(30);
+            columns.Const(TableHelpers.RankWidth);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative(1).MinWidth(120);
-            columns.Const(50);
+            columns.Const(TableHelpers.DistrictBirthdateRightWidth);
             CellHelpers.JumpColumns(Context, columns, competitors);
         });
         t.HeaderTable(header =>

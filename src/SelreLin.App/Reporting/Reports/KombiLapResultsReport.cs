@@ -38,7 +38,7 @@ internal class KombiLapResultsReport: CompetitionReportBase
 	{
 		var showTimes = Args.Competition.EnableLapTiming;
 		var showTeam = !Properties.Settings.Default.HideTeams;
-		var table = TableHelpers.CreateTableBuilder( "#d8e7ee" );
+		var table = TableHelpers.CreateTableBuilder( TableHelpers.HeaderColor );
 		table.ShowEntireContent = true;
 
 		table.Title( title =>
@@ -48,14 +48,14 @@ internal class KombiLapResultsReport: CompetitionReportBase
 
 		table.Columns( columns =>
 		{
-			columns.Const( 25f ); //Rank
-			columns.Const( 23f ); //Bib
-			columns.Const( 10f ); //Lap Q
+			columns.Const(TableHelpers.RankWidth); //Rank
+			columns.Const(TableHelpers.CcBibWidth); //Bib
+			columns.Const(TableHelpers.QualifiedMarkWidth); //Lap Q
 			columns.Relative( 4 ).MinWidth( 150 );
 			columns.Relative( 3 ).MinWidth( 150 ).Priority( 2 );
 			columns.Relative( 3 ).MinWidth( 100 ).Priority( 1 ).EnableIf( showTeam );
-			columns.Const( 40f ).EnableIf( showTimes ); //Time
-			columns.Const( 40f ).EnableIf( showTimes ); //Behind
+			columns.Const(TableHelpers.CcTimeWidth).EnableIf( showTimes ); //Time
+			columns.Const(TableHelpers.CcTimeWidth).EnableIf( showTimes ); //Behind
 		} );
 
 		table.HeaderTable( header =>

@@ -26,11 +26,11 @@ internal class KombiLapStartlistReport(CompetitionReportContext context) : Compe
         t.Title(c => c.Text(DataHelpers.ConvertToTitle(cls, heat)));
         t.Columns(columns =>
         {
-            columns.Const(23);
+            columns.Const(TableHelpers.CcBibWidth);
             columns.Relative(4).MinWidth(150);
             columns.Relative(3).MinWidth(100).Priority(2);
             columns.Relative(3).MinWidth(100).Priority(1).EnableIf(showTeam);
-            columns.Const(48).EnableIf(showTimes);
+            columns.Const(TableHelpers.CcStartTimeWidth).EnableIf(showTimes);
         });
         t.HeaderTable(header =>
         {

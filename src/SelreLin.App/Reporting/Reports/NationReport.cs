@@ -32,7 +32,7 @@ internal class NationReport(CompetitionReportContext context) : CompetitionRepor
         t.Title(c => c.Text(nation));
         t.Columns(columns =>
         {
-            columns.Const(30);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative(1);
             columns.Relative(1);
         });

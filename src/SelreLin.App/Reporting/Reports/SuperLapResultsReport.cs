@@ -29,11 +29,11 @@ internal class SuperLapResultsReport(CompetitionReportContext context) : Competi
         {
             for (var j = 0; j < 2; j++)
             {
-                columns.Const(25);
-                columns.Const(23);
-                columns.Const(10);
+                columns.Const(TableHelpers.RankWidth);
+                columns.Const(TableHelpers.CcBibWidth);
+                columns.Const(TableHelpers.QualifiedMarkWidth);
                 columns.Relative(4);
-                columns.Const(40).EnableIf(showTimes);
+                columns.Const(TableHelpers.CcTimeWidth).EnableIf(showTimes);
             }
         });
         b.HeaderTable(header =>

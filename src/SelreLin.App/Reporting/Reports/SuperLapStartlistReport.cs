@@ -28,10 +28,10 @@ internal class SuperLapStartlistReport(CompetitionReportContext context) : Compe
         {
             for (var j = 0; j < 2; j++)
             {
-                columns.Const(23);
+                columns.Const(TableHelpers.CcBibWidth);
                 columns.Relative(4).MinWidth(150);
             }
-            columns.Const(48).EnableIf(showTimes);
+            columns.Const(TableHelpers.CcStartTimeWidth).EnableIf(showTimes);
         });
         b.HeaderTable(header =>
         {

@@ -17,7 +17,7 @@ internal class TeamReport(CompetitionReportContext context) : CompetitionReportB
     {
         StandardColumn(container, column =>
         {
-            foreach (var hillGroup in Context.GetCompetitorsJumping()
+            foreach (var teamGroup in Context.GetCompetitorsJumping()
                 .OrderBy(x => string.IsNullOrEmpty(x.DataCompetitor?.Team))
                 .ThenByNullLast(x => x.DataCompetitor?.Team)
                 .ThenByNullLast(x => x.DataCompetitor?.Club)
@@ -25,7 +25,7 @@ internal class TeamReport(CompetitionReportContext context) : CompetitionReportB
                 .GroupBy(x => string.IsNullOrEmpty(x.DataCompetitor?.Team) ? x.DataCompetitor?.Club : x.DataCompetitor?.Team))
             {
                 column.PageBreak();
-                column.Item().Component(CreateTable(hillGroup.Key, [.. hillGroup.OrderBy(x => Compute[x].SelectedOrder)]));
+                column.Item().Component(CreateTable(teamGroup.Key, [.. teamGroup.OrderBy(x => Compute[x].SelectedOrder)]));
             }
         });
     }
@@ -39,10 +39,10 @@ internal class TeamReport(CompetitionReportContext context) : CompetitionReportB
         b.Title(c => c.Text(groupName));
         b.Columns(columns =>
         {
-            columns.Const(30);
+            columns.Const(TableHelpers.BibWidth);
             columns.Relative();
             columns.Relative();
-            columns.Const(85);
+            columns.Const(TableHelpers.LicenseWidth);
         });
         b.HeaderTable(header =>
         {

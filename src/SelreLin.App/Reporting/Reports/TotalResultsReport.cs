@@ -30,18 +30,18 @@ internal class TotalResultsReport(CompetitionReportContext context) : Competitio
         b.CcTitle(cls);
         b.Columns(columns =>
         {
-            columns.Const(25).EnableIf(cls.ActualRanked);
-            columns.Const(23);
+            columns.Const(TableHelpers.RankWidth).EnableIf(cls.ActualRanked);
+            columns.Const(TableHelpers.CcBibWidth);
             columns.Relative().MinWidth(150);
-            columns.Const(50).Priority(1);
-            columns.Const(40);
-            columns.Const(25).EnableIf(cls.ActualRanked && !kombiSprint);
-            columns.Const(40).EnableIf(cls.ActualRanked);
-            columns.Const(35).EnableIf(kombiSprint);
-            columns.Const(35);
-            columns.Const(35);
-            columns.Const(25);
-            columns.Const(35);
+            columns.Const(TableHelpers.DistrictBirthdateRightWidth).Priority(1);
+            columns.Const(TableHelpers.CcTimeWidth);
+            columns.Const(TableHelpers.RankWidth).EnableIf(cls.ActualRanked && !kombiSprint);
+            columns.Const(TableHelpers.CcTimeWidth).EnableIf(cls.ActualRanked);
+            columns.Const(TableHelpers.PointsWidth).EnableIf(kombiSprint);
+            columns.Const(TableHelpers.PointsWidth);
+            columns.Const(TableHelpers.PointsWidth);
+            columns.Const(TableHelpers.RankWidth);
+            columns.Const(TableHelpers.PointsWidth);
             columns.Const(35);
         });
         b.HeaderTable(header =>

@@ -53,17 +53,17 @@ internal class TournamentReport(TournamentReportContext context) : TournamentRep
 
     private TableBuilder CreateTable(string groupName, IEnumerable<CompetitorEntry> entries)
     {
-        var builder = TableHelpers.CreateTableBuilder("#d8e7ee", false);
+        var builder = TableHelpers.CreateTableBuilder(TableHelpers.HeaderColor, false);
 
         builder.Title(c => c.Text(groupName));
 
         builder.Columns(columns =>
         {
-            columns.Const(25F); // Rank
+            columns.Const(TableHelpers.RankWidth); // Rank
             columns.Relative(5); // Name, Club
             columns.Relative(4); // District, Birthdate
-            columns.Const(25F); // Competition rank
-            columns.Const(35F); // Points
+            columns.Const(TableHelpers.RankWidth); // Competition rank
+            columns.Const(TableHelpers.PointsWidth); // Points
         });
 
         builder.HeaderTable(header =>
