@@ -16,10 +16,10 @@ public static class ReportCreator
     /// <param name="filename">Filename without the *.pdf extension. Invalid characters are replaced with spaces.</param>
     public static void CreateDocument( ReportDocument document, string filename )
     {
-        CreateDocumentAsync( document, filename );
+        CreateAndOpenPdf( document, filename );
     }
 
-    private static void CreateDocumentAsync( ReportDocument document, string filename )
+    private static void CreateAndOpenPdf( ReportDocument document, string filename )
     {
         try
         {

@@ -60,7 +60,7 @@ public static class ModelConverterExtensions
         if (model == null)
             return null;
         var mapping = repository.Mappings.OfType<ICollection<TVm>>().First();
-        return (TVm)((IViewModelMapping)mapping).GetModel(model);
+        return (TVm)((IViewModelMapping)mapping).GetViewModel(model);
     }
 
     public static List<TVm> FindVm<TVm>(IEnumerable<object> models, ViewModelRepositoryBase repository)

@@ -2,7 +2,7 @@ namespace SelreLin.Core.ViewModel
 {
     public interface IViewModelMapping
     {
-        object GetModel(object model);
+        object GetViewModel(object model);
         void Initialize(bool addData);
     }
 }

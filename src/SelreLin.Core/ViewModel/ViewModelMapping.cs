@@ -48,7 +48,7 @@ public class ViewModelMapping<TModel, TVm> : ObservableCollection<TVm>, IViewMod
         }
     }
 
-    public object GetModel(object model)
+    public object GetViewModel(object model)
     {
         lock (_lock)
         {
@@ -111,7 +111,7 @@ public class ViewModelMapping<TModel, TVm> : ObservableCollection<TVm>, IViewMod
                         {
                             foreach (var model in e.NewItems)
                             {
-                                GetModel(model);
+                                GetViewModel(model);
                             }
                         }
                         break;
@@ -131,7 +131,7 @@ public class ViewModelMapping<TModel, TVm> : ObservableCollection<TVm>, IViewMod
                         }
                         foreach (var model in e.NewItems!)
                         {
-                            GetModel(model);
+                            GetViewModel(model);
                         }
                         break;
                     case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:

@@ -51,7 +51,7 @@ internal class EmitEtr3Vm : TimingDeviceVm<EmitEtr3>
         if ( !Device.Running )
             return;
 
-        var vm = new NumberDialogVm<int>( 1, R.NumberOfTimes.Get(), 1, 9999 );
+        var vm = new NumberDialogVm<int>( 1, R.NumberOfTimes.Get(), 1, EmitEtr3.MaxMessageNumber );
         var ret = new InputDialogService().ShowDialog( R.ReadLastTimes.Get(), vm );
 
         if ( ret == true )
