@@ -15,7 +15,7 @@ public static class Net
         if (address.Length == 0)
             return false;
 
-        var portText = (string?)null;
+        string? portText = null;
         if (address.StartsWith('['))
         {
             var end = address.IndexOf(']');

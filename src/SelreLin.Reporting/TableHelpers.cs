@@ -87,9 +87,9 @@ namespace SelreLin.Reporting
                 c.ExtendHorizontal()
                     .Column(column =>
                     {
-                        foreach (var bg in handlers)
+                        foreach (var handler in handlers)
                         {
-                            bg(column.Item());
+                            handler(column.Item());
                         }
                     }));
     }

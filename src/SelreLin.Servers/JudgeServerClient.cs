@@ -131,15 +131,14 @@ public sealed class JudgeServerClient
         )
         {
             var d = (decimal)BitConverter.ToSingle(buffer, 4);
-            var a = 20M - d;
-            return ParseLegacyStyle(buffer, length, type, a);
+            return ParseLegacyStyle(buffer, length, type, 20M - d);
         }
 
         if (type == JudgeType.Landing) return new LandingDataEventArgs(buffer[4]);
         {
             var d = (decimal)BitConverter.ToSingle(buffer, 4);
             if (type == JudgeType.Speed) return new SpeedDataEventArgs(false, d);
-            if ((int)type == 0) return new DistanceDataEventArgs(d);
+            if (type == JudgeType.Distance) return new DistanceDataEventArgs(d);
         }
 
 
@@ -150,10 +149,10 @@ public sealed class JudgeServerClient
     {
         if (length >= 20)
         {
-            var v = (decimal)BitConverter.ToSingle(buffer, 8);
-            var v1 = (decimal)BitConverter.ToSingle(buffer, 12);
-            var v2 = (decimal)BitConverter.ToSingle(buffer, 16);
-            return new StyleDataEventArgs(type, style, v, v1, v2);
+            var flight = (decimal)BitConverter.ToSingle(buffer, 8);
+            var landing = (decimal)BitConverter.ToSingle(buffer, 12);
+            var outrun = (decimal)BitConverter.ToSingle(buffer, 16);
+            return new StyleDataEventArgs(type, style, flight, landing, outrun);
         }
 
         return new StyleDataEventArgs(type, style);
@@ -363,16 +362,16 @@ public sealed class JudgeServerClient
                 return Version.ToString();
             case "status":
             {
-                long? windDate = null;
+                long? timestamp = null;
                 try
                 {
-                    windDate = Server.WindClient.ConvertToTimestamp(DateTime.UtcNow);
+                    timestamp = Server.WindClient.ConvertToTimestamp(DateTime.UtcNow);
                 }
                 catch
                 {
                 }
 
-                return DataProvider.GetStatus(windDate).ToXml();
+                return DataProvider.GetStatus(timestamp).ToXml();
             }
             case "competition":
                 return DataProvider.GetCompetition().ToXml();
@@ -420,8 +419,8 @@ public sealed class JudgeServerClient
                 }
 
                 var buffer = memory.GetBuffer();
-                if (memory.Length >= 2 && buffer[memory.Length - 1] == ShortTimeout &&
-                    buffer[memory.Length - 2] == ShortTimeout) break;
+                if (memory.Length >= 2 && buffer[memory.Length - 1] == '\n' &&
+                    buffer[memory.Length - 2] == '\n') break;
                 if (isFirst) _stream.ReadTimeout = IsLikelySingleCommand(_readBuffer, read) ? ShortTimeout : LongTimeout;
             }
 

@@ -72,14 +72,13 @@ public class SerialEmitServer : EmitServer
             Send("?" + i);
             while (Port.BytesToRead > 0)
             {
-                var segments = Port.ReadLine();
-                if (segments.Length > 2 && segments[0] == 'K')
+                var line = Port.ReadLine();
+                if (line.Length > 2 && line[0] == 'K')
                     try
                     {
-                        var hill = segments[1];
-                        var readLine = segments.Substring(1, segments.Length - 2);
-                        HandleMessage(readLine);
-                        Send("S" + hill);
+                        var channel = line[1];
+                        HandleMessage(line.Substring(1, line.Length - 2));
+                        Send("S" + channel);
                     }
                     catch (Exception e)
                     {

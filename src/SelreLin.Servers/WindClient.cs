@@ -248,7 +248,7 @@ public class WindClient : ReceiverServer, IWindClient
     }
 }
 
-#if LEGACY_WIND_TYPES // the 010 SelreLin.Servers.Types copies (Wind.cs) are built
+#if LEGACY_WIND_TYPES // older copies of the wind types; Types/Wind.cs is built instead
 public class WindStatus
 {
     public decimal Tws { get; set; }

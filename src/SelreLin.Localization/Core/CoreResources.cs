@@ -1,4 +1,4 @@
-// Get() and [LocalizedDescription] for SelreLin.Core's own key enum R (006), read through Core's RManager.
+// Get() and [LocalizedDescription] for SelreLin.Core's own key enum R (SelreLin.Core.Properties.R), read through Core's RManager.
 namespace SelreLin.Core.Properties
 {
     public static class EnumResourceExtensions

@@ -18,8 +18,7 @@ namespace SelreLin.Servers.Types
         {
             if (flight.HasValue || landing.HasValue || outrun.HasValue)
             {
-                var x = (flight + landing) + outrun;
-                if (x != new decimal(20) - style || style > new decimal(20) || style < decimal.Zero)
+                if (flight + landing + outrun != new decimal(20) - style || style > new decimal(20) || style < decimal.Zero)
                     throw new ArgumentException("Invalid style values");
             }
 

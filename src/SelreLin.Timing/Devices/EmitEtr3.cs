@@ -203,8 +203,7 @@ namespace SelreLin.Timing.Devices
             if (numMessages > MaxMessageNumber)
                 numMessages = MaxMessageNumber;
 
-            var a = "!-" + numMessages.ToString().PadLeft(4, '0');
-            Client.Send(a + "\r");
+            Client.Send("!-" + numMessages.ToString().PadLeft(4, '0') + "\r");
         }
 
         /// <summary>

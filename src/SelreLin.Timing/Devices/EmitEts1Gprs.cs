@@ -54,7 +54,7 @@ namespace SelreLin.Timing.Devices
             if (_runTask != null)
             {
                 _stopEvent?.Set();
-                _runTask.Wait(MaxMessages);
+                _runTask.Wait(1000);
                 _runTask = null;
                 _stopEvent = null;
             }
@@ -96,7 +96,7 @@ namespace SelreLin.Timing.Devices
                 catch //stopped
                 {
                     if (Running)
-                        Thread.Sleep(MaxMessages);
+                        Thread.Sleep(1000);
                 }
             }
         }
