@@ -117,7 +117,7 @@ namespace SelreLin.App.Business
                     AssignByName(bibnum, competitors);
                     break;
                 case AssignmentMethod.Seeding:
-                    AssignSeeding(bibnum, competitors.ToList(), false);
+                    AssignSeeding(bibnum, competitors.ToList(), null);
                     break;
                 case AssignmentMethod.Random:
                     AssignByRandom(bibnum, competitors);
@@ -185,14 +185,7 @@ namespace SelreLin.App.Business
                     foreach (var thisClass in startingClasses)
                     {
                         var competitors = thisClass.Competitors.Select(x => x.Model).Where(isPertinentCompetitorFilter).ToList();
-                        var previousCombinedBibs = competitors.ToDictionary(x => x, x => x.CombinedBib);
-                        AssignSeeding(bibnum, competitors, true);
-                        foreach (var comp in competitors)
-                        {
-                            var assignedBib = comp.CombinedBib;
-                            comp.CombinedBib = previousCombinedBibs[comp];
-                            prop.SetValue(comp, assignedBib, null);
-                        }
+                        AssignSeeding(bibnum, competitors, prop);
                     }
                     break;
 
@@ -354,24 +347,25 @@ namespace SelreLin.App.Business
             }
         }
 
-        private void AssignSeeding(BibNumberIterator bibnum, ICollection<Competitor> competitors, bool combined)
+        /// <param name="combinedProp">The cross-country bib to set (combined or laps bib); null for the jumping bib</param>
+        private void AssignSeeding(BibNumberIterator bibnum, ICollection<Competitor> competitors, PropertyInfo combinedProp)
         {
             var lateEntries = competitors.Where(x => x.LateEntry).OrderByRandom();
             var notSeeded = competitors.Where(x => !x.LateEntry && (x.DataCompetitor?.Seed == null || x.DataCompetitor.Seed == 0)).OrderByRandom();
             var seeded = competitors.Where(x => !x.LateEntry && x.DataCompetitor?.Seed > 0);
-            if (combined)
+            if (combinedProp != null)
             {
                 foreach (var comp in seeded.OrderBy(x => x.DataCompetitor?.Seed))
                 {
-                    comp.CombinedBib = bibnum.Next(comp);
+                    combinedProp.SetValue(comp, bibnum.Next(comp));
                 }
                 foreach (var comp in notSeeded)
                 {
-                    comp.CombinedBib = bibnum.Next(comp);
+                    combinedProp.SetValue(comp, bibnum.Next(comp));
                 }
                 foreach (var comp in lateEntries)
                 {
-                    comp.CombinedBib = bibnum.Next(comp);
+                    combinedProp.SetValue(comp, bibnum.Next(comp));
                 }
             }
             else
