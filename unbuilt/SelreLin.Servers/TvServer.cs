@@ -78,7 +78,7 @@ public class TvServer : ServerBase
         }
     }
 
-    public void Stop()
+    public override void Stop()
     {
         if (!Running)
         {

@@ -98,7 +98,7 @@ namespace SelreLin.Timing.Devices
         /// <param name="code">New unit code</param>
         public void SetCode(int code)
         {
-            var cmd = "/SC" + code.ToString();
+            var cmd = "/SU" + code.ToString();
             SendCommand(cmd);
         }
 

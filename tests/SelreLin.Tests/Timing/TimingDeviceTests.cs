@@ -25,6 +25,10 @@ public class TimingDeviceTests
         Assert.Equal(("ECB1", "4711", null, TimingType.Split), (e.Device, e.Tag, e.Bib, e.Type));
         Assert.Equal(new TimeSpan(0, 12, 34, 56, 789), e.Time);
         Assert.True(device.Running && client.Started);
+
+        device.SetClock(new TimeOnly(12, 0));
+        device.SetCode(7);
+        Assert.Equal(["/SC12:00:00\r\n", "/SU7\r\n"], client.Sent);
     }
 
     [Fact]

@@ -264,10 +264,11 @@ internal static class CellHelpers
     {
         entryBuilder.Cell(Run.Get()).AlignCenter();                    // R
         entryBuilder.Span(2).Cell(SpeedDistance.Get()).AlignCenter(); // Speed, Distance
-        entryBuilder.Span(8).Cell(Style.Get()).AlignCenter();          // A, B, C, D, E
-        entryBuilder.Span(2).Cell(Wind.Get()).AlignCenter();                     // Wind, Points
+        entryBuilder.Span(6).Cell(Style.Get()).AlignCenter();          // A, B, C, D, E, Points
         entryBuilder.Span(2).Cell(Landing.Get()).AlignCenter();                  // Landing (Value, Points)
         entryBuilder.Span(2).Cell(Gate.Get()).AlignCenter();                     // Gate (Compensation, Points)
+        entryBuilder.Span(2).Cell(Wind.Get()).AlignCenter();                     // Wind, Points
+        entryBuilder.Span(2).Skip();                                             // Total, Rank
     }
 
     public static void JumpHeadersBottom(TableEntryBuilder entryBuilder)
@@ -283,12 +284,12 @@ internal static class CellHelpers
         entryBuilder.Cell(Points.Get()).AlignCenter();    // P
         entryBuilder.Cell(R.Value.Get()).AlignCenter();        // LandingValue
         entryBuilder.Cell(Points.Get()).AlignCenter();    // Points
-        entryBuilder.Cell(Wind.Get()).AlignCenter();                     // Wind
+        entryBuilder.Cell(Compensation.Get()).AlignCenter(); // Gate
         entryBuilder.Cell(Points.Get()).AlignCenter();    // Points
-        entryBuilder.Cell(" m/s").AlignCenter();
+        entryBuilder.Cell(" m/s").AlignCenter();          // Wind
         entryBuilder.Cell(Points.Get()).AlignCenter();    // Points
-        entryBuilder.Cell(Compensation.Get()).AlignCenter(); // C
         entryBuilder.Cell(Total.Get()).AlignCenter();    // P
+        entryBuilder.Skip();                             // Rank
     }
 
     public static void JumpCells(CompetitionReportContext context, TableEntryBuilder entryBuilder, Competitor competitor, bool bottomBorder = false)

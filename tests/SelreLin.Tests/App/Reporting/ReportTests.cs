@@ -1,6 +1,9 @@
 using System.Diagnostics;
+using System.Globalization;
+using System.Text.RegularExpressions;
 using QuestPDF.Fluent;
 using SelreLin.App.Data.Entities;
+using SelreLin.App.Properties;
 using SelreLin.App.Reporting;
 using SelreLin.App.ViewModel.Dialogs;
 using SelreLin.Core.Data;
@@ -29,13 +32,13 @@ public class ReportTests
 		return f;
 	}
 
-	internal static string Pdf(ReportBase report, string title = "Report")
+	internal static string Pdf(ReportBase report, string title = "Report", string mode = "-layout")
 	{
 		var file = Path.Combine(Path.GetTempPath(), $"kjump-{Guid.NewGuid():N}.pdf");
 		try
 		{
 			new ReportDocument(report, new ReportDetailsInfo { Title = title }, false, true).GeneratePdf(file);
-			using var p = Process.Start(new ProcessStartInfo("pdftotext", ["-layout", file, "-"]) { RedirectStandardOutput = true })!;
+			using var p = Process.Start(new ProcessStartInfo("pdftotext", [mode, file, "-"]) { RedirectStandardOutput = true })!;
 			var text = p.StandardOutput.ReadToEnd();
 			p.WaitForExit(10_000);
 			return text;
@@ -80,6 +83,23 @@ public class ReportTests
 		var rounds = allRounds ? f.Competition.RoundsOrdered.ToArray() : [f.Round(0)];
 
 		InOrder(Pdf((ReportBase)Build(f, builder, rounds)), expected);
+	}
+
+	[Fact]
+	public void ResultListPutsTheJumpTitlesOverTheirColumns()
+	{
+		using var f = new CompetitionFixture(CompetitionType.Individual, rounds: 1);
+		Settings.Default.EnableWind = true;
+		f.Class.ClassRounds.Single().BaseGate = 10;
+		SetJump(f.AddAthlete("Alpha", 1), 0, 95.5m, [17.5m, 18m, 18m, 18m, 17m], gate: 9, wind: 1.25m);
+
+		var text = Pdf((ReportBase)Build(f, new ResultListReportBuilder(), f.Round(0)), mode: "-bbox");
+		var words = Regex.Matches(text, "<word xMin=\"([\\d.]+)\" yMin=\"[\\d.]+\" xMax=\"([\\d.]+)\"[^>]*>([^<]*)</word>")
+			.Select(m => (Text: m.Groups[3].Value, X: (double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) + double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)) / 2)).ToList();
+		string Over(string value, params string[] titles) => titles.MinBy(t => Math.Abs(words.Last(w => w.Text == t).X - words.First(w => w.Text == value).X));
+
+		Assert.Equal(("Style", "Gate", "Wind"), (Over("17.5", "Style", "Gate", "Wind"), Over("09", "Style", "Gate", "Wind"), Over("1.25", "Style", "Gate", "Wind")));
+		Assert.Equal("Compensation", Over("09", "Compensation", "m/s"));
 	}
 
 	[Fact]
