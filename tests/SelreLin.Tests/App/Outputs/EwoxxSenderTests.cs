@@ -35,11 +35,14 @@ public class EwoxxSenderTests
             var good = new ExmResolver(new ExmMessage { MessageType = ExmMessageType.Fetch_startlist, CompetitionCode = "C1", MessageId = "m1", Heat = "r1" });
             var bad = new ExmResolver(new ExmMessage { MessageType = ExmMessageType.Fetch_startlist, CompetitionCode = "C1", MessageId = "m2", Heat = "x" });
             string?[] errors = ["unset", "unset"];
-            good.Resolved += (_, e) => errors[0] = e.Error;
-            bad.Resolved += (_, e) => errors[1] = e.Error;
+            TaskCompletionSource[] resolved = [new(), new()];
+            good.Resolved += (_, e) => { errors[0] = e.Error; resolved[0].SetResult(); };
+            bad.Resolved += (_, e) => { errors[1] = e.Error; resolved[1].SetResult(); };
 
             Assert.True((await sender.SendAsync(good)).IsOk);
             await Assert.ThrowsAsync<ApiException>(() => sender.SendAsync(bad));
+            // the response task completes before Resolved is raised, on the sender's reading thread
+            await Task.WhenAll(resolved.Select(r => r.Task)).WaitAsync(TimeSpan.FromSeconds(5));
 
             Assert.Equal([null, "Unknown heat"], errors);
             Assert.True(sender.Connected);
