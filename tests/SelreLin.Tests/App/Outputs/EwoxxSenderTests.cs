@@ -34,15 +34,14 @@ public class EwoxxSenderTests
         {
             var good = new ExmResolver(new ExmMessage { MessageType = ExmMessageType.Fetch_startlist, CompetitionCode = "C1", MessageId = "m1", Heat = "r1" });
             var bad = new ExmResolver(new ExmMessage { MessageType = ExmMessageType.Fetch_startlist, CompetitionCode = "C1", MessageId = "m2", Heat = "x" });
-            string?[] errors = ["unset", "unset"];
-            TaskCompletionSource[] resolved = [new(), new()];
-            good.Resolved += (_, e) => { errors[0] = e.Error; resolved[0].SetResult(); };
-            bad.Resolved += (_, e) => { errors[1] = e.Error; resolved[1].SetResult(); };
+            TaskCompletionSource<string?>[] resolved = [new(), new()];
+            good.Resolved += (_, e) => resolved[0].SetResult(e.Error);
+            bad.Resolved += (_, e) => resolved[1].SetResult(e.Error);
 
             Assert.True((await sender.SendAsync(good)).IsOk);
             await Assert.ThrowsAsync<ApiException>(() => sender.SendAsync(bad));
             // the response task completes before Resolved is raised, on the sender's reading thread
-            await Task.WhenAll(resolved.Select(r => r.Task)).WaitAsync(TimeSpan.FromSeconds(5));
+            var errors = await Task.WhenAll(resolved.Select(r => r.Task)).WaitAsync(TimeSpan.FromSeconds(5));
 
             Assert.Equal([null, "Unknown heat"], errors);
             Assert.True(sender.Connected);
